@@ -10,17 +10,6 @@ namespace UnityEngine.CrashLog {
         Paused = 2
     }
 
-    /// <summary>
-    /// A coroutine handle that can itself be enumerated and whose run state can be controlled.
-    /// </summary>
-    public interface ICoroutine : IEnumerator
-    {
-        CoroutineState getState();
-        void Start();
-        void Pause();
-        void Stop();
-    }
-
     public interface ICoroutineManager
     {
         List<ICoroutine> coroutines { get; }

@@ -6,6 +6,7 @@ namespace UnityEngine.CrashLog
     {
         /// <summary>
         /// Passes the address stored under key to resultCallback, possibly later.
+        /// The URL is delivered through the callback rather than returned.
         /// </summary>
         void UrlFor(string key, Action<string> resultCallback);
     }
