@@ -1,0 +1,2 @@
+// Starts the stand-in servers (see ServersApp).
+Servers.ServersApp.Build(args).Run();
