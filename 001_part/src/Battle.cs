@@ -511,7 +511,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 	/// The parameter is not used. Pooled objects are returned before the scene reloads so they are
 	/// not left pointing at objects of the unloaded scene.
 	/// </summary>
-	public void CleanAndReloadBattle(WebSocketPipe webSocketPipe)
+	public void CleanAndReloadBattle(WebSocketPipe webSocketPipe = null)
     {
         // Pools come from the Loader rather than this scene, so they outlive the reload and must
         // be emptied by hand.

@@ -66,7 +66,7 @@ namespace UnityEngine
             if (handler != null) handler(condition, stackTrace, type);
         }
 
-        /// <summary>The folder that PlayerPrefs and saved files use: the setting UNITY_DATA_PATH, else ./data.</summary>
+        /// <summary>The folder for saved files: the setting UNITY_DATA_PATH, else ./data.</summary>
         public static string persistentDataPath
         {
             get

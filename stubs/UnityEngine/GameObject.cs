@@ -51,6 +51,11 @@ namespace UnityEngine
 
         public Component AddComponent(Type type)
         {
+            if (typeof(Transform).IsAssignableFrom(type))
+            {
+                if (!type.IsInstanceOfType(transform)) ReplaceTransform((Transform)Activator.CreateInstance(type, true));
+                return transform;
+            }
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             m_Components.Add(component);

@@ -20,9 +20,11 @@ namespace UnityEngine
 
         public void SetParent(Transform newParent, bool worldPositionStays)
         {
+            var world = position;
             if (m_Parent != null) m_Parent.m_Children.Remove(this);
             m_Parent = newParent;
             if (newParent != null) newParent.m_Children.Add(this);
+            if (worldPositionStays) position = world;
         }
 
         public IEnumerator GetEnumerator() { return new List<Transform>(m_Children).GetEnumerator(); }

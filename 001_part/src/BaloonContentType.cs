@@ -1,0 +1,5 @@
+public enum BaloonContentType
+{
+    Text,
+    Icon
+}

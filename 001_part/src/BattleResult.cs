@@ -1,0 +1,7 @@
+/// <summary>
+/// How a battle ended for the player.
+/// </summary>
+public enum BattleResult
+{
+    Draw
+}

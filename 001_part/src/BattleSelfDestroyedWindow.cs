@@ -1,0 +1,6 @@
+using System;
+
+public class BattleSelfDestroyedWindow : Window
+{
+    public Action doOnOk;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// A card's rarity in the balance data.
+/// </summary>
+public enum CardRarity
+{
+    Mythical
+}

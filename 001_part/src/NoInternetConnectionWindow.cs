@@ -1,0 +1,4 @@
+public class NoInternetConnectionWindow : Window
+{
+    public bool EndBattleWindowCase { get; set; }
+}

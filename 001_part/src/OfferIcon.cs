@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the icons shown for offers and quests.
+/// </summary>
+public class OfferIcon : MonoBehaviour
+{
+}

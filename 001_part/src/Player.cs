@@ -1,0 +1,97 @@
+using System;
+using System.Collections.Generic;
+
+/// <summary>
+/// The logged-in player's data as the server sends it (state, quests, sales) and the progress kept on the device (cache).
+/// </summary>
+public class Player : SingletonMonoBehaviour<Player>
+{
+    public class Money
+    {
+        public int currency_id;
+        public int value;
+    }
+
+    public class Card
+    {
+        public int id;
+        public int amount;
+        public int level;
+    }
+
+    public class Deck
+    {
+    }
+
+    public class Quest
+    {
+        public int slotId;
+        public int? id;
+        public int currentValue;
+        public int neededValue;
+        public int difficulty;
+        public int rewardId;
+        public DateTime newQuestAppearance;
+    }
+
+    public class BattleServiceInfo
+    {
+        public string battleId;
+        public string battleToken;
+    }
+
+    public class SelfInfo
+    {
+        public List<int> finishedTutorMissions = new List<int>();
+        public bool IsNickNameChanged;
+    }
+
+    public class PlayerState
+    {
+        public List<Money> moneys = new List<Money>();
+        public List<Card> cards = new List<Card>();
+        public List<Deck> decks = new List<Deck>();
+        public BattleServiceInfo battleServiceInfo;
+        public SelfInfo selfInfo = new SelfInfo();
+    }
+
+    public class PlayerCache
+    {
+        public List<int> questSlotsProgress = new List<int>();
+        public bool isMusicOn = true;
+        public bool isSoundOn = true;
+        public List<DateTime> shownSales = new List<DateTime>();
+        public int collisionTutorialPlayed;
+        public bool isMythicCardTutorialShown;
+        public bool enteredBattleArena;
+    }
+
+    public class TimersInfo
+    {
+        public int freeDailyChangeQuests;
+    }
+
+    public class ReplayInfo
+    {
+        public string myBattleToken;
+    }
+
+    public PlayerState state = new PlayerState();
+    public PlayerCache cache = new PlayerCache();
+    public TimersInfo timersInfo = new TimersInfo();
+    public ReplayInfo replayInfo = new ReplayInfo();
+    public List<Quest> quests = new List<Quest>();
+    public List<int> foundCards = new List<int>();
+    public List<SpecialOfferWindow.SpecialSale> sales = new List<SpecialOfferWindow.SpecialSale>();
+    public List<TutorialEnemyReplica> showedEnemyReplicas = new List<TutorialEnemyReplica>();
+
+    public void SaveCache()
+    {
+        throw new NotImplementedException();
+    }
+
+    public bool IsFirstTutorialMission()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,5 @@
+public enum QuestSlotState
+{
+    Quest,
+    Empty
+}

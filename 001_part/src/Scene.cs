@@ -1,0 +1,8 @@
+/// <summary>
+/// The game's scenes.
+/// </summary>
+public enum Scene
+{
+    MetaGame,
+    Battle
+}

@@ -1,0 +1,38 @@
+using System;
+
+/// <summary>
+/// A tutorial line: its localization key ("{0}" is filled with a variant number when variantCount is not -1),
+/// how it closes and how long it stays.
+/// </summary>
+public class TutorialReplica
+{
+    /// <summary>
+    /// Battle.cs names the two kinds OutTimeOrSkipped and Manual; Battle.10.cs names them ShowingForTime and ShowingIfNoCells.
+    /// </summary>
+    public enum Type
+    {
+        ShowingForTime = 0,
+        OutTimeOrSkipped = ShowingForTime,
+        ShowingIfNoCells = 1,
+        Manual = ShowingIfNoCells
+    }
+
+    public Type type;
+    public float timeToWait;
+
+    string key;
+    int variantCount;
+
+    public TutorialReplica(string key, Type type, int variantCount, float timeToWait)
+    {
+        this.key = key;
+        this.type = type;
+        this.variantCount = variantCount;
+        this.timeToWait = timeToWait;
+    }
+
+    public string GetKey()
+    {
+        throw new NotImplementedException();
+    }
+}

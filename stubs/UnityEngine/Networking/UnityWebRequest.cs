@@ -1,0 +1,8 @@
+// Part of the Unity engine stand-in: UnityEngine.Networking.UnityWebRequest. Battle.8 imports the
+// namespace; no line of the game makes such a request (WWW does the HTTP).
+namespace UnityEngine.Networking
+{
+    public class UnityWebRequest
+    {
+    }
+}
