@@ -3,5 +3,7 @@
 /// </summary>
 public enum BattleResult
 {
-    Draw
+    Draw,
+    Win,
+    Lose
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -9,14 +8,25 @@ public class BuffIcon : MonoBehaviour
 {
     public Text powerText;
     public Text remainingStepsText;
+    public Image image;
+
+    void Awake()
+    {
+        ChildParts.Ensure(this, ref powerText, "Power");
+        ChildParts.Ensure(this, ref remainingStepsText, "RemainingSteps");
+        ChildParts.Ensure(this, ref image, "Image");
+    }
 
     public void SetParameters(int duration, int power, BattleItem id, Luck luck)
     {
-        throw new NotImplementedException();
+        Awake();
+        powerText.text = string.Format("{0} power {1}", id, power);
+        remainingStepsText.text = string.Format("{0} steps left", duration);
     }
 
     public void SetSprite(BattleItem id)
     {
-        throw new NotImplementedException();
+        Awake();
+        image.sprite = Resources.Load<Sprite>(string.Format("UI/BuffIcons/{0}", (int)id));
     }
 }

@@ -1,5 +1,5 @@
-using System;
 using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// A person's rage bar with its multiplier label.
@@ -7,9 +7,23 @@ using UnityEngine;
 public class RageProgress : MonoBehaviour
 {
     public GameObject RageMultiplier;
+    public Text progressText;
+
+    void Awake()
+    {
+        ChildParts.Ensure(this, ref RageMultiplier, "RageMultiplier");
+        ChildParts.Ensure(this, ref progressText, "RageBar");
+    }
 
     public void SetRageMultiplierText(int rageCoeff)
     {
-        throw new NotImplementedException();
+        Awake();
+        ChildParts.TextOf(RageMultiplier).text = "x" + rageCoeff;
+    }
+
+    public void SetProgress(int rage, int rageMaxValue)
+    {
+        Awake();
+        progressText.text = string.Format("Rage {0}/{1}", rage, rageMaxValue);
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -6,13 +5,15 @@ using UnityEngine;
 /// </summary>
 public class Sorter : MonoBehaviour
 {
+    public int order;
+
     public int GetCurrentOrder()
     {
-        throw new NotImplementedException();
+        return order;
     }
 
     public void SetOrder(int order)
     {
-        throw new NotImplementedException();
+        this.order = order;
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 /// <summary>
 /// A tutorial line: its localization key ("{0}" is filled with a variant number when variantCount is not -1),
 /// how it closes and how long it stays.
@@ -31,8 +29,12 @@ public class TutorialReplica
         this.timeToWait = timeToWait;
     }
 
+    /// <summary>
+    /// The key, with "{0}" filled by a variant from 1 to variantCount picked at random.
+    /// </summary>
     public string GetKey()
     {
-        throw new NotImplementedException();
+        if (variantCount == -1) return key;
+        return string.Format(key, UnityEngine.Random.Range(1, variantCount + 1));
     }
 }

@@ -51,6 +51,15 @@ namespace Spine
             return entry;
         }
 
+        /// <summary>Ends the track's current and queued entries and leaves the track empty.</summary>
+        public void ClearTrack(int trackIndex)
+        {
+            if (trackIndex >= tracks.Count) return;
+            var old = tracks[trackIndex];
+            tracks[trackIndex] = null;
+            EndChain(old, trackIndex);
+        }
+
         public void ClearTracks()
         {
             for (var i = 0; i < tracks.Count; i++)
