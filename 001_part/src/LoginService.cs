@@ -8,11 +8,11 @@ public class LoginService : SingletonMonoBehaviour<LoginService>
 {
     public void LoginPlayer(string accessId, string accessType, Action<HttpRequest, JObject> onLogin, Func<HttpRequest, JObject, bool> onError)
     {
-        throw new NotImplementedException();
+        GameService.Instance.Send("login", new JObject { ["access_id"] = accessId, ["access_type"] = accessType, ["player_id"] = null }, onLogin, onError);
     }
 
     public void RegisterPlayer(string accessType, string accessId, Action<HttpRequest, JObject> onRegister)
     {
-        throw new NotImplementedException();
+        GameService.Instance.Send("register", new JObject { ["access_type"] = accessType, ["access_id"] = accessId, ["player_id"] = null }, onRegister);
     }
 }

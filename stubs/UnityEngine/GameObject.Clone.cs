@@ -32,6 +32,7 @@ namespace UnityEngine
             clone.layer = original.layer;
             clone.hideFlags = original.hideFlags;
             clone.m_Active = original.m_Active;
+            clone.m_Placeholder = original.m_Placeholder;
             map[original] = clone;
             clones.Add(clone);
             foreach (var component in original.m_Components.Where(c => !c.m_Destroyed))

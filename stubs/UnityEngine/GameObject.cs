@@ -10,6 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         bool m_Active = true;
+        internal bool m_Placeholder;
 
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
@@ -64,7 +65,13 @@ namespace UnityEngine
         }
 
         public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-        public Component GetComponent(Type type) { return m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c)); }
+        public Component GetComponent(Type type)
+        {
+            var found = m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
+            // A placeholder stands for art that would have held the component (see Placeholders).
+            if (found == null && m_Placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !m_Destroyed) found = AddComponent(type);
+            return found;
+        }
         public T[] GetComponents<T>() { return m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray(); }
 
         public T GetComponentInChildren<T>() { return GetComponentInChildren<T>(false); }

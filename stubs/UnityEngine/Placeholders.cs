@@ -1,0 +1,97 @@
+// Part of the Unity engine stand-in, not a Unity type: what a scene or prefab file would have given.
+// There are no scene files, so a set-up builds its objects here: the serialized fields (public or
+// [SerializeField]) that a scene would fill are filled as Unity's loader leaves them: a blank object
+// for an engine object, empty lists and arrays, "" for strings and new [Serializable] objects. A
+// placeholder object answers GetComponent for a concrete component type that it lacks with a blank
+// one, as the art it stands for would have held it.
+using System;
+using System.Collections;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine
+{
+    public static class Placeholders
+    {
+        const int MaxDepth = 3;
+
+        /// <summary>An inactive object named name, with a T whose serialized fields are filled; SetActive(true) wakes it.</summary>
+        public static T Create<T>(string name, Transform parent = null) where T : Component
+        {
+            var go = Blank(name, parent);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            Fill(component);
+            return component;
+        }
+
+        /// <summary>A blank placeholder object.</summary>
+        public static GameObject Blank(string name, Transform parent = null)
+        {
+            var go = new GameObject(name) { m_Placeholder = true };
+            if (parent != null) go.transform.SetParent(parent, false);
+            return go;
+        }
+
+        /// <summary>Fills the empty serialized fields of target.</summary>
+        public static void Fill(object target) { Fill(target, 0); }
+
+        static void Fill(object target, int depth)
+        {
+            var owner = target as Component;
+            for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly && type != typeof(object); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute), false)) continue;
+                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), false)) continue;
+                    if (field.GetValue(target) != null || field.FieldType.IsValueType) continue;
+                    var value = BlankValue(field.FieldType, field.Name, owner, depth);
+                    if (value != null) field.SetValue(target, value);
+                }
+            }
+        }
+
+        static object BlankValue(Type type, string name, Component owner, int depth)
+        {
+            if (type == typeof(string)) return "";
+            if (typeof(Delegate).IsAssignableFrom(type) || type.IsInterface) return null;
+            if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) return Activator.CreateInstance(type);
+            if (typeof(GameObject) == type) return Blank(name, owner != null ? owner.transform : null);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract || depth >= MaxDepth) return null;
+                // A reference to one of the game's singletons points at the one that runs.
+                if (IsSingleton(type)) return Object.FindObjectsOfType(type).FirstOrDefault();
+                var go = Blank(name, owner != null ? owner.transform : null);
+                var component = go.AddComponent(type);
+                Fill(component, depth + 1);
+                return component;
+            }
+            if (typeof(Object).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract) return null;
+                var asset = (Object)(type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                    ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
+                asset.name = name;
+                return asset;
+            }
+            if (type.IsClass && type.IsDefined(typeof(SerializableAttribute), false) && depth < MaxDepth && type.GetConstructor(Type.EmptyTypes) != null)
+            {
+                var value = Activator.CreateInstance(type);
+                Fill(value, depth + 1);
+                return value;
+            }
+            return null;
+        }
+
+        static bool IsSingleton(Type type)
+        {
+            for (var t = type; t != null; t = t.BaseType)
+                if (t.IsGenericType && t.Name.StartsWith("SingletonMonoBehaviour", StringComparison.Ordinal)) return true;
+            return false;
+        }
+    }
+}
