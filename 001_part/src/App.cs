@@ -1,12 +1,20 @@
 using System;
+using System.Collections.Generic;
+using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.CrashLog;
 
 /// <summary>
 /// The application's root: cameras and canvas shared by the scenes, the build version and the current login.
 /// </summary>
 public class App : SingletonMonoBehaviour<App>
 {
+    /// <summary>
+    /// The crash-log project, from the setting CRASHLOG_PROJECT_ID.
+    /// </summary>
+    public static string CrashLogProjectId = Environment.GetEnvironmentVariable("CRASHLOG_PROJECT_ID") ?? "game-client";
+
     public Camera mainCamera;
     public Canvas canvas;
     public string accessType;
@@ -15,18 +23,72 @@ public class App : SingletonMonoBehaviour<App>
 
     public string VersionFullString { get; set; }
 
+    /// <summary>
+    /// Starts crash reporting, then logs in with the account saved on the device, or registers a new player.
+    /// </summary>
+    void Start()
+    {
+        VersionFullString = typeof(App).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+        Cache.CacheState saved = SingletonMonoBehaviour<Cache>.Instance.State;
+        CrashReporting.Init(CrashLogProjectId, VersionFullString, saved.playerId ?? "");
+        if (saved.playerId != null)
+        {
+            accessType = saved.accessType;
+            accessId = saved.accessId;
+            LoginService.Instance.LoginPlayer(saved.accessId, saved.accessType, OnLogin, OnErrorLoginInCaseOfSocial);
+        }
+        else
+        {
+            LoginService.Instance.RegisterPlayer("unknown", null, OnRegister);
+        }
+    }
+
+    /// <summary>
+    /// Fills the player, the cache and the server clock from the login answer and opens the meta game.
+    /// </summary>
     public void OnLogin(HttpRequest request, JObject response)
     {
-        throw new NotImplementedException();
+        JObject result = (JObject)response["result"];
+        Player player = SingletonMonoBehaviour<Player>.Instance;
+        player.state.moneys = result["player_money"].ToObject<List<Player.Money>>();
+        player.state.cards = result["player_cards"].ToObject<List<Player.Card>>();
+        player.state.decks = result["player_decks"].ToObject<List<Player.Deck>>();
+        player.state.selfInfo = result["self_info"].ToObject<Player.SelfInfo>();
+        player.quests = result["player_quests"].ToObject<List<Player.Quest>>();
+        player.sales = result["player_sales"].ToObject<List<SpecialOfferWindow.SpecialSale>>();
+        player.timersInfo = result["timers_info"].ToObject<Player.TimersInfo>();
+
+        Cache cache = SingletonMonoBehaviour<Cache>.Instance;
+        cache.State.playerId = result["player_id"].Value<string>();
+        cache.State.accessType = result["access_type"].Value<string>();
+        cache.State.accessId = result["access_id"].Value<string>();
+        cache.Save();
+
+        SingletonMonoBehaviour<ServerTimer>.Instance.Sync(response["server_time"].Value<DateTime>());
+        Debug.Log("Logged in as player " + cache.State.playerId);
+        SingletonMonoBehaviour<Loader>.Instance.LoadScene("MetaGame", 0f, 1f);
     }
 
+    /// <summary>
+    /// An account that the server refuses gets a new player bound to it; with no account to bind, the error is not handled here.
+    /// </summary>
     public bool OnErrorLoginInCaseOfSocial(HttpRequest request, JObject response)
     {
-        throw new NotImplementedException();
+        Debug.LogError("LOGIN_ERROR_" + response["error_code"] + "_" + response["error_message"]);
+        if (accessType == null || accessId == null)
+        {
+            return false;
+        }
+        LoginService.Instance.RegisterPlayer(accessType, accessId, OnRegister);
+        return true;
     }
 
+    /// <summary>
+    /// A new player is logged in as its answer says.
+    /// </summary>
     public void OnRegister(HttpRequest request, JObject response)
     {
-        throw new NotImplementedException();
+        Debug.Log("Registered player " + response["result"]["player_id"]);
+        OnLogin(request, response);
     }
 }

@@ -1,16 +1,22 @@
-using System;
+using System.Linq;
 using UnityEngine;
 
+/// <summary>
+/// The main menu's clan page and its tabs (the chat).
+/// </summary>
 public class ClanPage : MonoBehaviour, IPage
 {
+    public Transform scalableBack;
+    public ChatTab chatTab;
+
     public void Init()
     {
-        throw new NotImplementedException();
+        UpdateChatTabMessages();
     }
 
     public Transform GetScalableBack()
     {
-        throw new NotImplementedException();
+        return scalableBack;
     }
 
     /// <summary>
@@ -18,11 +24,14 @@ public class ClanPage : MonoBehaviour, IPage
     /// </summary>
     public T GetTab<T>()
     {
-        throw new NotImplementedException();
+        return GetComponentsInChildren<T>(true).FirstOrDefault();
     }
 
+    /// <summary>
+    /// The chat tab shows the page's messages again.
+    /// </summary>
     public void UpdateChatTabMessages()
     {
-        throw new NotImplementedException();
+        chatTab.gameObject.SetActive(true);
     }
 }

@@ -1,14 +1,24 @@
-using System;
+using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// Loading screen shown while SceneName loads.
 /// </summary>
 public class LoadingWindow : SingletonMonoBehaviour<LoadingWindow>
 {
+    public GameObject panel;
+    public Text loadingText;
+
     public string SceneName { get; set; }
 
     public void Open()
     {
-        throw new NotImplementedException();
+        loadingText.text = "Loading " + SceneName + "...";
+        panel.SetActive(true);
+    }
+
+    public void Close()
+    {
+        panel.SetActive(false);
     }
 }

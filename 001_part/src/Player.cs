@@ -1,5 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
+using UnityEngine;
 
 /// <summary>
 /// The logged-in player's data as the server sends it (state, quests, sales) and the progress kept on the device (cache).
@@ -85,13 +88,33 @@ public class Player : SingletonMonoBehaviour<Player>
     public List<SpecialOfferWindow.SpecialSale> sales = new List<SpecialOfferWindow.SpecialSale>();
     public List<TutorialEnemyReplica> showedEnemyReplicas = new List<TutorialEnemyReplica>();
 
-    public void SaveCache()
+    static string CachePath
     {
-        throw new NotImplementedException();
+        get { return Path.Combine(Application.persistentDataPath, "player_cache.json"); }
     }
 
+    /// <summary>
+    /// Reads the progress that the last run saved on the device.
+    /// </summary>
+    protected override void Awake()
+    {
+        base.Awake();
+        if (File.Exists(CachePath))
+        {
+            cache = JsonConvert.DeserializeObject<PlayerCache>(File.ReadAllText(CachePath)) ?? new PlayerCache();
+        }
+    }
+
+    public void SaveCache()
+    {
+        File.WriteAllText(CachePath, JsonConvert.SerializeObject(cache, Formatting.Indented));
+    }
+
+    /// <summary>
+    /// True while the player has finished no tutorial mission.
+    /// </summary>
     public bool IsFirstTutorialMission()
     {
-        throw new NotImplementedException();
+        return state.selfInfo.finishedTutorMissions.Count == 0;
     }
 }

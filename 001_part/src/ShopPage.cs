@@ -9,14 +9,16 @@ public class ShopPage : MonoBehaviour, IPage
     /// </summary>
     public Dictionary<string, string> productByBundle = new Dictionary<string, string>();
 
+    public Transform scalableBack;
+
     public void Init()
     {
-        throw new NotImplementedException();
+        productByBundle.Clear();
     }
 
     public Transform GetScalableBack()
     {
-        throw new NotImplementedException();
+        return scalableBack;
     }
 
     public void UpdatePage()

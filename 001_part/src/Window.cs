@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 
 /// <summary>
@@ -8,28 +7,46 @@ public class Window : MonoBehaviour
 {
     public string windowName;
 
+    /// <summary>
+    /// A window that the scene left unnamed is named after its class.
+    /// </summary>
     public virtual void Awake()
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(windowName))
+        {
+            windowName = GetType().Name;
+        }
     }
 
     public virtual void OnOpen()
     {
-        throw new NotImplementedException();
     }
 
     public virtual void OnClose()
     {
-        throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Closes the window, hides it and reports it to the WindowManager's subscribers.
+    /// </summary>
     public void Close()
     {
-        throw new NotImplementedException();
+        OnClose();
+        gameObject.SetActive(false);
+        if (WindowManager.DoesInstanceExist() && WindowManager.Instance.onWindowClosed != null)
+        {
+            WindowManager.Instance.onWindowClosed(this);
+        }
     }
 
+    /// <summary>
+    /// Back in place once the on-screen keyboard is hidden; only mobiles have one.
+    /// </summary>
     protected void UpdatePositionWithKeyboard()
     {
-        throw new NotImplementedException();
+        if (Application.isMobilePlatform && !TouchScreenKeyboard.visible)
+        {
+            transform.localPosition = Vector3.zero;
+        }
     }
 }

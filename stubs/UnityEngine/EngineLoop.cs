@@ -79,6 +79,14 @@ namespace UnityEngine
             return live.SelectMany(g => g.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
         }
 
+        /// <summary>The live objects of that type, inactive ones included.</summary>
+        internal static IEnumerable<Object> FindAll(Type type)
+        {
+            var live = s_GameObjects.Where(g => !g.m_Destroyed).ToList();
+            if (type.IsAssignableFrom(typeof(GameObject))) return live.Where(type.IsInstanceOfType);
+            return live.SelectMany(g => g.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
+        }
+
         internal static void Register(GameObject go) { s_GameObjects.Add(go); }
 
         internal static void KeepOnLoad(Object target)

@@ -31,7 +31,8 @@ namespace UnityEngine
             clone.tag = original.tag;
             clone.layer = original.layer;
             clone.hideFlags = original.hideFlags;
-            clone.m_Active = original.m_Active;
+            // An asset waits inactive out of the scene; its copy is an active object of the scene.
+            clone.m_Active = original.m_Active || original.m_Asset;
             clone.m_Placeholder = original.m_Placeholder;
             map[original] = clone;
             clones.Add(clone);

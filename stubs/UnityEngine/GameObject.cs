@@ -11,6 +11,7 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         bool m_Active = true;
         internal bool m_Placeholder;
+        internal bool m_Asset;
 
         public Transform transform { get; private set; }
         public GameObject gameObject { get { return this; } }
@@ -50,7 +51,10 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
-        public Component AddComponent(Type type)
+        public Component AddComponent(Type type) { return AddComponent(type, -1); }
+
+        /// <summary>Adds the component; from a fill depth of 0 up, its empty serialized fields are filled (see Placeholders) before it wakes.</summary>
+        internal Component AddComponent(Type type, int fillDepth)
         {
             if (typeof(Transform).IsAssignableFrom(type))
             {
@@ -60,6 +64,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(type, true);
             component.gameObject = this;
             m_Components.Add(component);
+            if (fillDepth >= 0) Placeholders.Fill(component, fillDepth);
             EngineLoop.Added(component);
             return component;
         }
@@ -69,7 +74,7 @@ namespace UnityEngine
         {
             var found = m_Components.FirstOrDefault(c => !c.m_Destroyed && type.IsInstanceOfType(c));
             // A placeholder stands for art that would have held the component (see Placeholders).
-            if (found == null && m_Placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !m_Destroyed) found = AddComponent(type);
+            if (found == null && m_Placeholder && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !m_Destroyed) found = AddComponent(type, 0);
             return found;
         }
         public T[] GetComponents<T>() { return m_Components.Where(c => !c.m_Destroyed && c is T).Cast<T>().ToArray(); }

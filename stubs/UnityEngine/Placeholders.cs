@@ -3,7 +3,8 @@
 // [SerializeField]) that a scene would fill are filled as Unity's loader leaves them: a blank object
 // for an engine object, empty lists and arrays, "" for strings and new [Serializable] objects. A
 // placeholder object answers GetComponent for a concrete component type that it lacks with a blank
-// one, as the art it stands for would have held it.
+// one, as the art it stands for would have held it. A field whose name says prefab gets an inactive
+// object kept out of the scenes, as a prefab asset is.
 using System;
 using System.Collections;
 using System.Linq;
@@ -21,8 +22,15 @@ namespace UnityEngine
         {
             var go = Blank(name, parent);
             go.SetActive(false);
-            var component = go.AddComponent<T>();
-            Fill(component);
+            return (T)go.AddComponent(typeof(T), 0);
+        }
+
+        /// <summary>A prefab asset: an inactive object out of the scene, with a filled T; its copies are active.</summary>
+        public static T Prefab<T>(string name) where T : Component
+        {
+            var component = Create<T>(name);
+            component.gameObject.m_Asset = true;
+            Object.DontDestroyOnLoad(component.gameObject);
             return component;
         }
 
@@ -37,8 +45,9 @@ namespace UnityEngine
         /// <summary>Fills the empty serialized fields of target.</summary>
         public static void Fill(object target) { Fill(target, 0); }
 
-        static void Fill(object target, int depth)
+        internal static void Fill(object target, int depth)
         {
+            if (depth >= MaxDepth) return;
             var owner = target as Component;
             for (var type = target.GetType(); type != null && type.Assembly != typeof(Object).Assembly && type != typeof(object); type = type.BaseType)
             {
@@ -59,16 +68,18 @@ namespace UnityEngine
             if (typeof(Delegate).IsAssignableFrom(type) || type.IsInterface) return null;
             if (type.IsArray) return Array.CreateInstance(type.GetElementType(), 0);
             if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>)) return Activator.CreateInstance(type);
-            if (typeof(GameObject) == type) return Blank(name, owner != null ? owner.transform : null);
+            // A prefab is an asset out of the scene: an inactive object that nothing parents.
+            var prefab = name.IndexOf("prefab", StringComparison.OrdinalIgnoreCase) >= 0;
+            var parent = owner != null && !prefab ? owner.transform : null;
+            if (typeof(GameObject) == type) return prefab ? Inactive(Blank(name)) : Blank(name, parent);
             if (typeof(Component).IsAssignableFrom(type))
             {
                 if (type.IsAbstract || depth >= MaxDepth) return null;
                 // A reference to one of the game's singletons points at the one that runs.
                 if (IsSingleton(type)) return Object.FindObjectsOfType(type).FirstOrDefault();
-                var go = Blank(name, owner != null ? owner.transform : null);
-                var component = go.AddComponent(type);
-                Fill(component, depth + 1);
-                return component;
+                var go = Blank(name, parent);
+                if (prefab) Inactive(go);
+                return go.AddComponent(type, depth + 1);
             }
             if (typeof(Object).IsAssignableFrom(type))
             {
@@ -85,6 +96,14 @@ namespace UnityEngine
                 return value;
             }
             return null;
+        }
+
+        static GameObject Inactive(GameObject go)
+        {
+            go.SetActive(false);
+            go.m_Asset = true;
+            Object.DontDestroyOnLoad(go);
+            return go;
         }
 
         static bool IsSingleton(Type type)

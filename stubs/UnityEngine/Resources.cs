@@ -21,6 +21,7 @@ namespace UnityEngine
                 // A prefab asset stays out of the scene: inactive and kept across loads.
                 var go = new GameObject(name);
                 go.SetActive(false);
+                go.m_Asset = true;
                 Object.DontDestroyOnLoad(go);
                 asset = typeof(T) == typeof(GameObject) ? (Object)go : go.GetComponent(typeof(T)) ?? go.AddComponent(typeof(T));
             }
@@ -31,6 +32,12 @@ namespace UnityEngine
             }
             s_Loaded[key] = asset;
             return (T)asset;
+        }
+    
+        /// <summary>Every live object of the type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object
+        {
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Cast<T>(EngineLoop.FindAll(typeof(T))));
         }
     }
 }

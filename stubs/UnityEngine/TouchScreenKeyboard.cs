@@ -8,6 +8,8 @@ namespace UnityEngine
 
         TouchScreenKeyboard(string text) { m_Text = text; }
 
+        public static bool visible { get { return false; } }
+
         public static TouchScreenKeyboard Open(string text, TouchScreenKeyboardType keyboardType)
         {
             return new TouchScreenKeyboard(text);
