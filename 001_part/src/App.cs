@@ -31,6 +31,7 @@ public class App : SingletonMonoBehaviour<App>
         VersionFullString = typeof(App).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
         Cache.CacheState saved = SingletonMonoBehaviour<Cache>.Instance.State;
         CrashReporting.Init(CrashLogProjectId, VersionFullString, saved.playerId ?? "");
+        Debug.Log("Crash reporting started for project " + CrashLogProjectId + ", version " + VersionFullString);
         if (saved.playerId != null)
         {
             accessType = saved.accessType;

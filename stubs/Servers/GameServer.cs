@@ -5,6 +5,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -18,6 +19,8 @@ namespace Servers
 
         /// <summary>The players by player_id.</summary>
         public static readonly ConcurrentDictionary<string, JsonObject> Players = new ConcurrentDictionary<string, JsonObject>();
+
+        static int s_LastId;
 
         /// <summary>Called on each new player, so that the other parts of the API add what they keep (quests, sales …).</summary>
         public static event Action<JsonObject> NewPlayer;
@@ -64,7 +67,7 @@ namespace Servers
 
         static JsonObject Create(string accessType, string accessId)
         {
-            var id = (Players.Count + 1).ToString();
+            var id = Interlocked.Increment(ref s_LastId).ToString();
             var player = new JsonObject
             {
                 ["player_id"] = id,

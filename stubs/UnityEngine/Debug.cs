@@ -3,6 +3,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
@@ -50,6 +51,8 @@ namespace UnityEngine
         static void Emit(string condition, string stackTrace, LogType type)
         {
             (type == LogType.Log ? Console.Out : Console.Error).WriteLine(type == LogType.Log ? condition : type + ": " + condition);
+            // An exception shows where it was thrown, as the engine's console does.
+            if (type == LogType.Exception) Console.Error.WriteLine(string.Join(Environment.NewLine, stackTrace.Split('\n').Take(3)));
             Application.RaiseLog(condition, stackTrace, type);
         }
     }
