@@ -3,5 +3,8 @@
 /// </summary>
 public enum CardRarity
 {
+    Common,
+    Rare,
+    Epic,
     Mythical
 }

@@ -3,5 +3,6 @@ namespace UnityEngine.UI
 {
     public class CanvasScaler : MonoBehaviour
     {
+        public Vector2 referenceResolution { get; set; } = new Vector2(800f, 600f);
     }
 }
