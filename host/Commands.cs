@@ -119,23 +119,24 @@ namespace Host
             return System.Convert.ChangeType(text, underlying, CultureInfo.InvariantCulture);
         }
 
-        /// <summary>The active objects, as a tree, with the text that each shows; branches that show no text are left out.</summary>
+        /// <summary>The active objects, as a tree, with the text that each shows; branches that show no text and hold none of the game's components are left out.</summary>
         public static string Screen()
         {
             var roots = Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null && g.hideFlags == HideFlags.None);
             var lines = new List<string>();
-            foreach (var root in roots) Print(root.transform, 0, lines);
+            foreach (var root in roots) Print(root.transform, 0, lines, root.name == "Boot");
             return string.Join(Environment.NewLine, lines) + Environment.NewLine;
         }
 
-        static bool Print(Transform t, int depth, List<string> lines)
+        /// <summary>Of the boot objects (the services kept across scenes), only those that show a text.</summary>
+        static bool Print(Transform t, int depth, List<string> lines, bool boot)
         {
             if (!t.gameObject.activeInHierarchy) return false;
             var text = t.GetComponents<Text>().Select(x => x.text).FirstOrDefault(x => !string.IsNullOrEmpty(x));
             var at = lines.Count;
             var shown = false;
-            foreach (Transform child in t) shown |= Print(child, depth + 1, lines);
-            if (!shown && text == null && depth > 0) return false;
+            foreach (Transform child in t) shown |= Print(child, depth + 1, lines, boot);
+            if (!shown && text == null && (depth > 0 || boot) && (boot || !t.GetComponents<MonoBehaviour>().Any(c => c.GetType().Assembly == typeof(App).Assembly))) return false;
             lines.Insert(at, new string(' ', depth * 2) + t.gameObject.name + (text == null ? "" : ": " + text));
             return true;
         }

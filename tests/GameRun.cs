@@ -24,7 +24,7 @@ namespace Tests
         public static Pages StartToMetaGame(bool keepData = false)
         {
             Boot(keepData);
-            Assert(EngineLoop.RunUntil(() => Pages.DoesInstanceExist() && Pages.Instance.AllPages.Count == 4 && !LoadingWindow.Instance.panel.activeSelf, 20f), "the meta game did not load");
+            Assert(EngineLoop.RunUntil(() => Pages.DoesInstanceExist() && Pages.Instance.AllPages.Count == 4 && !LoadingWindow.Instance.loadingText.gameObject.activeSelf, 20f), "the meta game did not load");
             return Pages.Instance;
         }
 

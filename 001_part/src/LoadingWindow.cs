@@ -1,4 +1,3 @@
-using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
@@ -6,7 +5,6 @@ using UnityEngine.UI;
 /// </summary>
 public class LoadingWindow : SingletonMonoBehaviour<LoadingWindow>
 {
-    public GameObject panel;
     public Text loadingText;
 
     public string SceneName { get; set; }
@@ -14,11 +12,11 @@ public class LoadingWindow : SingletonMonoBehaviour<LoadingWindow>
     public void Open()
     {
         loadingText.text = "Loading " + SceneName + "...";
-        panel.SetActive(true);
+        loadingText.gameObject.SetActive(true);
     }
 
     public void Close()
     {
-        panel.SetActive(false);
+        loadingText.gameObject.SetActive(false);
     }
 }

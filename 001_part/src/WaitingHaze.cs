@@ -6,19 +6,19 @@ using UnityEngine.UI;
 /// </summary>
 public class WaitingHaze : SingletonMonoBehaviour<WaitingHaze>
 {
-    public GameObject haze;
+    public Text hazeText;
     public GameObject indicator;
-    public Text indicatorText;
 
     public void Show(bool showIndicator)
     {
-        haze.SetActive(true);
-        indicatorText.text = "Please wait...";
+        hazeText.text = "Please wait...";
+        hazeText.gameObject.SetActive(true);
         indicator.SetActive(showIndicator);
     }
 
     public void Hide()
     {
-        haze.SetActive(false);
+        hazeText.gameObject.SetActive(false);
+        indicator.SetActive(false);
     }
 }
