@@ -1,17 +1,24 @@
-using System;
+using UnityEngine;
+using UnityEngine.UI;
 
 /// <summary>
 /// A screen-wide haze that blocks input while a request is pending.
 /// </summary>
 public class WaitingHaze : SingletonMonoBehaviour<WaitingHaze>
 {
+    public Text hazeText;
+    public GameObject indicator;
+
     public void Show(bool showIndicator)
     {
-        throw new NotImplementedException();
+        hazeText.text = "Please wait...";
+        hazeText.gameObject.SetActive(true);
+        indicator.SetActive(showIndicator);
     }
 
     public void Hide()
     {
-        throw new NotImplementedException();
+        hazeText.gameObject.SetActive(false);
+        indicator.SetActive(false);
     }
 }
