@@ -18,6 +18,7 @@ namespace Servers
                 builder.WebHost.UseUrls(DefaultUrl);
             var app = builder.Build();
             CrashLogService.Map(app);
+            BattleServer.Map(app);
             GameServer.Map(app);
             return app;
         }
