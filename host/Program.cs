@@ -57,7 +57,7 @@ namespace Host
         public static void RegisterScenes()
         {
             SceneManager.RegisterSetup("MetaGame", MetaGameScene.Setup);
-            SceneManager.RegisterSetup("Battle", () => Debug.LogError("The Battle scene has no set-up yet."));
+            SceneManager.RegisterSetup("Battle", BattleScene.Setup);
         }
 
         /// <summary>The objects that the boot scene holds, kept across scenes; App logs in at its Start.</summary>

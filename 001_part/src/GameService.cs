@@ -108,4 +108,9 @@ public class GameService : SingletonMonoBehaviour<GameService>
     {
         Send("player/bind_credentials", new JObject { ["access_type"] = accessType, ["access_id"] = accessId }, onSuccess, onError, onHttpError, onFinally);
     }
+
+    public void JoinBattle(BattleType battleType, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("battle/join", new JObject { ["battle_type"] = (int)battleType }, onSuccess, onError, onHttpError, onFinally);
+    }
 }

@@ -41,6 +41,7 @@ public class Player : SingletonMonoBehaviour<Player>
     {
         public string battleId;
         public string battleToken;
+        public string battleServerUrl;
     }
 
     public class SelfInfo
