@@ -11,8 +11,8 @@
 //                     battle_step {turn_id, battle_step_info:[{step_id, players…}]}, emotion_appeared {token, emotion_id},
 //                     suicide_player, win_battle, quit_battle, finish_battle, save_stats; an error carries error_code
 //                     and error_message.
-//   cells: the field as columns, cells[x][y] = item id on that cell (a BattleItem), 0 = empty; a shift drops
-//   column 0 and appends new_battle_column (item ids by row) as the last column.
+//   cells: every cell of the field as {x, y, item_id} (a BattleItem, 0 = empty); a shift drops column 0, moves the
+//   others one column left and appends new_battle_column (item ids by row) as the last column.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -448,10 +448,7 @@ namespace Servers
 
         static JsonArray Cells(Room room)
         {
-            var columns = new JsonArray();
-            for (var x = 0; x < Width; x++)
-                columns.Add(new JsonArray(Enumerable.Range(0, Height).Select(y => (JsonNode)room.Cells[x, y]).ToArray()));
-            return columns;
+            return new JsonArray(AllCells().Select(c => (JsonNode)new JsonObject { ["x"] = c[0], ["y"] = c[1], ["item_id"] = room.Cells[c[0], c[1]] }).ToArray());
         }
 
         static JsonObject EffectJson(int[] e, Fighter f)
