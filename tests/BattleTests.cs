@@ -1,0 +1,212 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net.Http;
+using System.Net.WebSockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using Servers;
+using Xunit;
+
+namespace Tests
+{
+    public class BattleTests
+    {
+        // ---------------------------------------------------------------- the battle server's rules (two raw sides)
+
+        [Fact]
+        public void BothOnOneCellCollide_TheOneWhoStayedOrHasMoreRageKeepsIt_EqualRageSendsBothBack()
+        {
+            var battle = RawBattle.Start(7);
+            battle.ClearField();
+            var a = battle.A;
+            var b = battle.B;
+            battle.Turn(new[] { 2, 2 }, new[] { 4, 2 });
+
+            var tie = battle.Turn(new[] { 3, 2 }, new[] { 3, 2 });
+            Assert.Equal(new[] { "2,2", "4,2" }, Positions(tie, 4, a.Token, b.Token));
+
+            var stayer = battle.Turn(new[] { 2, 2 }, new[] { 2, 2 });
+            Assert.Equal(new[] { "2,2", "4,2" }, Positions(stayer, 4, a.Token, b.Token));
+
+            lock (battle.Room) battle.Room.Fighters[1].RageProgress = 2;
+            var rage = battle.Turn(new[] { 3, 2 }, new[] { 3, 2 });
+            Assert.Equal(new[] { "2,2", "3,2" }, Positions(rage, 4, a.Token, b.Token));
+            battle.End();
+        }
+
+        [Fact]
+        public void BothFallingInOneTurnIsADraw()
+        {
+            var battle = RawBattle.Start(7);
+            battle.ClearField();
+            lock (battle.Room)
+            {
+                battle.Room.Cells[1, 2] = 8;
+                battle.Room.Cells[5, 2] = 8;
+                foreach (var f in battle.Room.Fighters) f.Health = 10;
+            }
+
+            var step = battle.Turn(new[] { 1, 2 }, new[] { 5, 2 });
+
+            var death = Step(step, 31);
+            Assert.Equal(new[] { "killed", "killed" }, death["players"].Select(p => (string)p["status"]));
+            var finish = battle.A.Next("finish_battle");
+            Assert.Equal("draw", (string)finish["result"]);
+            Assert.Equal(JTokenType.Null, finish["winner_token"].Type);
+            Assert.Equal("draw", (string)battle.B.Next("finish_battle")["result"]);
+            battle.A.Next("save_stats");
+            battle.End();
+        }
+
+        [Fact]
+        public void EveryThirdTurnTheFieldShiftsLeft_WhoStoodOnTheFirstColumnMakesWayForWhoIsCarriedOntoHisCell()
+        {
+            var battle = RawBattle.Start(5);
+            battle.ClearField();
+            lock (battle.Room) battle.Room.Cells[2, 4] = 4;
+            battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
+            var second = battle.Turn(new[] { 0, 2 }, new[] { 2, 2 });
+            Assert.Null(Step(second, 38));
+
+            var third = battle.Turn(new[] { 0, 2 }, new[] { 1, 2 });
+
+            Assert.Equal(5, Step(third, 38)["new_battle_column"].Count());
+            Assert.Equal(new[] { "0,1" }, Positions(third, 40, battle.A.Token));
+            lock (battle.Room)
+            {
+                Assert.Equal(new[] { 0, 2 }, new[] { battle.Room.Fighters[1].X, battle.Room.Fighters[1].Y });
+                Assert.Equal(4, battle.Room.Cells[1, 4]);
+            }
+            battle.End();
+        }
+
+        static JObject Step(JObject battleStep, int stepId)
+        {
+            return battleStep["battle_step_info"].OfType<JObject>().FirstOrDefault(s => (int)s["step_id"] == stepId);
+        }
+
+        static string[] Positions(JObject battleStep, int stepId, params string[] tokens)
+        {
+            var players = Step(battleStep, stepId)["players"];
+            return tokens.Select(t => players.Single(p => (string)p["token"] == t)).Select(p => p["x"] + "," + p["y"]).ToArray();
+        }
+
+        /// <summary>A Player battle between two sides that speak the battle server's protocol directly.</summary>
+        class RawBattle
+        {
+            public RawSide A, B;
+            public BattleServer.Room Room;
+            int turn;
+
+            public static RawBattle Start(int envId)
+            {
+                var url = StandInServer.Start();
+                var battle = new RawBattle { A = RawSide.Join(url, envId), B = RawSide.Join(url, envId) };
+                Assert.Equal(battle.A.BattleId, battle.B.BattleId);
+                battle.Room = BattleServer.Rooms[battle.A.BattleId];
+                foreach (var side in new[] { battle.A, battle.B })
+                {
+                    Assert.Equal("waiting", (string)side.Next("get_battle_state")["room_status"]);
+                    side.Send(new JObject { ["action_id"] = "ready_to_start" });
+                }
+                battle.A.Next("battle_started");
+                battle.B.Next("battle_started");
+                return battle;
+            }
+
+            public void ClearField()
+            {
+                lock (Room)
+                    for (var x = 0; x < BattleServer.Width; x++)
+                        for (var y = 0; y < BattleServer.Height; y++)
+                            Room.Cells[x, y] = 0;
+            }
+
+            /// <summary>Both sides move; the battle_step that side A gets.</summary>
+            public JObject Turn(int[] a, int[] b)
+            {
+                A.Send(new JObject { ["action_id"] = "move_player", ["x"] = a[0], ["y"] = a[1], ["turn_id"] = turn });
+                B.Send(new JObject { ["action_id"] = "move_player", ["x"] = b[0], ["y"] = b[1], ["turn_id"] = turn });
+                var step = A.Next("battle_step");
+                B.Next("battle_step");
+                turn = (int)step["turn_id"];
+                return step;
+            }
+
+            public void End()
+            {
+                A.Close();
+                B.Close();
+            }
+        }
+
+        class RawSide
+        {
+            public string BattleId, Token;
+            readonly ClientWebSocket socket = new ClientWebSocket();
+            readonly BlockingCollection<JObject> inbox = new BlockingCollection<JObject>();
+
+            public static RawSide Join(string url, int envId)
+            {
+                using (var http = new HttpClient())
+                {
+                    var player = Post(http, url + "/api/register", new JObject { ["access_type"] = "test", ["access_id"] = Guid.NewGuid().ToString("N") })["result"];
+                    var join = Post(http, url + "/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = 1, ["battle_env_id"] = envId });
+                    var side = new RawSide { BattleId = (string)join["battle_id"], Token = (string)join["battle_token"] };
+                    side.socket.ConnectAsync(new Uri(join["battle_server_url"] + "?battle_id=" + side.BattleId + "&token=" + side.Token), CancellationToken.None).Wait();
+                    Task.Run(side.Receive);
+                    return side;
+                }
+            }
+
+            static JObject Post(HttpClient http, string url, JObject body)
+            {
+                var response = http.PostAsync(url, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result;
+                return JObject.Parse(response.Content.ReadAsStringAsync().Result);
+            }
+
+            async Task Receive()
+            {
+                var buffer = new byte[65536];
+                var text = new StringBuilder();
+                try
+                {
+                    while (socket.State == WebSocketState.Open)
+                    {
+                        var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                        if (result.MessageType == WebSocketMessageType.Close) break;
+                        text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+                        if (!result.EndOfMessage) continue;
+                        inbox.Add(JObject.Parse(text.ToString()));
+                        text.Clear();
+                    }
+                }
+                catch (WebSocketException)
+                {
+                }
+            }
+
+            public void Send(JObject message)
+            {
+                socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(message.ToString())), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+            }
+
+            /// <summary>The next message with that action_id; the ones before it are skipped.</summary>
+            public JObject Next(string action)
+            {
+                JObject message;
+                while (inbox.TryTake(out message, 5000))
+                    if ((string)message["action_id"] == action) return message;
+                throw new Xunit.Sdk.XunitException("no " + action + " came");
+            }
+
+            public void Close()
+            {
+                socket.Abort();
+            }
+        }
+    }
+}
