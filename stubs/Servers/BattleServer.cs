@@ -486,7 +486,9 @@ namespace Servers
                         ["token"] = o.Token,
                         ["nickname"] = o.Nickname,
                         ["result"] = winner == null ? "draw" : winner == o ? "win" : "lose",
-                        ["rating"] = o.Rating
+                        ["rating"] = o.Rating,
+                        ["rating_change"] = room.Type == TrainingBattle || winner == null ? 0 : winner == o ? 10 : -10,
+                        ["money"] = winner == o ? 10 : 0
                     }).ToArray())
                 };
                 if (f.IsBot) continue;
