@@ -76,7 +76,7 @@ namespace Servers
                 ["nickname"] = "Player" + id,
                 ["level"] = 1,
                 ["player_money"] = new JsonArray(Money(1, 100), Money(2, 10)),
-                ["player_cards"] = new JsonArray(),
+                ["player_cards"] = new JsonArray(Card(1), Card(2), Card(3), Card(4)),
                 ["player_decks"] = new JsonArray(),
                 ["player_quests"] = new JsonArray(),
                 ["player_sales"] = new JsonArray(),
@@ -87,6 +87,11 @@ namespace Servers
             if (handler != null) handler(player);
             Players[id] = player;
             return player;
+        }
+
+        static JsonObject Card(int id)
+        {
+            return new JsonObject { ["id"] = id, ["amount"] = 1, ["level"] = 1 };
         }
 
         public static JsonObject Money(int currencyId, int value)
