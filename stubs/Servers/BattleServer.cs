@@ -395,15 +395,16 @@ namespace Servers
             }, null, (TurnPeriod + 2) * 1000, Timeout.Infinite);
         }
 
+        /// <summary>A message with the turn; the turn's start and period only once the battle has started.</summary>
         static JsonObject TurnMessage(Room room, string action)
         {
-            return new JsonObject
+            var message = new JsonObject { ["action_id"] = action, ["turn_id"] = room.Turn };
+            if (room.Started)
             {
-                ["action_id"] = action,
-                ["turn_id"] = room.Turn,
-                ["turn_start_time"] = room.TurnStart.ToString("o"),
-                ["turn_period"] = TurnPeriod
-            };
+                message["turn_start_time"] = room.TurnStart.ToString("o");
+                message["turn_period"] = TurnPeriod;
+            }
+            return message;
         }
 
         /// <summary>get_battle_state for that fighter: the room, the field and both persons.</summary>
