@@ -1,6 +1,7 @@
 // The start: the typed lines that a user's taps and looks stand for, read between frames:
 //   [<object name>/]<Component>.<Method> [args]  calls that public method on the active component of that type;
 //   open <Window>                                 opens it through WindowManager.Open<T>();
+//   tap                                           a tap on the screen (the next frame sees the mouse button down);
 //   pause | resume | focus | unfocus              sends OnApplicationPause / OnApplicationFocus to the active components;
 //   screen                                        prints the active objects with the text that they show;
 //   wait <seconds>                                lets the frames run before the next line (for piped runs);
@@ -38,6 +39,7 @@ namespace Host
                     case "screen": Console.Write(Screen()); break;
                     case "wait": waitUntil = Time.realtimeSinceStartup + float.Parse(words[1], CultureInfo.InvariantCulture); break;
                     case "open": Open(words[1]); break;
+                    case "tap": Input.Tap(); break;
                     case "pause": case "resume": Send("OnApplicationPause", words[0] == "pause"); break;
                     case "focus": case "unfocus": Send("OnApplicationFocus", words[0] == "focus"); break;
                     default: Call(words[0], words.Skip(1).ToList()); break;

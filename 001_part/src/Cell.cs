@@ -69,6 +69,7 @@ public class Cell : MonoBehaviour
         }
         person.attachedCell = this;
         person.transform.position = transform.position;
+        if (person.CompactHUD != null) person.CompactHUD.SetCell(name);
     }
 
     public bool IsPersonAttached(Person person)

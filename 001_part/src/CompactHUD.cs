@@ -3,11 +3,12 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The small HUD that follows a person on the field: its health and buff icons.
+/// The small HUD that follows a person on the field: its health, the cell it stands on and its buff icons.
 /// </summary>
 public class CompactHUD : MonoBehaviour
 {
     public Text healthText;
+    public Text cellText;
     public BuffIcon buffIconPrefab;
 
     readonly Dictionary<BattleItem, BuffIcon> buffIcons = new Dictionary<BattleItem, BuffIcon>();
@@ -15,6 +16,16 @@ public class CompactHUD : MonoBehaviour
     void Awake()
     {
         ChildParts.Ensure(this, ref healthText, "Health");
+        ChildParts.Ensure(this, ref cellText, "Cell");
+    }
+
+    /// <summary>
+    /// Names the cell the person stands on.
+    /// </summary>
+    internal void SetCell(string cellName)
+    {
+        Awake();
+        cellText.text = "on " + cellName;
     }
 
     public void SetHealth(int health, int maxHealth)

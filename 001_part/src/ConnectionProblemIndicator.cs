@@ -1,8 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Marker shown while the battle connection is in trouble. Its object stays on (it is a singleton); the marker is a
-/// child it shows and hides.
+/// Marker shown while the battle connection is in trouble. It shows (its object and the marker child) only
+/// while the trouble lasts.
 /// </summary>
 public class ConnectionProblemIndicator : SingletonMonoBehaviour<ConnectionProblemIndicator>
 {
@@ -22,11 +22,13 @@ public class ConnectionProblemIndicator : SingletonMonoBehaviour<ConnectionProbl
     {
         EnsureIndicator();
         indicator.SetActive(true);
+        gameObject.SetActive(true);
     }
 
     public void Hide()
     {
         EnsureIndicator();
         indicator.SetActive(false);
+        gameObject.SetActive(false);
     }
 }

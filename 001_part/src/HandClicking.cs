@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// The tutorial's pointing hand. Its object stays on (it is a singleton); the hand itself is a child it shows and hides.
+/// The tutorial's pointing hand. It shows (its object and the hand child) only while it points.
 /// </summary>
 public class HandClicking : SingletonMonoBehaviour<HandClicking>
 {
@@ -26,11 +26,13 @@ public class HandClicking : SingletonMonoBehaviour<HandClicking>
         Animated = animate;
         hand.transform.position = position;
         hand.SetActive(true);
+        gameObject.SetActive(true);
     }
 
     public void Hide()
     {
         EnsureHand();
         hand.SetActive(false);
+        gameObject.SetActive(false);
     }
 }

@@ -124,6 +124,7 @@ public class Person : MonoBehaviour
     {
         // A person made from an inactive prefab object wakes when it joins the battle.
         if (!gameObject.activeSelf) gameObject.SetActive(true);
+        name = IsPlayer ? "Person_Player" : "Person_Enemy";
         var battle = SingletonMonoBehaviour<Battle>.Instance;
         var go = new GameObject("CompactHUD_" + (IsPlayer ? "Player" : "Enemy"));
         go.transform.SetParent(battle != null && battle.compactHUDS != null ? battle.compactHUDS : transform, false);
