@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Net.WebSockets;
@@ -8,12 +9,130 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Servers;
+using UnityEngine;
 using Xunit;
 
 namespace Tests
 {
     public class BattleTests
     {
+        // ---------------------------------------------------------------- battles through the game (Battle and the stand-in server)
+
+        /// <summary>Items whose landing hits the other side.</summary>
+        static readonly BattleItem[] Attacks =
+        {
+            BattleItem.FIREBALL, BattleItem.SHURIKEN, BattleItem.METEOR, BattleItem.STORM, BattleItem.SLINGSHOT, BattleItem.BOOMERANG,
+            BattleItem.HAMMER, BattleItem.THROWING_KNIVES, BattleItem.BAT, BattleItem.FIREWALL, BattleItem.ARROW_RAIN,
+            BattleItem.DRAGON_BREATH, BattleItem.WILD_HERD, BattleItem.PRIZM, BattleItem.POISONOUS_CLOUD, BattleItem.ARROW_BLEED, BattleItem.TRAP_MAGNET
+        };
+
+        [Fact]
+        public void ABotBattlePlaysFromJoinToFinishAndItsEndWindowLeadsBackToTheMetaGame()
+        {
+            var battle = StartBattle(BattleType.Bot);
+
+            while (!WindowManager.Instance.IsWindowOpened<EndBattleWindow>())
+            {
+                var cells = Choosable();
+                PlayTurn(cells.FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id)) ?? cells.First());
+            }
+
+            var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
+            Assert.True(room.Finished);
+            Assert.True(battle.GetPlayer().Killed || battle.GetEnemy().Killed);
+            var end = WindowManager.Instance.GetWindow<EndBattleWindow>();
+            Assert.Equal(battle.GetEnemy().Killed ? (battle.GetPlayer().Killed ? BattleResult.Draw : BattleResult.Win) : BattleResult.Lose, end.Result);
+            end.Close();
+            Assert.True(EngineLoop.RunUntil(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist(), 20f), "no way back to the meta game");
+            GameRun.End();
+        }
+
+        [Fact]
+        public void LandingOnAnAttackItemTakesTheServersHealthChangesFromTheOther()
+        {
+            var battle = StartBattle(BattleType.Bot);
+            var enemy = battle.EnemyToken;
+            Cell attack;
+            // The other side's shield, armor or reflection could take the whole hit, so the attack waits until it has none.
+            var guards = new[] { BattleItem.SHIELD, BattleItem.ARMOR, BattleItem.REFLECTION };
+            while ((attack = Choosable().FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id))) == null || guards.Any(battle.GetEnemy().HasBuff))
+                PlayTurn(Choosable().OrderBy(c => c.AttachedItem != null).First());
+            var before = battle.GetEnemy().Health;
+
+            PlayTurn(attack);
+
+            var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
+            JObject step;
+            lock (room) step = JObject.Parse(room.Sent.Last(m => m.Key == battle.PlayerToken && (string)m.Value["action_id"] == "battle_step").Value.ToJsonString());
+            var hits = step.SelectTokens("$.battle_step_info[*].players[?(@.token == '" + battle.PlayerToken + "')].influences[*].epicenters[*].targets[?(@.token == '" + enemy + "')]");
+            Assert.True(hits.Sum(t => (int)t.SelectToken("health_changes.delta")) < 0);
+            // The bot's own landing may change its health in the same step too.
+            var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
+            var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
+                + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
+            Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
+            GameRun.End();
+        }
+
+        [Fact]
+        public void AnEmoteShowsOnTheBattleScreenAndTheBotAnswersIt()
+        {
+            var battle = StartBattle(BattleType.Training);
+
+            battle.EmotePlayer(3);
+
+            Assert.True(battle.GetPlayer().Baloon.IsVisible);
+            var balloon = battle.GetEnemy().Baloon;
+            Assert.True(EngineLoop.RunUntil(() => balloon.IsVisible && balloon.messageText.text.StartsWith("[emoji") || balloon.ContentType == BaloonContentType.Text, 10f), "the bot did not answer");
+            var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
+            lock (room) Assert.Contains(room.Sent, m => (string)m.Value["action_id"] == "emotion_appeared" && (string)m.Value["token"] == battle.EnemyToken);
+            GameRun.End();
+        }
+
+        [Fact]
+        public void SuicideEndsTheBattleAsLost()
+        {
+            var battle = StartBattle(BattleType.Bot);
+
+            battle.Suicide();
+
+            Assert.True(EngineLoop.RunUntil(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), 20f), "no end window");
+            Assert.Equal(BattleResult.Lose, WindowManager.Instance.GetWindow<EndBattleWindow>().Result);
+            Assert.Equal("lose", (string)BattleServer.LastBattles[Cache.Instance.State.playerId]["finish_battle_info"]["result"]);
+            GameRun.End();
+        }
+
+        /// <summary>Starts the game, presses the map page's battle button and waits until the first cells can be chosen.</summary>
+        static Battle StartBattle(BattleType type)
+        {
+            var pages = GameRun.StartToMetaGame();
+            pages.GetPage<MapPage>().StartBattle(type);
+            Assert.True(EngineLoop.RunUntil(() => Battle.DoesInstanceExist() && Battle.Instance.EnemyToken != null, 20f), "no battle");
+            Time.timeScale = 4f;
+            Assert.True(EngineLoop.RunUntil(() => Choosable().Count > 0, 30f), "no first turn");
+            return Battle.Instance;
+        }
+
+        /// <summary>The cells that can be chosen now; a tutorial balloon on the way (a mythic card on the field) is tapped away.</summary>
+        static List<Cell> Choosable()
+        {
+            if (BattleUI.Instance.tutorialBaloon.IsVisible) Input.Tap();
+            var field = Battle.Instance.field;
+            var cells = new List<Cell>();
+            for (var x = 0; x < field.Width; x++)
+                for (var y = 0; y < field.Height; y++)
+                    if (field.GetCell(x, y).IsChoosable) cells.Add(field.GetCell(x, y));
+            return cells;
+        }
+
+        /// <summary>Taps the cell and waits until the next turn's cells can be chosen or the battle has ended.</summary>
+        static void PlayTurn(Cell cell)
+        {
+            cell.Tap();
+            Assert.True(EngineLoop.RunUntil(() => Choosable().Count == 0, 5f));
+            Assert.True(EngineLoop.RunUntil(() => Choosable().Count > 0 || WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), 60f), "the turn did not end");
+        }
+
         // ---------------------------------------------------------------- the battle server's rules (two raw sides)
 
         [Fact]
