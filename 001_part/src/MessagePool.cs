@@ -28,6 +28,7 @@ public class MessagePool : SingletonMonoBehaviour<MessagePool>
         if (message == null)
         {
             message = Placeholders.Blank(poolName + "Message", transform).AddComponent<UIMessage>();
+            BattleMessageLayout.Build(message.gameObject, poolName);
             message.gameObject.SetActive(false);
             pool.Add(message);
         }
