@@ -212,7 +212,7 @@ public static class VerificationService
         
         Debug.Log("RESPONSE_HEADERS_" + currentDict);
         
-        string group = headers["FENLEREN-Communication-Group"];
+        string group = headers["FENLEREN-COMMUNICATION-GROUP"];
         
         string sD;
         headers.TryGetValue("FENLEREN-SID", out sD);

@@ -1,7 +1,11 @@
 // Part of the Unity IAP stand-in, not a Unity type: the store, acting as Google Play. A purchase
 // answers on a later frame: OnPurchaseFailed (PaymentDeclined) unless StandInBilling.NextPurchaseSucceeds
-// was set, in which case the product gets a transaction id and receipt and goes to ProcessPurchase.
+// was set, in which case the product gets a transaction id and a receipt (Unity's receipt shape, its
+// Payload naming the product as Google Play's does) and goes to ProcessPurchase. The purchases the game
+// confirms are listed in StandInBilling.ConfirmedTransactions.
 using System;
+using System.Collections.Generic;
+using System.Text.Json;
 using ThirdParty;
 
 namespace UnityEngine.Purchasing
@@ -33,13 +37,23 @@ namespace UnityEngine.Purchasing
                     return;
                 }
                 product.transactionID = "GPA.stand-in." + Guid.NewGuid().ToString("N");
-                product.receipt = "{\"Store\":\"" + StoreName + "\",\"TransactionID\":\"" + product.transactionID + "\",\"Payload\":\"stand-in\"}";
+                var payload = JsonSerializer.Serialize(new Dictionary<string, object>
+                {
+                    ["orderId"] = product.transactionID, ["productId"] = product.definition.storeSpecificId, ["purchaseState"] = 0
+                });
+                product.receipt = JsonSerializer.Serialize(new Dictionary<string, string>
+                {
+                    ["Store"] = StoreName, ["TransactionID"] = product.transactionID, ["Payload"] = payload
+                });
                 m_Listener.ProcessPurchase(new PurchaseEventArgs(product));
             });
         }
 
-        /// <summary>The stand-in keeps no pending transactions, so there is nothing to finish.</summary>
-        public void ConfirmPendingPurchase(Product product) { }
+        /// <summary>The stand-in keeps no pending transactions; it notes the confirmation and nothing more.</summary>
+        public void ConfirmPendingPurchase(Product product)
+        {
+            StandInBilling.s_Confirmed.Add(product.transactionID);
+        }
 
         public T GetExtension<T>()
         {

@@ -1,5 +1,5 @@
 // Stand-in for Unity IAP (UnityEngine.Purchasing.UnityPurchasing): initialization answers on a later
-// frame, with the registered products (Unity's fake-store texts and price, no receipts), or fails
+// frame, with the registered products priced by the stand-in's catalogue (no receipts), or fails
 // when none were registered.
 using System.Linq;
 using ThirdParty;
@@ -19,7 +19,7 @@ namespace UnityEngine.Purchasing
                     listener.OnInitializeFailed(InitializationFailureReason.NoProductsAvailable);
                     return;
                 }
-                var products = definitions.Select(d => new Product(d, new ProductMetadata("$0.01", "Fake title for " + d.id, "Fake description", "USD", 0.01m)));
+                var products = definitions.Select((d, i) => StandInCatalogue.Product(d, i));
                 var store = new StandInStore(listener, new ProductCollection(products.ToArray()));
                 listener.OnInitialized(store, store);
             });
