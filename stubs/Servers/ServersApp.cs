@@ -19,6 +19,8 @@ namespace Servers
             var app = builder.Build();
             CrashLogService.Map(app);
             GameServer.Map(app);
+            ShopService.Map(app);
+            InvoiceVerifier.Map(app);
             return app;
         }
     }
