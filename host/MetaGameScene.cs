@@ -18,6 +18,7 @@ namespace Host
                 go.AddComponent(window);
                 Placeholders.Fill(go.GetComponent(window));
             }
+            canvas.GetComponentsInChildren<SpecialOfferWindow>(true)[0].salesDuration.key = "sale_time_left";
 
             var pages = Placeholders.Create<Pages>("Pages", canvas.transform);
             // The clan page is page 3, where a friendly battle request rolls the feed.

@@ -20,4 +20,12 @@ public class MetaGameUI : SingletonMonoBehaviour<MetaGameUI>
     {
         moneyText.text = "Money: " + string.Join(", ", SingletonMonoBehaviour<Player>.Instance.state.moneys.Select(m => "currency " + m.currency_id + " = " + m.value));
     }
+
+    /// <summary>
+    /// The sale button: opens the special offer window on the player's sale.
+    /// </summary>
+    public void OnSaleButton()
+    {
+        SingletonMonoBehaviour<WindowManager>.Instance.Open<SpecialOfferWindow>().Init();
+    }
 }

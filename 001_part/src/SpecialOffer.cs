@@ -32,15 +32,16 @@ public class SpecialOffer : MonoBehaviour
 
     static string ItemText(SpecialOfferWindow.SpecialItem item)
     {
-        string amount = (item.amount ?? 1).ToString();
+        LocalizedStrings strings = SingletonMonoBehaviour<LocalizedStrings>.Instance;
+        int amount = item.amount ?? 1;
         switch (item.type)
         {
             case "money":
-                return "+" + amount + " " + SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString("currency_" + item.currency_id);
+                return string.Format(strings.GetLocalizedString("sale_item_money"), amount, strings.GetLocalizedString("currency_" + item.currency_id));
             case "card":
-                return amount + " x " + SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString("card_" + item.value);
+                return string.Format(strings.GetLocalizedString("sale_item_card"), amount, item.value);
             default:
-                return amount + " x " + SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString(item.type + "_" + (item.chest_type ?? item.value.ToString()));
+                return string.Format(strings.GetLocalizedString("sale_item_chest"), amount, item.chest_type);
         }
     }
 
