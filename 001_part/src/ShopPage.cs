@@ -24,7 +24,7 @@ public class ShopPage : MonoBehaviour, IPage
     public GridBuilder gemOffersGrid;
     public Text gemsText;
 
-    readonly List<Product> gemOffers = new List<Product>();
+    public readonly List<Product> gemOffers = new List<Product>();
     readonly List<GameObject> gemOfferViews = new List<GameObject>();
     bool shopBlocked;
 
