@@ -20,6 +20,7 @@ namespace Servers
     public static class InvoiceVerifier
     {
         const string Root = "/runes-invoice-verificator";
+        const string ResponseStatusInvoiceWrongState = "invoice_has_wrong_state";
         static readonly byte[] s_Key = Encoding.ASCII.GetBytes("YOUR_HMAC_KEY");
         static long s_LastId;
 
@@ -52,8 +53,6 @@ namespace Servers
                 return Signed(context, Answer(ResponseStatusInvoiceWrongState, new JsonObject { ["invoice_id"] = id, ["state"] = "refused" }, "invoice_refused", "A refused invoice can't be committed", id));
             });
         }
-
-        const string ResponseStatusInvoiceWrongState = "invoice_has_wrong_state";
 
         static async Task<JsonObject> Body(HttpRequest request)
         {
