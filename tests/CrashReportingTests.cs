@@ -15,10 +15,19 @@ namespace Tests
             catch (Exception e) { return e; }
         }
 
+        /// <summary>Forgets an earlier Init (the game's start makes one), so that this test's Init takes effect.</summary>
+        static void ResetCrashReporting()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            typeof(CrashReporting).GetField("s_CrashHandler", flags).SetValue(null, null);
+            Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), typeof(CrashReporting).GetMethod("Log", flags));
+        }
+
         [Fact]
         public void RepeatedExceptionsArePostedOnceWithTheirCount()
         {
             StandInServer.Start();
+            ResetCrashReporting();
             CrashReporting.Init("p1", "1.0", "u1");
             var repeated = Thrown("repeated");
             for (var i = 0; i < 3; i++) Debug.LogException(repeated);
