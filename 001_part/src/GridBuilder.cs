@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Arranges its active children in a grid, row by row, columns across and cellSize apart.
+/// Arranges its active children in a grid, row by row: columns cells a row, each cell cellSize apart,
+/// from the top left.
 /// </summary>
 public class GridBuilder : MonoBehaviour
 {
@@ -10,13 +11,16 @@ public class GridBuilder : MonoBehaviour
 
     public void Build()
     {
-        int index = 0;
+        int cell = 0;
+        int perRow = columns > 0 ? columns : 1;
         foreach (Transform child in transform)
         {
-            if (!child.gameObject.activeSelf) continue;
-            int perRow = System.Math.Max(1, columns);
-            child.localPosition = new Vector3(index % perRow * cellSize.x, -(index / perRow) * cellSize.y, 0);
-            index++;
+            if (!child.gameObject.activeSelf)
+            {
+                continue;
+            }
+            child.localPosition = new Vector3(cell % perRow * cellSize.x, -(cell / perRow) * cellSize.y);
+            cell++;
         }
     }
 }
