@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public sealed class Animator : Behaviour
+    public sealed partial class Animator : Behaviour
     {
         const float ClipLength = 1f;
 
@@ -25,11 +25,13 @@ namespace UnityEngine
         {
             m_Triggers.Add(name);
             m_StateTime = 0f;
+            m_State = name;
         }
 
         public void Play(string stateName, int layer, float normalizedTime)
         {
             m_StateTime = normalizedTime * ClipLength;
+            m_State = stateName;
         }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)

@@ -9,7 +9,7 @@ namespace UnityEngine
 {
     public static class StandInSettings
     {
-        public const string DefaultHosts = "public.cloud.example=http://127.0.0.1:5080;invoices.example=http://127.0.0.1:5080;8.8.8.8=127.0.0.1";
+        public const string DefaultHosts = "public.cloud.example=http://127.0.0.1:5080;invoices.example=http://127.0.0.1:5080;support.example=http://127.0.0.1:5080;8.8.8.8=127.0.0.1";
 
         public static Dictionary<string, string> Hosts { get; } = Parse(Environment.GetEnvironmentVariable("UNITY_HOSTS") ?? DefaultHosts);
 
