@@ -108,4 +108,29 @@ public class GameService : SingletonMonoBehaviour<GameService>
     {
         Send("player/bind_credentials", new JObject { ["access_type"] = accessType, ["access_id"] = accessId }, onSuccess, onError, onHttpError, onFinally);
     }
+
+    public void Quests_GetReward(int slotId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("quests/get_reward", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
+    }
+
+    public void Quests_Change(int slotId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("quests/change", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
+    }
+
+    public void Quests_CheatComplete(int slotId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("quests/cheat_complete", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
+    }
+
+    public void Quests_GetNew(int slotId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("quests/get_new", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
+    }
+
+    public void Player_SendReport(string source, string message, string logs, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("player/send_report", new JObject { ["source"] = source, ["message"] = message, ["logs"] = logs }, onSuccess, onError, onHttpError, onFinally);
+    }
 }

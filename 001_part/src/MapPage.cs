@@ -1,8 +1,19 @@
 using System;
+using System.Collections.Generic;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
+using UnityEngine.UI;
 
 public class MapPage : MonoBehaviour, IPage
 {
+    public GameObject questElementPrefab;
+    public Transform questsContainer;
+    public List<QuestElement> questElements = new List<QuestElement>();
+    public GameObject supportReplySign;
+    public Text supportReplySignText;
+
+    readonly HashSet<int> questRequests = new HashSet<int>();
+
     public void Init()
     {
         throw new NotImplementedException();
@@ -13,13 +24,119 @@ public class MapPage : MonoBehaviour, IPage
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Shows the player's quest slots and asks the support desk for its replies; the settings
+    /// window runs it again when it closes.
+    /// </summary>
     public void Start()
     {
-        throw new NotImplementedException();
+        ShowQuests();
+        SingletonMonoBehaviour<HelpshiftService>.Instance.GetNotificationCount(UpdateSupportReplyNitifications);
     }
 
     public void UpdateSupportReplyNitifications(int count)
     {
-        throw new NotImplementedException();
+        supportReplySign.SetActive(count > 0);
+        supportReplySignText.text = count.ToString();
+    }
+
+    /// <summary>
+    /// One QuestElement per quest slot, in the slots' order; the elements are made once and hooked
+    /// to this page's quest requests.
+    /// </summary>
+    void ShowQuests()
+    {
+        List<Player.Quest> quests = Player.Instance.quests;
+        for (int i = 0; i < quests.Count; ++i)
+        {
+            while (Player.Instance.cache.questSlotsProgress.Count < quests[i].slotId)
+            {
+                Player.Instance.cache.questSlotsProgress.Add(0);
+            }
+            if (i == questElements.Count)
+            {
+                GameObject spawned = Instantiate(questElementPrefab);
+                spawned.transform.SetParent(questsContainer, false);
+                spawned.name = "Quest" + quests[i].slotId;
+                QuestElement created = spawned.GetComponent<QuestElement>();
+                created.onClick = slotId => QuestRequest(slotId, GameService.Instance.Quests_GetReward);
+                created.onChangeQuest = slotId => QuestRequest(slotId, GameService.Instance.Quests_Change);
+                created.onCheatClick = slotId => QuestRequest(slotId, GameService.Instance.Quests_CheatComplete);
+                created.onEmptyQuestUpdate = slotId => QuestRequest(slotId, GameService.Instance.Quests_GetNew);
+                questElements.Add(created);
+            }
+            QuestElement element = questElements[i];
+            element.gameObject.SetActive(true);
+            if (quests[i].id == null)
+            {
+                element.InitEmpty(quests[i]);
+            }
+            else
+            {
+                element.InitAsQuest(quests[i]);
+            }
+        }
+        for (int i = quests.Count; i < questElements.Count; ++i)
+        {
+            questElements[i].gameObject.SetActive(false);
+        }
+    }
+
+    /// <summary>
+    /// One request per slot at a time (an empty slot asks every second once its quest is due). The
+    /// answer updates the player, then the slot hides; ElementHidden rebuilds it and shows it again.
+    /// </summary>
+    void QuestRequest(int slotId, Action<int, Action<HttpRequest, JObject>, Func<HttpRequest, JObject, bool>, Action<HttpRequest, BestHTTP.HTTPRequest, BestHTTP.HTTPResponse, bool>, Action<HttpRequest>> send)
+    {
+        QuestElement element = questElements.Find(e => e.quest != null && e.quest.slotId == slotId);
+        if (element == null || !questRequests.Add(slotId))
+        {
+            return;
+        }
+        element.requestInProgressIndicator.gameObject.SetActive(true);
+        send(slotId, (request, response) =>
+        {
+            ApplyQuestAnswer((JObject)response["result"]);
+            element.slotAnimator.SetTrigger("Hide");
+        }, null, null, request =>
+        {
+            questRequests.Remove(slotId);
+            element.requestInProgressIndicator.gameObject.SetActive(false);
+        });
+    }
+
+    void ApplyQuestAnswer(JObject result)
+    {
+        if (result["player_quests"] != null)
+        {
+            Player.Instance.quests = result["player_quests"].ToObject<List<Player.Quest>>();
+        }
+        if (result["player_money"] != null)
+        {
+            Player.Instance.state.moneys = result["player_money"].ToObject<List<Player.Money>>();
+        }
+        if (result["timers_info"] != null)
+        {
+            Player.Instance.timersInfo = result["timers_info"].ToObject<Player.TimersInfo>();
+        }
+        if (SingletonMonoBehaviour<MetaGameUI>.DoesInstanceExist())
+        {
+            SingletonMonoBehaviour<MetaGameUI>.Instance.UpdateMenu();
+        }
+    }
+
+    /// <summary>
+    /// A slot's progress counter runs while this page is shown, each time the slot is rebuilt with
+    /// more progress than it showed.
+    /// </summary>
+    void Update()
+    {
+        foreach (QuestElement element in questElements)
+        {
+            if (element.state == QuestSlotState.Quest && element.oldProgressValue < element.newProgressValue)
+            {
+                element.progressUpdateAllowed = true;
+            }
+        }
     }
 }
