@@ -4,32 +4,37 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
+/// <summary>
+/// The main menu's map page: the player's id, the battle buttons, the quest slots and the support-reply badge.
+/// </summary>
 public class MapPage : MonoBehaviour, IPage
 {
+    public Transform scalableBack;
+    public Text playerText;
+    public GameObject supportReplySign;
+    public Text supportReplySignText;
     public GameObject questElementPrefab;
     public Transform questsContainer;
     public List<QuestElement> questElements = new List<QuestElement>();
-    public GameObject supportReplySign;
-    public Text supportReplySignText;
 
     readonly HashSet<int> questRequests = new HashSet<int>();
 
     public void Init()
     {
-        throw new NotImplementedException();
+        playerText.text = SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString("player_id") + " " + SingletonMonoBehaviour<Cache>.Instance.State.playerId;
     }
 
     public Transform GetScalableBack()
     {
-        throw new NotImplementedException();
+        return scalableBack;
     }
 
     /// <summary>
-    /// Shows the player's quest slots and asks the support desk for its replies; the settings
-    /// window runs it again when it closes.
+    /// Shows the page anew (the quest slots too); the support-reply badge asks the support desk again.
     /// </summary>
     public void Start()
     {
+        Init();
         ShowQuests();
         SingletonMonoBehaviour<HelpshiftService>.Instance.GetNotificationCount(UpdateSupportReplyNitifications);
     }
