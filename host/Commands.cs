@@ -2,6 +2,7 @@
 //   [<object name>/]<Component>.<Method> [args]  calls that public method on the active component of that type;
 //   open <Window>                                 opens it through WindowManager.Open<T>();
 //   pause | resume | focus | unfocus              sends OnApplicationPause / OnApplicationFocus to the active components;
+//   type <text>                                   types the text into the selected input field, as the keyboard would;
 //   screen                                        prints the active objects with the text that they show;
 //   wait <seconds>                                lets the frames run before the next line (for piped runs);
 //   quit                                          ends the program.
@@ -38,6 +39,7 @@ namespace Host
                     case "screen": Console.Write(Screen()); break;
                     case "wait": waitUntil = Time.realtimeSinceStartup + float.Parse(words[1], CultureInfo.InvariantCulture); break;
                     case "open": Open(words[1]); break;
+                    case "type": Type(line.Trim().Substring(4).TrimStart()); break;
                     case "pause": case "resume": Send("OnApplicationPause", words[0] == "pause"); break;
                     case "focus": case "unfocus": Send("OnApplicationFocus", words[0] == "focus"); break;
                     default: Call(words[0], words.Skip(1).ToList()); break;
@@ -69,6 +71,12 @@ namespace Host
         {
             var open = typeof(WindowManager).GetMethod("Open").MakeGenericMethod(FindType(windowName));
             open.Invoke(SingletonMonoBehaviour<WindowManager>.Instance, null);
+        }
+
+        static void Type(string text)
+        {
+            if (InputField.selected == null) throw new ArgumentException("no selected input field");
+            InputField.selected.Type(text);
         }
 
         static void Send(string message, bool value)

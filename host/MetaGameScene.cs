@@ -24,6 +24,7 @@ namespace Host
             pages.pageConfigs = new List<Pages.PageConfig> { Page<ShopPage>(), Page<CardsPage>(), Page<MapPage>(), Page<ClanPage>() };
             pages.gameObject.SetActive(true);
             pages.CreatePages();
+            MetaScreens.Setup(canvas.transform);
         }
 
         static Pages.PageConfig Page<T>() where T : Component

@@ -1,7 +1,8 @@
 // Stand-in for the game server's quest API: it keeps each player's quest slots in the player's
-// object (player_quests). Finished battles advance the quests as each quest's parameter says (0: any
-// finished battle, 1: a won battle); a claim adds the reward's moneys and empties the slot until its
-// next quest appears; a change swaps the quest (free while free daily changes last, then for gems).
+// object (player_quests). Finished battles advance the quests as each quest says (the balance's
+// template 2 "Win {0} battles" counts won battles, template 4 "Play {0} battles" every finished one);
+// a claim adds the reward's moneys and empties the slot until its next quest appears; a change swaps
+// the quest (free while free daily changes last, then for gems).
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -23,21 +24,23 @@ namespace Servers
         /// <summary>How long an emptied slot waits for its next quest.</summary>
         public static TimeSpan NextQuestDelay = TimeSpan.FromSeconds(30);
 
-        /// <summary>The quests the server hands out (as the balance's Quests rows): id, parameter, needed count, difficulty.</summary>
+        const int WinTemplate = 2;
+
+        /// <summary>The quests the server hands out (the balance's Quests rows): id, template, needed count, difficulty.</summary>
         static readonly int[][] Catalog =
         {
-            new[] { 1, 0, 3, 1 },
-            new[] { 2, 1, 2, 2 },
-            new[] { 3, 0, 5, 2 },
-            new[] { 4, 1, 4, 3 }
+            new[] { 6, 4, 3, 1 },
+            new[] { 5, WinTemplate, 2, 2 },
+            new[] { 8, 4, 5, 2 },
+            new[] { 7, WinTemplate, 4, 3 }
         };
 
-        /// <summary>The moneys of the rank-1 reward by difficulty (as the balance's QuestRanksRewards rows).</summary>
+        /// <summary>The moneys of the rank-1 reward by difficulty (the balance's QuestRanksRewards rows).</summary>
         static readonly int[][][] Rewards =
         {
             new[] { new[] { 1, 50 } },
             new[] { new[] { 1, 100 }, new[] { 2, 2 } },
-            new[] { new[] { 2, 5 } }
+            new[] { new[] { 1, 150 } }
         };
 
         static readonly DateTime None = DateTime.MaxValue;
@@ -93,8 +96,8 @@ namespace Servers
                 foreach (JsonObject slot in ((JsonArray)player["player_quests"]).ToList())
                 {
                     if (slot["id"] == null) continue;
-                    var parameter = Catalog.First(q => q[0] == (int)slot["id"])[1];
-                    if (parameter == 1 && !won) continue;
+                    var template = Catalog.First(q => q[0] == (int)slot["id"])[1];
+                    if (template == WinTemplate && !won) continue;
                     slot["currentValue"] = Math.Min((int)slot["currentValue"] + 1, (int)slot["neededValue"]);
                 }
         }
