@@ -23,6 +23,12 @@ namespace Host
             for (var i = 0; i < RevealPlaces; i++) reveal.BaseTransforms[i] = Placeholders.Blank("Place" + (i + 1), reveal.transform).transform;
             reveal.gameObject.SetActive(true);
 
+            // Each badge's count is drawn on the badge.
+            map.supportReplySignText.transform.SetParent(map.supportReplySign.transform, false);
+            var settings = canvas.GetComponentsInChildren<SettingsWindow>(true)[0];
+            settings.supportReplySignText.transform.SetParent(settings.supportReplySing.transform, false);
+            canvas.GetComponentsInChildren<SyncSocialWindow>(true)[0].accountText.key = "sync_social_account";
+
             var share = canvas.GetComponentsInChildren<ShareReplayWindow>(true)[0];
             share.replayDescriptionField.textComponent = share.replayDescription;
             share.replayDescriptionField.onValueChanged.AddListener(text => share.OnSymbolAdded());
@@ -34,10 +40,20 @@ namespace Host
             slot.questPrefab = Placeholders.Prefab<QuestIcon>("QuestIcon").gameObject;
             slot.slotAnimator = slot.gameObject.AddComponent<Animator>();
             slot.slotAnimator.AddEvent("Hide", HideClipSeconds, "ElementHidden");
+            // Each panel holds its texts, so hiding the panel hides them.
+            Under(slot.reward.gameObject, slot.currencyIcon, slot.rewardMoney, slot.rewardExp);
+            Under(slot.rewardWithChest, slot.chestReward, slot.rewardExpChest, slot.rewardFormatter);
+            Under(slot.rewardWithGems, slot.gemsRewardGems, slot.gemsRewardGold, slot.gemsRewardExp, slot.expFormatter, slot.goldFormatter, slot.gemsFormatter);
+            Under(slot.emptySlot, slot.EmptySlotTimer);
             // The parts that a rebuilt slot hides before it shows its own.
             slot.allComponents.AddRange(new[] { slot.progress.gameObject, slot.emptySlot, slot.isNewQuest, slot.rewardWithChest, slot.reward.gameObject,
                 slot.rewardWithGems, slot.buttonImage.gameObject, slot.GetRewardText, slot.CompleteToGetRewardText, slot.requestInProgressIndicator.gameObject });
             return slot;
+        }
+
+        static void Under(GameObject panel, params Component[] parts)
+        {
+            foreach (var part in parts) part.transform.SetParent(panel.transform, false);
         }
 
         static RecievedItem HatPrefab()

@@ -166,6 +166,7 @@ public class QuestElement : MonoBehaviour, IPooledObject {
         chestType = questXmlNode.GetInt("chest_types");
         expReward = questXmlNode.GetInt("exp");
         string money = questXmlNode.GetStr("money");
+        goldReward = gemsReward = 0;
         SetMoneysReward(money, questType);
 
         if (questType > 0) {

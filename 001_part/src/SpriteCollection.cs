@@ -1,4 +1,4 @@
-using System;
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -6,8 +6,10 @@ using UnityEngine;
 /// </summary>
 public class SpriteCollection : MonoBehaviour
 {
+    public List<Sprite> sprites = new List<Sprite>();
+
     public Sprite GetSprite(string name)
     {
-        throw new NotImplementedException();
+        return sprites.Find(sprite => sprite != null && sprite.name == name);
     }
 }
