@@ -15,10 +15,19 @@ namespace Tests
             catch (Exception e) { return e; }
         }
 
+        /// <summary>Forgets a game start's reporting (CrashReporting keeps its first Init), so that this test's Init counts.</summary>
+        static void Uninit()
+        {
+            var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static;
+            Application.logMessageReceived -= (Application.LogCallback)Delegate.CreateDelegate(typeof(Application.LogCallback), typeof(CrashReporting).GetMethod("Log", flags));
+            typeof(CrashReporting).GetField("s_CrashHandler", flags).SetValue(null, null);
+        }
+
         [Fact]
         public void RepeatedExceptionsArePostedOnceWithTheirCount()
         {
             StandInServer.Start();
+            Uninit();
             CrashReporting.Init("p1", "1.0", "u1");
             var repeated = Thrown("repeated");
             for (var i = 0; i < 3; i++) Debug.LogException(repeated);

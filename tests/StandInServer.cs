@@ -19,6 +19,7 @@ namespace Tests
             s_Url = app.Urls.First();
             StandInSettings.Hosts["public.cloud.example"] = s_Url;
             StandInSettings.Hosts["8.8.8.8"] = "127.0.0.1";
+            StandInSettings.Hosts["support.example"] = s_Url;
             return s_Url;
         }
     }
