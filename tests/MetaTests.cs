@@ -185,7 +185,7 @@ namespace Tests
             Assert.False(Cache.Instance.State.facebookLogged);
             Assert.True(settings.gameServiceButton.Interactable);
             Assert.Same(settings.redButtonSprite, settings.gameServiceButton.GetComponent<Image>().sprite);
-            Assert.False(WaitingHaze.Instance.haze.activeSelf);
+            Assert.False(WaitingHaze.Instance.hazeText.gameObject.activeSelf);
             GameRun.End();
         }
 

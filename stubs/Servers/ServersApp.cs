@@ -21,6 +21,8 @@ namespace Servers
             GameServer.Map(app);
             QuestsService.Map(app);
             SettingsService.Map(app);
+            ShopService.Map(app);
+            InvoiceVerifier.Map(app);
             return app;
         }
     }
