@@ -48,6 +48,8 @@ public class SendReportWindow : Window
         int from = System.Math.Max(0, lines.Length - ShownLogLines);
         logsText.text = string.Join("\n", lines, from, lines.Length - from);
         statusText.text = string.Empty;
+        messageField.text = string.Empty;
+        messageField.Select();
     }
 
     public void OnSend()
