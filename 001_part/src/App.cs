@@ -29,6 +29,7 @@ public class App : SingletonMonoBehaviour<App>
     void Start()
     {
         VersionFullString = typeof(App).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
+        SingletonMonoBehaviour<Audio.AudioService>.Instance.Play("music_background_menu");
         Cache.CacheState saved = SingletonMonoBehaviour<Cache>.Instance.State;
         CrashReporting.Init(CrashLogProjectId, VersionFullString, saved.playerId ?? "");
         Debug.Log("Crash reporting started for project " + CrashLogProjectId + ", version " + VersionFullString);

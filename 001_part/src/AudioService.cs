@@ -53,6 +53,11 @@ namespace Audio
             return (soundName == Music && isMusicOn) || (soundsUntil.TryGetValue(soundName, out until) && until > Time.time);
         }
 
+        void Start()
+        {
+            LoadSettings();
+        }
+
         /// <summary>
         /// Applies the player's music and sound choices.
         /// </summary>

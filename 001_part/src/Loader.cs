@@ -94,6 +94,7 @@ public class Loader : SingletonMonoBehaviour<Loader>
         if (!objects.TryGetValue(name, out obj) || obj == null)
         {
             obj = Placeholders.Blank(name);
+            obj.hideFlags = HideFlags.HideInHierarchy;
             objects[name] = obj;
         }
         return obj;
