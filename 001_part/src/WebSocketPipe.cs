@@ -99,7 +99,7 @@ public class WebSocketPipe
         ClientWebSocket current = socket;
         if (current == null)
         {
-            Debug.LogError("WebSocketPipe: send before open " + message);
+            Debug.LogWarning("WebSocketPipe: not open, not sent: " + message.ToString(Newtonsoft.Json.Formatting.None));
             return;
         }
         byte[] bytes = Encoding.UTF8.GetBytes(message.ToString(Newtonsoft.Json.Formatting.None));

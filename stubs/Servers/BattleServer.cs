@@ -66,6 +66,7 @@ namespace Servers
         };
 
         static readonly int[] DefaultDeck = { FIREBALL, SHURIKEN, HEAL, SHIELD, METEOR, STORM, HAMMER, ARMOR };
+        static readonly int[] DeckCards = { SHIELD, REFLECTION, MACE, MIGHT, ARMOR, HORSESHOE_LUCK, HASTE, PANACEA, PHEONIX, ARROW_BLEED };
 
         public static readonly ConcurrentDictionary<string, Room> Rooms = new ConcurrentDictionary<string, Room>();
 
@@ -179,10 +180,11 @@ namespace Servers
                     fighter = NewFighter(room, player);
                     room.Fighters.Add(fighter);
                     if (type != PlayerBattle) room.Fighters.Add(NewFighter(room, null));
-                    // Battle reads a bleeding's card level from the player's deck, so where the field has it every deck holds it.
-                    if (room.Pool.Any(p => p[0] == ARROW_BLEED))
-                        foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != ARROW_BLEED)))
-                            f.Deck.Add(new[] { ARROW_BLEED, 1 });
+                    // Battle reads a buff's card (and a bleeding's level) from the deck of the side it lands on, so the field's
+                    // buff cards are in every deck.
+                    foreach (var card in room.Pool.Select(p => p[0]).Where(DeckCards.Contains))
+                        foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != card)))
+                            f.Deck.Add(new[] { card, 1 });
                 }
             }
             return room;
