@@ -5,11 +5,15 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using Object = UnityEngine.Object;
 
 namespace Host
 {
     public static class BattleScene
     {
+        /// <summary>The person prefab, an asset kept across scenes as prefabs are.</summary>
+        static Person personPrefab;
+
         public static void Setup()
         {
             var canvas = new GameObject("BattleCanvas", typeof(Canvas));
@@ -33,9 +37,12 @@ namespace Host
             Hidden<HandClicking>(canvas.transform);
 
             var battle = Placeholders.Create<Battle>("Battle");
-            battle.personSpinedPrefab = Placeholders.Prefab<Person>("PersonSpined").gameObject;
+            Object.DestroyImmediate(battle.personSpinedPrefab);
+            if (personPrefab == null) personPrefab = Placeholders.Prefab<Person>("PersonSpined");
+            battle.personSpinedPrefab = personPrefab.gameObject;
             battle.handleTargetTimings = Timings(0.3f);
             battle.missedInfluenceTimings = Timings(0.5f);
+            Object.DestroyImmediate(battle.tutorialCell.gameObject);
             battle.tutorialCell = null;
             battle.timeBetweenFirewallLines = 0.1f;
             battle.rageTutorialCloud.SetActive(false);
