@@ -102,6 +102,20 @@ namespace Tests
             GameRun.End();
         }
 
+        [Fact]
+        public void RejoiningAFinishedBattleGetsBattleNotFoundAndLeadsBackToTheMetaGame()
+        {
+            var battle = StartBattle(BattleType.Bot);
+            battle.Suicide();
+            Assert.True(EngineLoop.RunUntil(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), 20f), "no end window");
+
+            battle.CleanAndReloadBattle();
+
+            Assert.True(EngineLoop.RunUntil(() => Battle.DoesInstanceExist() && Battle.Instance != battle, 20f), "no reload");
+            Assert.True(EngineLoop.RunUntil(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist(), 20f), "no way back to the meta game");
+            GameRun.End();
+        }
+
         /// <summary>Starts the game, presses the map page's battle button and waits until the first cells can be chosen.</summary>
         static Battle StartBattle(BattleType type)
         {
