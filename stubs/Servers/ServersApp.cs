@@ -20,6 +20,8 @@ namespace Servers
             CrashLogService.Map(app);
             BattleServer.Map(app);
             GameServer.Map(app);
+            ShopService.Map(app);
+            InvoiceVerifier.Map(app);
             return app;
         }
     }
