@@ -55,8 +55,16 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
     private static string lastLocalizedPlayerNickname = null;
 
+    /// <summary>
+    /// Once the persons and cards are on a tutorial's field, the first round starts; in the first mission the trainer
+    /// greets the player while it does.
+    /// </summary>
     private void Tutorial_AfterPersonsAndCardsSetOnField()
     {
-        throw new NotImplementedException();
+        GiveInputAndRound(true);
+        if (SingletonMonoBehaviour<Player>.Instance.state.selfInfo.finishedTutorMissions.Count == 0)
+        {
+            ShowEnemyTutorialReplica(TutorialEnemyReplica.Welcome);
+        }
     }
 }
