@@ -26,7 +26,6 @@ public class EndBattleWindow : Window
 
     public override void Awake()
     {
-        if (string.IsNullOrEmpty(windowName)) windowName = "EndBattleWindow";
         base.Awake();
         EnsureTexts();
     }

@@ -35,6 +35,7 @@ public class Person : MonoBehaviour
     public int rageCoeff;
     public bool landing;
     public Action<Person> onDidJump;
+    [NonSerialized]
     public RapidEffect rageAuraPermanent;
     public Sorter Sorter;
     public GameObject body;

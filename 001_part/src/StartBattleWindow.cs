@@ -14,7 +14,6 @@ public class StartBattleWindow : Window
 
     public override void Awake()
     {
-        if (string.IsNullOrEmpty(windowName)) windowName = "StartBattleWindow";
         base.Awake();
         ChildParts.Ensure(this, ref playerNicknameText, "PlayerNickname");
         ChildParts.Ensure(this, ref enemyNicknameText, "EnemyNickname");
