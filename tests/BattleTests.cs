@@ -31,11 +31,12 @@ namespace Tests
         {
             var battle = StartBattle(BattleType.Bot);
 
-            while (!WindowManager.Instance.IsWindowOpened<EndBattleWindow>())
+            for (var turn = 0; turn < 100 && !WindowManager.Instance.IsWindowOpened<EndBattleWindow>(); turn++)
             {
                 var cells = Choosable();
                 PlayTurn(cells.FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id)) ?? cells.First());
             }
+            Assert.True(WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "no end in 100 turns");
 
             var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
             Assert.True(room.Finished);
