@@ -54,9 +54,4 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
     }
 
     private static string lastLocalizedPlayerNickname = null;
-
-    private void Tutorial_AfterPersonsAndCardsSetOnField()
-    {
-        throw new NotImplementedException();
-    }
 }

@@ -138,4 +138,9 @@ public class GameService : SingletonMonoBehaviour<GameService>
     {
         Send("player/send_report", new JObject { ["source"] = source, ["message"] = message, ["logs"] = logs }, onSuccess, onError, onHttpError, onFinally);
     }
+
+    public void GetReplay(string battleId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("battle/replay", new JObject { ["battle_id"] = battleId }, onSuccess, onError, onHttpError, onFinally);
+    }
 }

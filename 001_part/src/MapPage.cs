@@ -61,6 +61,7 @@ public class MapPage : MonoBehaviour, IPage
                 battleToken = jResponse["battle_token"].Value<string>(),
                 battleServerUrl = jResponse["battle_server_url"].Value<string>()
             };
+            if (jResponse["self_info"] != null) SingletonMonoBehaviour<Player>.Instance.state.selfInfo = jResponse["self_info"].ToObject<Player.SelfInfo>();
             SingletonMonoBehaviour<Loader>.Instance.SetSceneData("Battle", JoinBattle);
             SingletonMonoBehaviour<Loader>.Instance.LoadScene("Battle", 0f, 1f);
         });

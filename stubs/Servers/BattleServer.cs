@@ -136,6 +136,7 @@ namespace Servers
                     ["battle_token"] = fighter.Token,
                     ["battle_server_url"] = "ws://" + request.Host + "/battle"
                 };
+                lock (player) answer["self_info"] = player["self_info"]?.DeepClone();
                 return Results.Text(answer.ToJsonString(), "application/json");
             });
 
@@ -164,6 +165,7 @@ namespace Servers
         public static Room Join(JsonObject player, int type, int? envId, out Fighter fighter)
         {
             var playerId = (string)player["player_id"];
+            if (type == BattleTutorial.Type) envId = envId ?? BattleTutorial.Environment(player);
             Room room = null;
             lock (Rooms)
             {
@@ -183,6 +185,8 @@ namespace Servers
                     if (room.Pool.Any(p => p[0] == ARROW_BLEED))
                         foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != ARROW_BLEED)))
                             f.Deck.Add(new[] { ARROW_BLEED, 1 });
+                    BattleTutorial.SetUp(room, player);
+                    BattleEnds.Joined(room);
                 }
             }
             return room;
@@ -277,7 +281,7 @@ namespace Servers
             Fighter me = null;
             if (battleId == null || !Rooms.TryGetValue(battleId, out room) || room.Finished || (me = room.Fighters.FirstOrDefault(f => f.Token == token)) == null)
             {
-                var error = new JsonObject { ["action_id"] = "join_battle", ["error_code"] = BattleNotFound, ["error_message"] = "BATTLE_NOT_FOUND" };
+                var error = new JsonObject { ["action_id"] = "join_battle", ["error_code"] = BattleEnds.NotFoundCode(battleId, token), ["error_message"] = "BATTLE_NOT_FOUND" };
                 await SendRaw(socket, error.ToJsonString());
                 await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                 return;
@@ -313,7 +317,7 @@ namespace Servers
                 if (me.Socket == socket) me.Socket = null;
         }
 
-        static void Send(Room room, Fighter to, JsonObject message)
+        internal static void Send(Room room, Fighter to, JsonObject message)
         {
             room.Sent.Add(new KeyValuePair<string, JsonObject>(to.Token, message));
             var socket = to.Socket;
@@ -337,7 +341,7 @@ namespace Servers
         {
             var action = (string)message["action_id"];
             var other = room.Other(me);
-            if (room.Finished) return;
+            if (room.Finished) { BattleEnds.Over(room, me, action); return; }
             switch (action)
             {
                 case "ready_to_start":
@@ -352,7 +356,8 @@ namespace Servers
                     break;
                 case "move_player":
                     var turn = (int?)message["turn_id"];
-                    if (!room.Started || me.Move != null || (turn != null && turn != room.Turn)) break;
+                    if (room.Started && turn != null && turn != room.Turn) { BattleEnds.Mismatch(room, me, action); break; }
+                    if (!room.Started || me.Move != null) break;
                     me.Move = new[] { (int?)message["x"] ?? me.X, (int?)message["y"] ?? me.Y };
                     if (room.Type == PlayerBattle)
                     {
@@ -378,6 +383,7 @@ namespace Servers
                 case "quit_battle":
                 case "win_battle":
                     Send(room, me, new JsonObject { ["action_id"] = action, ["turn_id"] = room.Turn });
+                    if (action == "quit_battle") BattleEnds.Left(room, other);
                     Finish(room, action == "win_battle" ? me : other, action.Replace("_player", "").Replace("_battle", ""));
                     break;
             }
@@ -467,6 +473,7 @@ namespace Servers
             if (room.Finished) return;
             room.Finished = true;
             if (room.Timer != null) room.Timer.Dispose();
+            BattleTutorial.Finished(room, winner);
             foreach (var f in room.Fighters)
             {
                 var result = winner == null ? "draw" : winner == f ? "win" : "lose";
@@ -890,6 +897,7 @@ namespace Servers
                 attacker.Health -= damage;
                 damage = 0;
             }
+            damage = BattleTutorial.Spare(target, damage);
             target.Health -= damage;
             json["health_changes"]["delta"] = -damage;
             return json;

@@ -19,6 +19,8 @@ namespace Servers
             var app = builder.Build();
             CrashLogService.Map(app);
             BattleServer.Map(app);
+            BattleRecords.Map(app);
+            BattleEnds.Map(app);
             GameServer.Map(app);
             QuestsService.Map(app);
             SettingsService.Map(app);
