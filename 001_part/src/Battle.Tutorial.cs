@@ -51,12 +51,16 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
     }
 
     /// <summary>
-    /// Gives the round's input and shows the line while the hand points at the nearest cell with one of the items;
-    /// with onlyThatCell no other cell can be chosen until the line ends (the move is taken).
+    /// Gives the round's input and shows the line while the hand points at the nearest cell with the first of the items
+    /// that the field holds; with onlyThatCell no other cell can be chosen until the line ends (the move is taken).
     /// </summary>
     private void Tutorial_PointAtCell(TutorialEnemyReplica replica, List<BattleItem> items, bool onlyThatCell)
     {
-        Cell cell = field.GetNearestCellWithItemType(GetPlayer().GetCellUnderBody(), items);
+        Cell cell = null;
+        for (int i = 0; i < items.Count && cell == null; ++i)
+        {
+            cell = field.GetNearestCellWithItemType(GetPlayer().GetCellUnderBody(), new List<BattleItem> { items[i] });
+        }
         if (cell != null)
         {
             if (onlyThatCell)

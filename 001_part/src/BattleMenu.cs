@@ -59,6 +59,16 @@ public class BattleMenu : MonoBehaviour
             ChildParts.Ensure(this, ref emojiButtons, "EmojiButtons");
             emojiButtons.SetActive(false);
         }
+        Label(replayStopButton, "Stop");
+        Label(replayPlayButton, "Play");
+        Label(replayRewindUnpressedButton, "Rewind");
+        Label(replayRewindPressedButton, "Rewinding");
+        Label(replayExitButton, "Exit");
+    }
+
+    static void Label(GameObject button, string text)
+    {
+        if (button != null && string.IsNullOrEmpty(ChildParts.TextOf(button).text)) ChildParts.TextOf(button).text = text;
     }
 
     public void InitPlayerDeck(JArray jDeck, bool isReplay)

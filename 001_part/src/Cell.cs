@@ -58,6 +58,9 @@ public class Cell : MonoBehaviour
     {
         IsChoosable = inRange && choosable;
         moveRangeMark.SetActive(inRange);
+        // The tutorial's highlighted cell is the only one that a tap chooses.
+        var battle = SingletonMonoBehaviour<Battle>.Instance;
+        ChildParts.TextOf(moveRangeMark).text = battle != null && battle.tutorialCell == this ? "in move range: the tutorial's cell, tap here" : "in move range";
     }
 
     public void AttachPerson(Person person)

@@ -15,9 +15,9 @@ public class HandClicking : SingletonMonoBehaviour<HandClicking>
         if (hand == null)
         {
             ChildParts.Ensure(this, ref hand, "Hand");
-            ChildParts.TextOf(hand).text = "tap here";
             hand.SetActive(false);
         }
+        ChildParts.TextOf(hand).text = "tap here";
     }
 
     public void Show(Vector3 position, bool animate = true)

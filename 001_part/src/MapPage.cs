@@ -62,6 +62,7 @@ public class MapPage : MonoBehaviour, IPage
                 battleServerUrl = jResponse["battle_server_url"].Value<string>()
             };
             if (jResponse["self_info"] != null) SingletonMonoBehaviour<Player>.Instance.state.selfInfo = jResponse["self_info"].ToObject<Player.SelfInfo>();
+            Debug.Log("Joined battle " + jResponse["battle_id"]);
             SingletonMonoBehaviour<Loader>.Instance.SetSceneData("Battle", JoinBattle);
             SingletonMonoBehaviour<Loader>.Instance.LoadScene("Battle", 0f, 1f);
         });

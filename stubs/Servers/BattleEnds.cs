@@ -3,6 +3,7 @@
 // /api/battle/fair_play_end {battle_id} or {player_id}; with neither, the last battle still going); 24 the other player
 // left (quit_battle); 23 no such battle on a join, 78 on a rejoin (a known token of a battle that is over); 41, 4 and 132
 // a message for a battle that is over (a move, another action, an emote); 30 a move for a turn that is not the battle's.
+// A player who gives up (suicide_player) dies in a last battle_step before the finish.
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
@@ -91,6 +92,15 @@ namespace Servers
         {
             if (other != null && !other.IsBot)
                 BattleServer.Send(room, other, Error("quit_battle", OtherLeft, "OTHER_PLAYER_LEFT"));
+        }
+
+        /// <summary>The player who gives up dies: a battle_step with its death goes to the players before the finish.</summary>
+        public static void Suicide(BattleServer.Room room, BattleServer.Fighter me)
+        {
+            me.Health = 0;
+            var death = new JsonObject { ["step_id"] = 31, ["players"] = new JsonArray(new JsonObject { ["token"] = me.Token, ["status"] = "killed" }) };
+            foreach (var f in room.Fighters.Where(f => !f.IsBot))
+                BattleServer.Send(room, f, new JsonObject { ["action_id"] = "battle_step", ["turn_id"] = room.Turn, ["battle_step_info"] = new JsonArray(death.DeepClone()) });
         }
 
         public static JsonObject Error(string action, int code, string message)

@@ -384,6 +384,7 @@ namespace Servers
                 case "win_battle":
                     Send(room, me, new JsonObject { ["action_id"] = action, ["turn_id"] = room.Turn });
                     if (action == "quit_battle") BattleEnds.Left(room, other);
+                    if (action == "suicide_player") BattleEnds.Suicide(room, me);
                     Finish(room, action == "win_battle" ? me : other, action.Replace("_player", "").Replace("_battle", ""));
                     break;
             }
