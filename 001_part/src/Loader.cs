@@ -58,6 +58,8 @@ public class Loader : SingletonMonoBehaviour<Loader>
     IEnumerator Load(string sceneName, bool reload, Action onLoaded)
     {
         LoadingWindow loadingWindow = SingletonMonoBehaviour<LoadingWindow>.Instance;
+        // Only what the loading scene asks keeps the window open; a battle's error before this load asked nothing of it.
+        ForceDontCloseLoadingWindowOnEnd = false;
         loadingWindow.SceneName = sceneName;
         loadingWindow.Open();
         Func<bool, IEnumerator> load;
