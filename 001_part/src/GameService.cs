@@ -109,11 +109,6 @@ public class GameService : SingletonMonoBehaviour<GameService>
         Send("player/bind_credentials", new JObject { ["access_type"] = accessType, ["access_id"] = accessId }, onSuccess, onError, onHttpError, onFinally);
     }
 
-    public void JoinBattle(BattleType battleType, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
-    {
-        Send("battle/join", new JObject { ["battle_type"] = (int)battleType }, onSuccess, onError, onHttpError, onFinally);
-    }
-
     public void Quests_GetReward(int slotId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
     {
         Send("quests/get_reward", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
@@ -137,6 +132,11 @@ public class GameService : SingletonMonoBehaviour<GameService>
     public void Player_SendReport(string source, string message, string logs, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
     {
         Send("player/send_report", new JObject { ["source"] = source, ["message"] = message, ["logs"] = logs }, onSuccess, onError, onHttpError, onFinally);
+    }
+
+    public void JoinBattle(BattleType battleType, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("battle/join", new JObject { ["battle_type"] = (int)battleType }, onSuccess, onError, onHttpError, onFinally);
     }
 
     public void GetReplay(string battleId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)

@@ -66,6 +66,7 @@ namespace Servers
         };
 
         static readonly int[] DefaultDeck = { FIREBALL, SHURIKEN, HEAL, SHIELD, METEOR, STORM, HAMMER, ARMOR };
+        static readonly int[] DeckCards = { SHIELD, REFLECTION, MACE, MIGHT, ARMOR, HORSESHOE_LUCK, HASTE, PANACEA, PHEONIX, ARROW_BLEED };
 
         public static readonly ConcurrentDictionary<string, Room> Rooms = new ConcurrentDictionary<string, Room>();
 
@@ -106,7 +107,7 @@ namespace Servers
             public int RageCoeff = 2, RageProgress;
             public int LastUsedCard;
             public List<int[]> Deck = new List<int[]>();
-            /// <summary>Active effects: id, turns left, power, initial duration, caster index, added this turn (1/0).</summary>
+            /// <summary>Active effects: id, turns left, power, initial duration.</summary>
             public List<int[]> Effects = new List<int[]>();
             public int[] Move;
             public bool IsBot, Ready;
@@ -181,11 +182,12 @@ namespace Servers
                     fighter = NewFighter(room, player);
                     room.Fighters.Add(fighter);
                     if (type != PlayerBattle) room.Fighters.Add(NewFighter(room, null));
-                    // Battle reads a bleeding's card level from the player's deck, so where the field has it every deck holds it.
-                    if (room.Pool.Any(p => p[0] == ARROW_BLEED))
-                        foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != ARROW_BLEED)))
-                            f.Deck.Add(new[] { ARROW_BLEED, 1 });
                     BattleTutorial.SetUp(room, player);
+                    // Battle reads a buff's card (and a bleeding's level) from the deck of the side it lands on, so the field's
+                    // buff cards are in every deck.
+                    foreach (var card in room.Pool.Select(p => p[0]).Where(DeckCards.Contains))
+                        foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != card)))
+                            f.Deck.Add(new[] { card, 1 });
                     BattleEnds.Joined(room);
                 }
             }
@@ -919,7 +921,7 @@ namespace Servers
         {
             var turns = Duration(item);
             f.Effects.RemoveAll(x => x[0] == item);
-            var effect = new[] { item, turns, Power(item), turns, 0, 1 };
+            var effect = new[] { item, turns, Power(item), turns };
             f.Effects.Add(effect);
             if (item == HASTE || item == FETTERS) f.MoveRangeNow = MoveRangeOf(f);
             target["effects"] = new JsonArray(EffectJson(effect, f));
@@ -956,7 +958,7 @@ namespace Servers
             return dead;
         }
 
-        /// <summary>Effects from earlier turns lose a turn; those that run out are taken off.</summary>
+        /// <summary>Each effect loses a turn, as the client counts its buffs down after each step; those that run out are taken off.</summary>
         static void Deactivate(Room room, JsonArray steps)
         {
             var entries = new List<JsonObject>();
@@ -965,7 +967,6 @@ namespace Servers
                 var ended = new JsonArray();
                 foreach (var e in f.Effects.ToList())
                 {
-                    if (e[5] == 1) { e[5] = 0; continue; }
                     if (--e[1] > 0) continue;
                     f.Effects.Remove(e);
                     ended.Add(e[0]);
