@@ -23,7 +23,7 @@ namespace Tests
         }
 
         [Fact]
-        public void OnlyCellsInTheShownMoveRangeCanBeTapped_AndRadiusQueriesAreSquareRings()
+        public void OnlyCellsInTheShownMoveRangeCanBeTapped_RadiusQueriesAreSquareRings_FaceDownItemsTurnUp()
         {
             try
             {
@@ -49,7 +49,14 @@ namespace Tests
                 field.ShowMoveRange(3, 2, 1, true);
                 field.GetCell(4, 3).Tap();
                 Assert.Equal(new[] { "Cell_4_3" }, chosen);
-                Assert.Equal(new PointXY(4, 3).x, field.GetXY(field.GetCell(4, 3)).x);
+                Assert.Equal(4, field.GetXY(field.GetCell(4, 3)).x);
+
+                var added = new List<string>();
+                field.onItemAddedOnField = (item, stage, data) => added.Add(stage + " " + item.Id + " " + item.Hidden + " " + data);
+                field.GenerateHiddenItems(new JArray(new JObject { ["x"] = 1, ["y"] = 1, ["item_id"] = (int)BattleItem.HEAL, ["token"] = "t" }));
+                field.ShowHiddenItems(new JArray(new JObject { ["x"] = 1, ["y"] = 1, ["item_id"] = (int)BattleItem.HEAL }));
+                Assert.Equal(new[] { "OnAddHidden HEAL True t", "OnShowHidden HEAL False " }, added);
+                Assert.Equal(field.GetCell(1, 1), field.GetNearestCellWithItemType(field.GetCell(3, 3), new List<BattleItem> { BattleItem.HEAL }));
             }
             finally
             {
