@@ -106,7 +106,7 @@ namespace Servers
             public int RageCoeff = 2, RageProgress;
             public int LastUsedCard;
             public List<int[]> Deck = new List<int[]>();
-            /// <summary>Active effects: id, turns left, power, initial duration, caster index, added this turn (1/0).</summary>
+            /// <summary>Active effects: id, turns left, power, initial duration.</summary>
             public List<int[]> Effects = new List<int[]>();
             public int[] Move;
             public bool IsBot, Ready;
@@ -910,7 +910,7 @@ namespace Servers
         {
             var turns = Duration(item);
             f.Effects.RemoveAll(x => x[0] == item);
-            var effect = new[] { item, turns, Power(item), turns, 0, 1 };
+            var effect = new[] { item, turns, Power(item), turns };
             f.Effects.Add(effect);
             if (item == HASTE || item == FETTERS) f.MoveRangeNow = MoveRangeOf(f);
             target["effects"] = new JsonArray(EffectJson(effect, f));
@@ -947,7 +947,7 @@ namespace Servers
             return dead;
         }
 
-        /// <summary>Effects from earlier turns lose a turn; those that run out are taken off.</summary>
+        /// <summary>Each effect loses a turn, as the client counts its buffs down after each step; those that run out are taken off.</summary>
         static void Deactivate(Room room, JsonArray steps)
         {
             var entries = new List<JsonObject>();
@@ -956,7 +956,6 @@ namespace Servers
                 var ended = new JsonArray();
                 foreach (var e in f.Effects.ToList())
                 {
-                    if (e[5] == 1) { e[5] = 0; continue; }
                     if (--e[1] > 0) continue;
                     f.Effects.Remove(e);
                     ended.Add(e[0]);
