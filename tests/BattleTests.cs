@@ -52,25 +52,33 @@ namespace Tests
         {
             var battle = StartBattle(BattleType.Bot);
             var enemy = battle.EnemyToken;
-            Cell attack;
-            // The other side's shield, armor or reflection could take the whole hit, so the attack waits until it has none.
+            var hit = false;
+            // The other side's shield, armor or reflection, or its move out of the item's reach, can spare it; the turn is played again until a hit lands.
             var guards = new[] { BattleItem.SHIELD, BattleItem.ARMOR, BattleItem.REFLECTION };
-            while ((attack = Choosable().FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id))) == null || guards.Any(battle.GetEnemy().HasBuff))
-                PlayTurn(Choosable().OrderBy(c => c.AttachedItem != null).First());
-            var before = battle.GetEnemy().Health;
+            while (!hit)
+            {
+                Cell attack;
+                while ((attack = Choosable().FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id))) == null || guards.Any(battle.GetEnemy().HasBuff))
+                {
+                    Assert.False(WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "the battle ended before an attack landed");
+                    PlayTurn(Choosable().OrderBy(c => c.AttachedItem != null).First());
+                }
+                var before = battle.GetEnemy().Health;
 
-            PlayTurn(attack);
+                PlayTurn(attack);
 
-            var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
-            JObject step;
-            lock (room) step = JObject.Parse(room.Sent.Last(m => m.Key == battle.PlayerToken && (string)m.Value["action_id"] == "battle_step").Value.ToJsonString());
-            var hits = step.SelectTokens("$.battle_step_info[*].players[?(@.token == '" + battle.PlayerToken + "')].influences[*].epicenters[*].targets[?(@.token == '" + enemy + "')]");
-            Assert.True(hits.Sum(t => (int)t.SelectToken("health_changes.delta")) < 0);
-            // The bot's own landing may change its health in the same step too.
-            var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
-            var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
-                + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
-            Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
+                var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
+                JObject step;
+                lock (room) step = JObject.Parse(room.Sent.Last(m => m.Key == battle.PlayerToken && (string)m.Value["action_id"] == "battle_step").Value.ToJsonString());
+                var hits = step.SelectTokens("$.battle_step_info[*].players[?(@.token == '" + battle.PlayerToken + "')].influences[*].epicenters[*].targets[?(@.token == '" + enemy + "')]");
+                hit = hits.Sum(t => (int)t.SelectToken("health_changes.delta")) < 0;
+                if (!hit) continue;
+                // The bot's own landing may change its health in the same step too.
+                var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
+                var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
+                    + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
+                Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
+            }
             GameRun.End();
         }
 
