@@ -138,4 +138,9 @@ public class GameService : SingletonMonoBehaviour<GameService>
     {
         Send("battle/join", new JObject { ["battle_type"] = (int)battleType }, onSuccess, onError, onHttpError, onFinally);
     }
+
+    public void GetReplay(string battleId, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("battle/replay", new JObject { ["battle_id"] = battleId }, onSuccess, onError, onHttpError, onFinally);
+    }
 }

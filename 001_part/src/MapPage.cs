@@ -161,6 +161,8 @@ public class MapPage : MonoBehaviour, IPage
                 battleToken = jResponse["battle_token"].Value<string>(),
                 battleServerUrl = jResponse["battle_server_url"].Value<string>()
             };
+            if (jResponse["self_info"] != null) SingletonMonoBehaviour<Player>.Instance.state.selfInfo = jResponse["self_info"].ToObject<Player.SelfInfo>();
+            Debug.Log("Joined battle " + jResponse["battle_id"]);
             SingletonMonoBehaviour<Loader>.Instance.SetSceneData("Battle", JoinBattle);
             SingletonMonoBehaviour<Loader>.Instance.LoadScene("Battle", 0f, 1f);
         });

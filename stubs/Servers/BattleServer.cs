@@ -137,6 +137,7 @@ namespace Servers
                     ["battle_token"] = fighter.Token,
                     ["battle_server_url"] = "ws://" + request.Host + "/battle"
                 };
+                lock (player) answer["self_info"] = player["self_info"]?.DeepClone();
                 return Results.Text(answer.ToJsonString(), "application/json");
             });
 
@@ -165,6 +166,7 @@ namespace Servers
         public static Room Join(JsonObject player, int type, int? envId, out Fighter fighter)
         {
             var playerId = (string)player["player_id"];
+            if (type == BattleTutorial.Type) envId = envId ?? BattleTutorial.Environment(player);
             Room room = null;
             lock (Rooms)
             {
@@ -180,11 +182,13 @@ namespace Servers
                     fighter = NewFighter(room, player);
                     room.Fighters.Add(fighter);
                     if (type != PlayerBattle) room.Fighters.Add(NewFighter(room, null));
+                    BattleTutorial.SetUp(room, player);
                     // Battle reads a buff's card (and a bleeding's level) from the deck of the side it lands on, so the field's
                     // buff cards are in every deck.
                     foreach (var card in room.Pool.Select(p => p[0]).Where(DeckCards.Contains))
                         foreach (var f in room.Fighters.Where(f => f.Deck.All(d => d[0] != card)))
                             f.Deck.Add(new[] { card, 1 });
+                    BattleEnds.Joined(room);
                 }
             }
             return room;
@@ -279,7 +283,7 @@ namespace Servers
             Fighter me = null;
             if (battleId == null || !Rooms.TryGetValue(battleId, out room) || room.Finished || (me = room.Fighters.FirstOrDefault(f => f.Token == token)) == null)
             {
-                var error = new JsonObject { ["action_id"] = "join_battle", ["error_code"] = BattleNotFound, ["error_message"] = "BATTLE_NOT_FOUND" };
+                var error = new JsonObject { ["action_id"] = "join_battle", ["error_code"] = BattleEnds.NotFoundCode(battleId, token), ["error_message"] = "BATTLE_NOT_FOUND" };
                 await SendRaw(socket, error.ToJsonString());
                 await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
                 return;
@@ -315,7 +319,7 @@ namespace Servers
                 if (me.Socket == socket) me.Socket = null;
         }
 
-        static void Send(Room room, Fighter to, JsonObject message)
+        internal static void Send(Room room, Fighter to, JsonObject message)
         {
             room.Sent.Add(new KeyValuePair<string, JsonObject>(to.Token, message));
             var socket = to.Socket;
@@ -339,7 +343,7 @@ namespace Servers
         {
             var action = (string)message["action_id"];
             var other = room.Other(me);
-            if (room.Finished) return;
+            if (room.Finished) { BattleEnds.Over(room, me, action); return; }
             switch (action)
             {
                 case "ready_to_start":
@@ -354,7 +358,8 @@ namespace Servers
                     break;
                 case "move_player":
                     var turn = (int?)message["turn_id"];
-                    if (!room.Started || me.Move != null || (turn != null && turn != room.Turn)) break;
+                    if (room.Started && turn != null && turn != room.Turn) { BattleEnds.Mismatch(room, me, action); break; }
+                    if (!room.Started || me.Move != null) break;
                     me.Move = new[] { (int?)message["x"] ?? me.X, (int?)message["y"] ?? me.Y };
                     if (room.Type == PlayerBattle)
                     {
@@ -380,6 +385,8 @@ namespace Servers
                 case "quit_battle":
                 case "win_battle":
                     Send(room, me, new JsonObject { ["action_id"] = action, ["turn_id"] = room.Turn });
+                    if (action == "quit_battle") BattleEnds.Left(room, other);
+                    if (action == "suicide_player") BattleEnds.Suicide(room, me);
                     Finish(room, action == "win_battle" ? me : other, action.Replace("_player", "").Replace("_battle", ""));
                     break;
             }
@@ -469,6 +476,7 @@ namespace Servers
             if (room.Finished) return;
             room.Finished = true;
             if (room.Timer != null) room.Timer.Dispose();
+            BattleTutorial.Finished(room, winner);
             foreach (var f in room.Fighters)
             {
                 var result = winner == null ? "draw" : winner == f ? "win" : "lose";
@@ -892,6 +900,7 @@ namespace Servers
                 attacker.Health -= damage;
                 damage = 0;
             }
+            damage = BattleTutorial.Spare(target, damage);
             target.Health -= damage;
             json["health_changes"]["delta"] = -damage;
             return json;
