@@ -513,6 +513,7 @@ namespace Servers
                     var gold = (player["player_money"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(m => (int?)m["currency_id"] == 1);
                     if (gold != null) gold["value"] = ((int?)gold["value"] ?? 0) + money;
                 }
+                QuestsService.CountBattle(f.PlayerId, result == "win");
                 LastBattles[f.PlayerId] = new JsonObject
                 {
                     ["battle_id"] = room.Id,
@@ -793,7 +794,7 @@ namespace Servers
                     foreach (var c in Around(f.X, f.Y).Where(c => room.Cells[c[0], c[1]] != 0 && (c[0] != enemy.X || c[1] != enemy.Y)).Take(2))
                     {
                         room.Cells[c[0], c[1]] = 0;
-                        var boot = new JsonObject { ["coords"] = new JsonArray(c[0], c[1]) };
+                        var boot = new JsonObject { ["coords"] = new JsonArray(c[0], c[1]), ["targets"] = new JsonArray() };
                         ((JsonArray)stomp["epicenters"]).Add(boot);
                     }
                     return stomp;
