@@ -19,6 +19,9 @@ namespace Host
             var canvas = new GameObject("BattleCanvas", typeof(Canvas));
 
             var ui = Placeholders.Create<BattleUI>("BattleUI", canvas.transform);
+            // The replay's buttons stand in their group, which only a replay shows.
+            foreach (var button in new[] { ui.menu.replayStopButton, ui.menu.replayPlayButton, ui.menu.replayRewindPressedButton, ui.menu.replayRewindUnpressedButton, ui.menu.replayExitButton })
+                button.transform.SetParent(ui.menu.replayButtons.transform, false);
             ui.gameObject.SetActive(true);
             ui.waitingForPlayers.SetActive(false);
             ui.botBehaviourRoot.SetActive(false);
