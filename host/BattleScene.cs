@@ -28,12 +28,7 @@ namespace Host
 
             foreach (var window in new[] { typeof(StartBattleWindow), typeof(WaitingForPlayersWindow), typeof(EndBattleWindow), typeof(QuestionWindow),
                 typeof(NoInternetConnectionWindow), typeof(BattleSelfDestroyedWindow), typeof(BattleAdminDestroyedWindow), typeof(NoBattleMasterWindow) })
-            {
-                var go = Placeholders.Blank(window.Name, canvas.transform);
-                go.SetActive(false);
-                go.AddComponent(window);
-                Placeholders.Fill(go.GetComponent(window));
-            }
+                Placeholders.Create(window, window.Name, canvas.transform);
 
             // Singletons that the battle reaches through Instance register in Awake, then wait hidden.
             Hidden<ConnectionProblemIndicator>(canvas.transform);

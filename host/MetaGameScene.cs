@@ -12,12 +12,7 @@ namespace Host
             var canvas = new GameObject("Canvas", typeof(Canvas));
             Placeholders.Create<MetaGameUI>("MetaGameUI", canvas.transform).gameObject.SetActive(true);
             foreach (var window in new[] { typeof(SettingsWindow), typeof(SendReportWindow), typeof(RateGameWindow), typeof(SyncSocialWindow), typeof(SpecialOfferWindow), typeof(ShareReplayWindow) })
-            {
-                var go = Placeholders.Blank(window.Name, canvas.transform);
-                go.SetActive(false);
-                go.AddComponent(window);
-                Placeholders.Fill(go.GetComponent(window));
-            }
+                Placeholders.Create(window, window.Name, canvas.transform);
             canvas.GetComponentsInChildren<SpecialOfferWindow>(true)[0].salesDuration.key = "sale_time_left";
 
             var pages = Placeholders.Create<Pages>("Pages", canvas.transform);

@@ -20,9 +20,15 @@ namespace UnityEngine
         /// <summary>An inactive object named name, with a T whose serialized fields are filled; SetActive(true) wakes it.</summary>
         public static T Create<T>(string name, Transform parent = null) where T : Component
         {
+            return (T)Create(typeof(T), name, parent);
+        }
+
+        /// <summary>An inactive object named name, with a component of the type whose serialized fields are filled.</summary>
+        public static Component Create(Type type, string name, Transform parent = null)
+        {
             var go = Blank(name, parent);
             go.SetActive(false);
-            return (T)go.AddComponent(typeof(T), 0);
+            return go.AddComponent(type, 0);
         }
 
         /// <summary>A prefab asset: an inactive object out of the scene, with a filled T; its copies are active.</summary>
@@ -41,9 +47,6 @@ namespace UnityEngine
             if (parent != null) go.transform.SetParent(parent, false);
             return go;
         }
-
-        /// <summary>Fills the empty serialized fields of target.</summary>
-        public static void Fill(object target) { Fill(target, 0); }
 
         internal static void Fill(object target, int depth)
         {
