@@ -51,34 +51,38 @@ namespace Tests
         [Fact]
         public void LandingOnAnAttackItemTakesTheServersHealthChangesFromTheOther()
         {
-            var battle = StartBattle(BattleType.Bot);
-            var enemy = battle.EnemyToken;
             var hit = false;
-            // The other side's shield, armor or reflection, or its move out of the item's reach, can spare it; the turn is played again until a hit lands.
+            // The other side's shield, armor or reflection, or its move out of the item's reach, can spare it; the turn is played again until a hit lands,
+            // and a battle that ends first (positions are random) is followed by another.
             var guards = new[] { BattleItem.SHIELD, BattleItem.ARMOR, BattleItem.REFLECTION };
-            while (!hit)
+            for (var battles = 0; !hit; battles++)
             {
-                Cell attack;
-                while ((attack = Choosable().FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id))) == null || guards.Any(battle.GetEnemy().HasBuff))
+                Assert.True(battles < 5, "no attack landed in five battles");
+                var battle = StartBattle(BattleType.Bot);
+                var enemy = battle.EnemyToken;
+                while (!hit)
                 {
-                    Assert.False(WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "the battle ended before an attack landed");
-                    PlayTurn(Choosable().OrderBy(c => c.AttachedItem != null).First());
+                    Cell attack = null;
+                    while (!WindowManager.Instance.IsWindowOpened<EndBattleWindow>()
+                        && ((attack = Choosable().FirstOrDefault(c => c.AttachedItem != null && Attacks.Contains(c.AttachedItem.Id))) == null || guards.Any(battle.GetEnemy().HasBuff)))
+                        PlayTurn(Choosable().OrderBy(c => c.AttachedItem != null).First());
+                    if (WindowManager.Instance.IsWindowOpened<EndBattleWindow>()) break;
+                    var before = battle.GetEnemy().Health;
+
+                    PlayTurn(attack);
+
+                    var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
+                    JObject step;
+                    lock (room) step = JObject.Parse(room.Sent.Last(m => m.Key == battle.PlayerToken && (string)m.Value["action_id"] == "battle_step").Value.ToJsonString());
+                    var hits = step.SelectTokens("$.battle_step_info[*].players[?(@.token == '" + battle.PlayerToken + "')].influences[*].epicenters[*].targets[?(@.token == '" + enemy + "')]");
+                    hit = hits.Sum(t => (int)t.SelectToken("health_changes.delta")) < 0;
+                    if (!hit) continue;
+                    // The bot's own landing may change its health in the same step too.
+                    var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
+                    var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
+                        + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
+                    Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
                 }
-                var before = battle.GetEnemy().Health;
-
-                PlayTurn(attack);
-
-                var room = BattleServer.Rooms[Player.Instance.state.battleServiceInfo.battleId];
-                JObject step;
-                lock (room) step = JObject.Parse(room.Sent.Last(m => m.Key == battle.PlayerToken && (string)m.Value["action_id"] == "battle_step").Value.ToJsonString());
-                var hits = step.SelectTokens("$.battle_step_info[*].players[?(@.token == '" + battle.PlayerToken + "')].influences[*].epicenters[*].targets[?(@.token == '" + enemy + "')]");
-                hit = hits.Sum(t => (int)t.SelectToken("health_changes.delta")) < 0;
-                if (!hit) continue;
-                // The bot's own landing may change its health in the same step too.
-                var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
-                var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
-                    + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
-                Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
             }
             GameRun.End();
         }
@@ -222,6 +226,24 @@ namespace Tests
                 Assert.Equal(new[] { 0, 2 }, new[] { battle.Room.Fighters[1].X, battle.Room.Fighters[1].Y });
                 Assert.Equal(4, battle.Room.Cells[1, 4]);
             }
+            battle.End();
+        }
+
+        [Fact]
+        public void EveryThirdTurnAStaticFieldFillsTheCellsThatNobodyStandsOnInstead()
+        {
+            var battle = RawBattle.Start(7);
+            battle.ClearField();
+            battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
+            battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
+
+            var third = battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
+
+            Assert.Null(Step(third, 38));
+            var generated = Step(third, 37)["generated_cells"];
+            Assert.True(JToken.DeepEquals(generated, Step(third, 2)["opened_cells"]));
+            Assert.DoesNotContain(generated, c => (int)c["y"] == 2 && ((int)c["x"] == 0 || (int)c["x"] == 4));
+            lock (battle.Room) Assert.All(generated, c => Assert.Equal((int)c["item_id"], battle.Room.Cells[(int)c["x"], (int)c["y"]]));
             battle.End();
         }
 

@@ -12,7 +12,8 @@
 //                     suicide_player, win_battle, quit_battle, finish_battle, save_stats; an error carries error_code
 //                     and error_message.
 //   cells: every cell of the field as {x, y, item_id} (a BattleItem, 0 = empty); a shift drops column 0, moves the
-//   others one column left and appends new_battle_column (item ids by row) as the last column.
+//   others one column left and appends new_battle_column (item ids by row) as the last column. A static field does not
+//   shift: its empty cells get new items face down (generated_cells), which are then shown (opened_cells).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -37,10 +38,10 @@ namespace Servers
 
         // Battle types and step ids as the client numbers them.
         public const int PlayerBattle = 1, BotBattle = 2, TrainingBattle = 3;
-        const int SYNC = 1, MOVE = 3, COLLISIONS_AFTER_MOVE = 4, PITFALL = 6, RAGE_POTION = 9, HEAL_CELL = 10, DISPEL = 11,
+        const int SYNC = 1, SHOW_HIDDEN_CELLS = 2, MOVE = 3, COLLISIONS_AFTER_MOVE = 4, PITFALL = 6, RAGE_POTION = 9, HEAL_CELL = 10, DISPEL = 11,
             EVIL_EYE_CELL = 12, APPLY_EVIL_EYE = 13, CURSE_CELL = 14, APPLY_CURSE = 15, HORSESHOE_CELL = 16, PHEONIX_CELL = 17,
             BUFF_CELL = 18, DEBUFF_CELL = 19, BUFFS_AGAINST_ENEMIES = 22, WEAPON_CELL = 23, DEBUFF_EFFECTS = 26, PRE_WDOTS = 27,
-            WDOTS_CELL = 28, POST_WDOTS = 29, DEATH = 31, RESURRECTION = 32, DEACTIVATE = 33, SHIFT = 38, COLLISIONS_AFTER_SHIFT = 40;
+            WDOTS_CELL = 28, POST_WDOTS = 29, DEATH = 31, RESURRECTION = 32, DEACTIVATE = 33, GENERATE_CELLS = 37, SHIFT = 38, COLLISIONS_AFTER_SHIFT = 40;
 
         // Item ids (BattleItem).
         const int FIREBALL = 1, EXPLOSION = 2, SHURIKEN = 3, HEAL = 4, FIREWALL = 5, SHIELD = 6, VULNERABILITY = 7, PITFALL_TRAP = 8,
@@ -576,8 +577,11 @@ namespace Servers
             {
                 Deactivate(room, steps);
                 room.Turn++;
-                if (!room.StaticField && room.Turn % ShiftPeriod == 0)
-                    Shift(room, steps);
+                if (room.Turn % ShiftPeriod == 0)
+                {
+                    if (room.StaticField) Refill(room, steps);
+                    else Shift(room, steps);
+                }
             }
             else room.Turn++;
             foreach (var f in room.Fighters) f.Move = null;
@@ -977,6 +981,19 @@ namespace Servers
                 entries.Add(new JsonObject { ["token"] = f.Token, ["deactivated_effects"] = ended, ["move_range"] = f.MoveRangeNow });
             }
             if (entries.Count > 0) steps.Add(Step(DEACTIVATE, entries));
+        }
+
+        /// <summary>A static field's empty cells that nobody stands on get new items, put face down and then shown.</summary>
+        static void Refill(Room room, JsonArray steps)
+        {
+            var cells = new JsonArray();
+            for (var x = 0; x < Width; x++)
+                for (var y = 0; y < Height; y++)
+                    if (room.Cells[x, y] == 0 && !room.Fighters.Any(f => f.X == x && f.Y == y) && (room.Cells[x, y] = RandomItem(room)) != 0)
+                        cells.Add(new JsonObject { ["x"] = x, ["y"] = y, ["item_id"] = room.Cells[x, y] });
+            if (cells.Count == 0) return;
+            steps.Add(new JsonObject { ["step_id"] = GENERATE_CELLS, ["generated_cells"] = cells.DeepClone() });
+            steps.Add(new JsonObject { ["step_id"] = SHOW_HIDDEN_CELLS, ["opened_cells"] = cells });
         }
 
         /// <summary>The field moves one column left: column 0 goes, a new last column comes; who stood on column 0 stays there.</summary>
