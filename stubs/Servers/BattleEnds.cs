@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Threading;
-using System.Xml;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Routing;
@@ -21,7 +20,7 @@ namespace Servers
             MoveForEndedBattle = 41, ActionForEndedBattle = 4, EmoteForEndedBattle = 132, TurnMismatch = 30;
 
         /// <summary>Seconds that a Player battle waits for its opponent: the balance's join_battle_call_timeout (20 without it).</summary>
-        public static int SelfDestroySeconds = JoinTimeout();
+        public static int SelfDestroySeconds = BattleServer.Setting("join_battle_call_timeout", 20);
 
         public static void Map(IEndpointRouteBuilder app)
         {
@@ -106,14 +105,6 @@ namespace Servers
         public static JsonObject Error(string action, int code, string message)
         {
             return new JsonObject { ["action_id"] = action, ["error_code"] = code, ["error_message"] = message };
-        }
-
-        static int JoinTimeout()
-        {
-            var settings = BattleServer.Balance("GameSettings");
-            var row = settings == null ? null : settings.SelectSingleNode("//row[@key='join_battle_call_timeout']") as XmlElement;
-            int seconds;
-            return row != null && int.TryParse(row.GetAttribute("value"), out seconds) ? seconds : 20;
         }
     }
 }

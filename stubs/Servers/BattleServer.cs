@@ -75,6 +75,8 @@ namespace Servers
         public static readonly ConcurrentDictionary<string, JsonObject> LastBattles = new ConcurrentDictionary<string, JsonObject>();
 
         static readonly Random s_Random = new Random();
+        static readonly ConcurrentDictionary<string, int> s_Settings = new ConcurrentDictionary<string, int>();
+        static readonly ConcurrentDictionary<int, int> s_Durations = new ConcurrentDictionary<int, int>();
         static int s_NextId;
 
         /// <summary>One in-memory battle: the field, both fighters and the turn.</summary>
@@ -208,9 +210,7 @@ namespace Servers
                 var parts = entry.Split(',');
                 room.Pool.Add(new[] { int.Parse(parts[0]), parts.Length > 1 ? int.Parse(parts[1]) : 1 });
             }
-            var settings = Balance("GameSettings");
-            var staticRow = settings == null ? null : settings.SelectSingleNode("//row[@key='is_field_static']") as XmlElement;
-            room.StaticField = room.EnvId == 7 || room.EnvId == 9 || (staticRow != null && staticRow.GetAttribute("value") == "1");
+            room.StaticField = room.EnvId == 7 || room.EnvId == 9 || Setting("is_field_static", 0) == 1;
             for (var x = 0; x < Width; x++)
                 for (var y = 0; y < Height; y++)
                     room.Cells[x, y] = (x == 0 || x == Width - 1) && y == Height / 2 ? 0 : RandomItem(room);
@@ -258,6 +258,18 @@ namespace Servers
                 roll -= p[1];
             }
             return 0;
+        }
+
+        /// <summary>The balance's GameSettings value of that key as a number, read once; fallback where it has none.</summary>
+        public static int Setting(string key, int fallback)
+        {
+            return s_Settings.GetOrAdd(key, k =>
+            {
+                var settings = Balance("GameSettings");
+                var row = settings == null ? null : settings.SelectSingleNode("//row[@key='" + k + "']") as XmlElement;
+                int value;
+                return row != null && int.TryParse(row.GetAttribute("value"), out value) ? value : fallback;
+            });
         }
 
         /// <summary>The balance document of that name from 001_part/data/balance (BALANCE_DIR overrides), or null.</summary>
@@ -730,20 +742,21 @@ namespace Servers
             return Items.TryGetValue(item, out entry) ? entry[0] : 10;
         }
 
+        /// <summary>The item's level-1 duration in the balance's Cards, read once.</summary>
         static int Duration(int item)
         {
-            var cards = Balance("Cards");
-            var sub = cards == null ? null : cards.SelectSingleNode("//row[@id=" + item + "]/subrow[@level=1]") as XmlElement;
-            int turns;
-            return sub != null && int.TryParse(sub.GetAttribute("duration"), out turns) ? turns : Items.ContainsKey(item) ? Math.Max(1, Items[item][1]) : 2;
+            return s_Durations.GetOrAdd(item, id =>
+            {
+                var cards = Balance("Cards");
+                var sub = cards == null ? null : cards.SelectSingleNode("//row[@id=" + id + "]/subrow[@level=1]") as XmlElement;
+                int turns;
+                return sub != null && int.TryParse(sub.GetAttribute("duration"), out turns) ? turns : Items.ContainsKey(id) ? Math.Max(1, Items[id][1]) : 2;
+            });
         }
 
         static int RageMax()
         {
-            var settings = Balance("GameSettings");
-            var row = settings == null ? null : settings.SelectSingleNode("//row[@key='rage_max_value']") as XmlElement;
-            int max;
-            return row != null && int.TryParse(row.GetAttribute("value"), out max) ? max : 3;
+            return Setting("rage_max_value", 3);
         }
 
         /// <summary>The influence of the item that f used: its epicenters with the targets each one hits.</summary>
