@@ -72,17 +72,12 @@ namespace UnityEngine
             return s_GameObjects.ToList().SelectMany(g => g.m_Components.OfType<Behaviour>()).Where(b => !b.m_Destroyed);
         }
 
-        internal static IEnumerable<Object> FindObjects(Type type)
-        {
-            var live = s_GameObjects.Where(g => !g.m_Destroyed && g.activeInHierarchy).ToList();
-            if (type.IsAssignableFrom(typeof(GameObject))) return live.Where(type.IsInstanceOfType);
-            return live.SelectMany(g => g.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
-        }
+        internal static IEnumerable<Object> FindObjects(Type type) { return FindAll(type, true); }
 
-        /// <summary>The live objects of that type, inactive ones included.</summary>
-        internal static IEnumerable<Object> FindAll(Type type)
+        /// <summary>The live objects of that type, inactive ones included unless activeOnly.</summary>
+        internal static IEnumerable<Object> FindAll(Type type, bool activeOnly = false)
         {
-            var live = s_GameObjects.Where(g => !g.m_Destroyed).ToList();
+            var live = s_GameObjects.Where(g => !g.m_Destroyed && (!activeOnly || g.activeInHierarchy)).ToList();
             if (type.IsAssignableFrom(typeof(GameObject))) return live.Where(type.IsInstanceOfType);
             return live.SelectMany(g => g.m_Components).Where(c => !c.m_Destroyed && type.IsInstanceOfType(c));
         }
