@@ -27,7 +27,7 @@ namespace Tests
             battle.Suicide();
             Until(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "no end window");
             WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
-            Until(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist(), "no way back to the meta game");
+            BackToMetaGame();
 
             Pages.Instance.GetPage<ClanPage>().chatTab.WatchReplay(id);
 
@@ -48,7 +48,7 @@ namespace Tests
             Assert.True(replay.GetPlayer().Killed);
             Assert.Equal(1f, Time.timeScale);
             WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
-            Until(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist(), "no way back from the replay");
+            BackToMetaGame();
             GameRun.End();
         }
 
@@ -78,7 +78,7 @@ namespace Tests
             Assert.Equal(BattleResult.Win, WindowManager.Instance.GetWindow<EndBattleWindow>().Result);
             Assert.Equal(new[] { 1 }, GameServer.Players[Cache.Instance.State.playerId]["self_info"]["finishedTutorMissions"].AsArray().Select(m => (int)m));
             WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
-            Until(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist(), "no way back to the meta game");
+            BackToMetaGame();
 
             battle = StartTutorial(false);
             Assert.Equal(new List<int> { 1 }, Player.Instance.state.selfInfo.finishedTutorMissions);
