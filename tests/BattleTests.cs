@@ -321,7 +321,7 @@ namespace Tests
                     var join = Post(http, url + "/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = 1, ["battle_env_id"] = envId });
                     var side = new RawSide { BattleId = (string)join["battle_id"], Token = (string)join["battle_token"] };
                     side.socket.ConnectAsync(new Uri(join["battle_server_url"] + "?battle_id=" + side.BattleId + "&token=" + side.Token), CancellationToken.None).Wait();
-                    Task.Run(side.Receive);
+                    Task.Run(() => BattleServer.ReceiveTexts(side.socket, text => side.inbox.Add(JObject.Parse(text))));
                     return side;
                 }
             }
@@ -330,27 +330,6 @@ namespace Tests
             {
                 var response = http.PostAsync(url, new StringContent(body.ToString(), Encoding.UTF8, "application/json")).Result;
                 return JObject.Parse(response.Content.ReadAsStringAsync().Result);
-            }
-
-            async Task Receive()
-            {
-                var buffer = new byte[65536];
-                var text = new StringBuilder();
-                try
-                {
-                    while (socket.State == WebSocketState.Open)
-                    {
-                        var result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
-                        if (result.MessageType == WebSocketMessageType.Close) break;
-                        text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-                        if (!result.EndOfMessage) continue;
-                        inbox.Add(JObject.Parse(text.ToString()));
-                        text.Clear();
-                    }
-                }
-                catch (WebSocketException)
-                {
-                }
             }
 
             public void Send(JObject message)

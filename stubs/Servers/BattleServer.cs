@@ -309,6 +309,19 @@ namespace Servers
                     foreach (var f in room.Fighters.Where(f => f.Socket != null && (f == me || !room.Started && !f.Ready)))
                         Send(room, f, State(room, f));
             }
+            await ReceiveTexts(socket, text =>
+            {
+                var message = JsonNode.Parse(text) as JsonObject;
+                if (message != null)
+                    lock (room) Handle(room, me, message);
+            });
+            lock (room)
+                if (me.Socket == socket) me.Socket = null;
+        }
+
+        /// <summary>Hands on each text message of the socket, whole, until it closes or fails.</summary>
+        public static async Task ReceiveTexts(WebSocket socket, Action<string> onText)
+        {
             var buffer = new byte[16384];
             var text = new StringBuilder();
             try
@@ -319,17 +332,13 @@ namespace Servers
                     if (result.MessageType == WebSocketMessageType.Close) break;
                     text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
                     if (!result.EndOfMessage) continue;
-                    var message = JsonNode.Parse(text.ToString()) as JsonObject;
+                    onText(text.ToString());
                     text.Clear();
-                    if (message != null)
-                        lock (room) Handle(room, me, message);
                 }
             }
             catch (WebSocketException)
             {
             }
-            lock (room)
-                if (me.Socket == socket) me.Socket = null;
         }
 
         internal static void Send(Room room, Fighter to, JsonObject message)
