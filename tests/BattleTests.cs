@@ -49,6 +49,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AWonBattleBringsTheServersMoneysAndQuestProgressIntoTheMetaGame()
+        {
+            StartBattle(BattleType.Bot).WinBattle();
+            Assert.True(EngineLoop.RunUntil(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), 20f), "no end window");
+
+            WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
+
+            Assert.True(EngineLoop.RunUntil(() => Pages.DoesInstanceExist() && !Battle.DoesInstanceExist() && !LoadingWindow.Instance.loadingText.gameObject.activeSelf, 20f), "no way back to the meta game");
+            Assert.Contains("currency 1 = 110", MetaGameUI.Instance.moneyText.text);
+            // The first slot's counter runs from the cached 0 to the server's 1.
+            var slot = Pages.Instance.GetPage<MapPage>().questElements[0];
+            Assert.Equal(0, slot.currentProgressValue);
+            Assert.True(EngineLoop.RunUntil(() => slot.currentProgressValue == 1 && Host.Commands.Screen().Contains("questProgress: 1/3"), 5f), "no progress counted");
+            Assert.False(SceneBridge.ReturnedFromBattle);
+            GameRun.End();
+        }
+
+        [Fact]
         public void LandingOnAnAttackItemTakesTheServersHealthChangesFromTheOther()
         {
             var hit = false;

@@ -128,6 +128,27 @@ namespace Tests
         }
 
         [Fact]
+        public void AClaimedQuestsSlotShowsItsNextQuestAtItsOwnProgress()
+        {
+            GameRun.StartToMetaGame();
+            var slot = QuestSlots()[1];
+            slot.OnCheatGetReward();
+            Assert.True(EngineLoop.RunUntil(() => slot.GetRewardText.activeSelf, 5f));
+
+            slot.OnClick();
+            Assert.True(EngineLoop.RunUntil(() => slot.state == QuestSlotState.Empty, 5f));
+            ServerPlayer()["player_quests"][1]["newQuestAppearance"] = DateTime.UtcNow.ToString("o");
+            slot.quest.newQuestAppearance = ServerTimer.Instance.CurrentTime;
+
+            Assert.True(EngineLoop.RunUntil(() => slot.state == QuestSlotState.Quest, 5f));
+            var screen = Host.Commands.Screen();
+            Assert.Contains("questProgress: 0/" + slot.quest.neededValue, screen);
+            Assert.Contains("currency 2 = 12", screen);
+            Assert.Contains("Gems: 12", screen);
+            GameRun.End();
+        }
+
+        [Fact]
         public void ReceivedItemsRevealInOrderWithTheEventFiredAfterTheRightItem()
         {
             GameRun.StartToMetaGame();

@@ -1,5 +1,5 @@
 using System;
-using System.Collections.Generic;
+using System.Collections;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -24,10 +24,13 @@ public class App : SingletonMonoBehaviour<App>
     public string VersionFullString { get; set; }
 
     /// <summary>
-    /// Starts crash reporting, then logs in with the account saved on the device, or registers a new player.
+    /// Keeps the log lines for problem reports and starts crash reporting, then logs in with the account saved on the device,
+    /// or registers a new player.
     /// </summary>
     void Start()
     {
+        Application.logMessageReceived += SendReportWindow.KeepLog;
+        SingletonMonoBehaviour<Loader>.Instance.SetSceneData("MetaGame", LoadMetaGameData);
         VersionFullString = typeof(App).Assembly.GetCustomAttribute<AssemblyInformationalVersionAttribute>().InformationalVersion;
         SingletonMonoBehaviour<Audio.AudioService>.Instance.Play("music_background_menu");
         Cache.CacheState saved = SingletonMonoBehaviour<Cache>.Instance.State;
@@ -51,14 +54,7 @@ public class App : SingletonMonoBehaviour<App>
     public void OnLogin(HttpRequest request, JObject response)
     {
         JObject result = (JObject)response["result"];
-        Player player = SingletonMonoBehaviour<Player>.Instance;
-        player.state.moneys = result["player_money"].ToObject<List<Player.Money>>();
-        player.state.cards = result["player_cards"].ToObject<List<Player.Card>>();
-        player.state.decks = result["player_decks"].ToObject<List<Player.Deck>>();
-        player.state.selfInfo = result["self_info"].ToObject<Player.SelfInfo>();
-        player.quests = result["player_quests"].ToObject<List<Player.Quest>>();
-        player.sales = result["player_sales"].ToObject<List<SpecialOfferWindow.SpecialSale>>();
-        player.timersInfo = result["timers_info"].ToObject<Player.TimersInfo>();
+        SingletonMonoBehaviour<Player>.Instance.Fill(result);
 
         Cache cache = SingletonMonoBehaviour<Cache>.Instance;
         cache.State.playerId = result["player_id"].Value<string>();
@@ -69,6 +65,31 @@ public class App : SingletonMonoBehaviour<App>
         SingletonMonoBehaviour<ServerTimer>.Instance.Sync(response["server_time"].Value<DateTime>());
         Debug.Log("Logged in as player " + cache.State.playerId);
         SingletonMonoBehaviour<Loader>.Instance.LoadScene("MetaGame", 0f, 1f);
+    }
+
+    /// <summary>
+    /// The MetaGame scene's data step: back from a battle, the player's state is asked again, so that the meta game shows
+    /// what the battle changed. A failed request leaves the values in place.
+    /// </summary>
+    IEnumerator LoadMetaGameData(bool reload)
+    {
+        if (!SceneBridge.ReturnedFromBattle)
+        {
+            yield break;
+        }
+        SceneBridge.ReturnedFromBattle = false;
+        bool answered = false;
+        SingletonMonoBehaviour<GameService>.Instance.Player_GetState((request, response) => SingletonMonoBehaviour<Player>.Instance.Fill((JObject)response["result"]), null, null, request => answered = true);
+        while (!answered)
+        {
+            yield return null;
+        }
+    }
+
+    protected override void OnDestroy()
+    {
+        Application.logMessageReceived -= SendReportWindow.KeepLog;
+        base.OnDestroy();
     }
 
     /// <summary>

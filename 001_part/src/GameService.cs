@@ -129,6 +129,11 @@ public class GameService : SingletonMonoBehaviour<GameService>
         Send("quests/get_new", new JObject { ["slot_id"] = slotId }, onSuccess, onError, onHttpError, onFinally);
     }
 
+    public void Player_GetState(Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
+    {
+        Send("player/get_state", null, onSuccess, onError, onHttpError, onFinally);
+    }
+
     public void Player_SendReport(string source, string message, string logs, Action<HttpRequest, JObject> onSuccess, Func<HttpRequest, JObject, bool> onError = null, Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError = null, Action<HttpRequest> onFinally = null)
     {
         Send("player/send_report", new JObject { ["source"] = source, ["message"] = message, ["logs"] = logs }, onSuccess, onError, onHttpError, onFinally);

@@ -129,6 +129,10 @@ public class MapPage : MonoBehaviour, IPage
         {
             SingletonMonoBehaviour<MetaGameUI>.Instance.UpdateMenu();
         }
+        if (Pages.DoesInstanceExist())
+        {
+            Pages.Instance.GetPage<ShopPage>().UpdatePage();
+        }
     }
 
     /// <summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 
 /// <summary>
@@ -104,6 +105,20 @@ public class Player : SingletonMonoBehaviour<Player>
         {
             cache = JsonConvert.DeserializeObject<PlayerCache>(File.ReadAllText(CachePath)) ?? new PlayerCache();
         }
+    }
+
+    /// <summary>
+    /// Takes the player's state from the game server's answer: at login, and again back from a battle.
+    /// </summary>
+    public void Fill(JObject result)
+    {
+        state.moneys = result["player_money"].ToObject<List<Money>>();
+        state.cards = result["player_cards"].ToObject<List<Card>>();
+        state.decks = result["player_decks"].ToObject<List<Deck>>();
+        state.selfInfo = result["self_info"].ToObject<SelfInfo>();
+        quests = result["player_quests"].ToObject<List<Quest>>();
+        sales = result["player_sales"].ToObject<List<SpecialOfferWindow.SpecialSale>>();
+        timersInfo = result["timers_info"].ToObject<TimersInfo>();
     }
 
     public void SaveCache()

@@ -103,11 +103,16 @@ public class QuestElement : MonoBehaviour, IPooledObject {
 
     /// <summary>
     /// The bar starts from the cached progress, and the new value is written to the cache at once.
-    /// The next init of this slot then animates from here. slotId is 1-based, so slot 1 uses index
+    /// The next init of this slot then animates from here. The cached value belongs to the quest
+    /// that the slot showed, so a quest that takes the slot after a claim, a change or an empty
+    /// slot's countdown starts from its own progress. slotId is 1-based, so slot 1 uses index
     /// 0. Update plays the animation only once progressUpdateAllowed is set.
     /// </summary>
     public void             InitAsQuest(Player.Quest quest) {
 
+        if (this.quest != null && this.quest.id != quest.id) {
+            Player.Instance.cache.questSlotsProgress[quest.slotId - 1] = quest.currentValue;
+        }
         this.quest              = quest;
         ResetComponents();     // deactivating of all components
         progressUpdateAllowed   = false;

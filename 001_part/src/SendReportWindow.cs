@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -22,17 +21,16 @@ public class SendReportWindow : Window
     SendReportSource source;
     string logs = "";
 
-    [ModuleInitializer]
-    internal static void KeepLogs()
+    /// <summary>
+    /// Keeps one log line; App subscribes it to the engine's log at the game's start.
+    /// </summary>
+    public static void KeepLog(string condition, string stackTrace, LogType type)
     {
-        Application.logMessageReceived += (condition, stackTrace, type) =>
+        lock (keptLogs)
         {
-            lock (keptLogs)
-            {
-                keptLogs.Enqueue(type + ": " + condition);
-                while (keptLogs.Count > KeptLogLines) keptLogs.Dequeue();
-            }
-        };
+            keptLogs.Enqueue(type + ": " + condition);
+            while (keptLogs.Count > KeptLogLines) keptLogs.Dequeue();
+        }
     }
 
     public void Init(SendReportContent content, SendReportSource source)

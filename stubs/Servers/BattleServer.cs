@@ -526,25 +526,31 @@ namespace Servers
                 };
                 if (f.IsBot) continue;
                 Send(room, f, finish);
-                Send(room, f, new JsonObject { ["action_id"] = "save_stats", ["turn_id"] = room.Turn });
                 JsonObject player;
-                if (f.PlayerId == null || !GameServer.Players.TryGetValue(f.PlayerId, out player)) continue;
-                lock (player)
-                {
-                    player["rating"] = ((int?)player["rating"] ?? 0) + ratingChange;
-                    var gold = (player["player_money"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(m => (int?)m["currency_id"] == 1);
-                    if (gold != null) gold["value"] = ((int?)gold["value"] ?? 0) + money;
-                }
-                QuestsService.CountBattle(f.PlayerId, result == "win");
-                LastBattles[f.PlayerId] = new JsonObject
-                {
-                    ["battle_id"] = room.Id,
-                    ["me"] = new JsonObject { ["token"] = f.Token },
-                    ["battle_type"] = room.Type,
-                    ["turn_id"] = room.Turn,
-                    ["finish_battle_info"] = finish.DeepClone()
-                };
+                if (f.PlayerId != null && GameServer.Players.TryGetValue(f.PlayerId, out player)) Save(room, f, player, result, ratingChange, money, finish);
+                // save_stats tells the client that the battle's rewards and quest counts are stored.
+                Send(room, f, new JsonObject { ["action_id"] = "save_stats", ["turn_id"] = room.Turn });
             }
+        }
+
+        /// <summary>Stores the battle's rating, gold, quest counts and last-battle record for the player.</summary>
+        static void Save(Room room, Fighter f, JsonObject player, string result, int ratingChange, int money, JsonObject finish)
+        {
+            lock (player)
+            {
+                player["rating"] = ((int?)player["rating"] ?? 0) + ratingChange;
+                var gold = (player["player_money"] as JsonArray)?.OfType<JsonObject>().FirstOrDefault(m => (int?)m["currency_id"] == 1);
+                if (gold != null) gold["value"] = ((int?)gold["value"] ?? 0) + money;
+            }
+            QuestsService.CountBattle(f.PlayerId, result == "win");
+            LastBattles[f.PlayerId] = new JsonObject
+            {
+                ["battle_id"] = room.Id,
+                ["me"] = new JsonObject { ["token"] = f.Token },
+                ["battle_type"] = room.Type,
+                ["turn_id"] = room.Turn,
+                ["finish_battle_info"] = finish.DeepClone()
+            };
         }
 
         // ------------------------------------------------------------------ turn

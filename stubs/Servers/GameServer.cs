@@ -1,4 +1,4 @@
-// Stand-in for the game's HTTP API server: it keeps players in memory and answers register and login
+// Stand-in for the game's HTTP API server: it keeps players in memory and answers register, login and get_state
 // with the player's state in the shape the client reads. Other parts of the API (quests, shop, battles)
 // map their own endpoints and work on the same players.
 using System;
@@ -38,6 +38,12 @@ namespace Servers
             {
                 var body = await Body(request);
                 var player = Players.Values.FirstOrDefault(p => (string)p["access_type"] == (string)body["access_type"] && (string)p["access_id"] == (string)body["access_id"]);
+                return player == null ? Error(PlayerNotFound, "PLAYER_NOT_FOUND") : Answer(player);
+            });
+
+            app.MapPost("/api/player/get_state", async (HttpRequest request) =>
+            {
+                var player = Player(await Body(request));
                 return player == null ? Error(PlayerNotFound, "PLAYER_NOT_FOUND") : Answer(player);
             });
         }
