@@ -23,7 +23,7 @@ namespace Tests
             Assert.Throws<Exception>(() => strict.Enqueue(2));
 
             var unbounded = new LimitedQueue<int>();
-            Assert.True(unbounded.IsFull);
+            Assert.False(unbounded.IsFull);
             for (var i = 0; i < 100; i++) unbounded.Enqueue(i);
             Assert.Equal(100, unbounded.Count);
             Assert.False(unbounded.IsFull);

@@ -42,9 +42,9 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
     private IEnumerator KillPersons(JArray jPersons)
     {
-        // True whenever the array holds two or more entries, whatever each entry's status. The
-        // same value is passed to every KillPerson call.
-        bool bothKilled = jPersons.Count >= 2;
+        // True when two or more entries have the status killed. The same value is passed to every
+        // KillPerson call.
+        bool bothKilled = jPersons.Count(p => p["status"].Value<string>() == "killed") >= 2;
 
         foreach (JObject jPerson in jPersons)
         {
@@ -477,11 +477,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                         else
                         {
                             // Unlike the other scripted branches, this one does not return, so the
-                            // improvisation check below still runs afterwards.
+                            // improvisation check below still runs afterwards; a shown ExplosionMiss
+                            // counts as the turn's replica, so no improvisation replaces it.
                             if (!explosionMiss && !playerDamagedEnemy)
                             {
                                 ShowEnemyTutorialReplica(TutorialEnemyReplica.ExplosionMiss, true, enemyReplica2 => { });
                                 explosionMiss = true;
+                                replica = TutorialEnemyReplica.ExplosionMiss;
                             }
                         }
                         break;

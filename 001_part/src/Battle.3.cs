@@ -219,7 +219,9 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     if (influenceEpicenter.influence.id == BattleItem.ARROW_BLEED
                         && influenceEpicenter.influence.step == BattleStep.APPLY_PRE_WDOTS)
                     {
-                        int cardlevel = personDeck[playerToken][influenceEpicenter.influence.id];
+                        int cardlevel = personDeck[playerToken].ContainsKey(influenceEpicenter.influence.id)
+                            ? personDeck[playerToken][influenceEpicenter.influence.id]
+                            : 1;
                         
                     }
                 }

@@ -201,9 +201,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle> {
             // A stored result belongs to this battle only if its id matches the current one. A
             // result from an earlier battle falls through to the draw window.
             bool sameBattle = Player.Instance.state.battleServiceInfo.battleId == battleId;
-            // A null check only: a key that is present but holds JSON null still counts as a
-            // result.
-            bool hasResult = jLastBattleInfo["finish_battle_info"] != null;
+            // A missing key and one that holds JSON null both count as no result.
+            bool hasResult = jLastBattleInfo["finish_battle_info"] != null && jLastBattleInfo["finish_battle_info"].Type != JTokenType.Null;
             
             bool ok = sameBattle && hasResult;
 

@@ -141,7 +141,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 					if (playerImage.sprite == null || playerImage.sprite.name == "UnknownPersonIcon") {
 						JObject personalization = player["personalization"].ToObject<JObject>();
 						// A missing or null face_id falls back to the balance default.
-						int faceId = personalization["face_id"].Value<int?>() ?? SingletonMonoBehaviour<Balance>.Instance.GetDefaultFaceId();
+						int faceId = personalization.Value<int?>("face_id") ?? SingletonMonoBehaviour<Balance>.Instance.GetDefaultFaceId();
 						int hatId = 0;
 						bool hasBody = personalization["body"] != null;
 						bool hasHead = hasBody && personalization["body"].ToObject<JObject>()["head"] != null;

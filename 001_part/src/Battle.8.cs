@@ -655,10 +655,10 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 						foreach (JObject jtarget2 in influenceEpicenter3.jTargets)
 						{
 							string token = jtarget2["token"].Value<string>();
-							// The trap effect is placed under each target person before the
-							// targets are handled.
+							// The trap effect is placed under each target person before that
+							// target is handled.
 							this.persons[token].PutEffectUnderneath(re);
-							this.HandleTargets(influenceEpicenter3.jTargets, influenceEpicenter3);
+							this.HandleTarget(jtarget2, influenceEpicenter3);
 						}
 					});
 				};
@@ -860,7 +860,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 				{
 					string token = jtarget2["token"].Value<string>();
 					this.persons[token].PutEffectUnderneath(re);
-					this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter2);
+					this.HandleTarget(jtarget2, influenceEpicenter2);
 				}
 			});
 			return;
@@ -899,9 +899,9 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 					foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
 					{
 						string token = jtarget2["token"].Value<string>();
-						// The outer epicenter is passed along with the targets taken from the
+						// The outer epicenter is passed along with each target taken from the
 						// event data.
-						this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter);
+						this.HandleTarget(jtarget2, influenceEpicenter);
 					}
 				});
 				return;
@@ -919,7 +919,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 				foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
 				{
 					string token = jtarget2["token"].Value<string>();
-					this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter);
+					this.HandleTarget(jtarget2, influenceEpicenter);
 				}
 			});
 		}

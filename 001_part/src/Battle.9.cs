@@ -337,9 +337,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             var curInfluenceEpicenter = (InfluenceEpicenter)data;
 
             RapidEffect raypy = battleEffectPool.GetEffect("LightningRay", curInfluenceEpicenter.cell.transform.position, field.otherObjectsTransform);
-            // The ray is drawn over the first attached person only when the cell holds more than
-            // one person.
-            if (curInfluenceEpicenter.cell.GetAttachedPersonsCount() > 1)
+            // The ray is drawn over the first attached person when the cell holds anyone.
+            if (curInfluenceEpicenter.cell.GetAttachedPersonsCount() > 0)
             {
                 Person attachedPerson = curInfluenceEpicenter.cell.GetAttachedPerson(0);
                 attachedPerson.PutEffectOver(raypy);
@@ -481,7 +480,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     herdEffect.FollowSpecEvent("DamageMoment", influenceEpicenter, (re, effectData) =>
                     {
                         var curInfluenceEpicenter = (InfluenceEpicenter)effectData;
-                        HandleTargets(curInfluenceEpicenter.jTargets, curInfluenceEpicenter);
+                        HandleTarget(jPerson, curInfluenceEpicenter);
                     });
                 }
                 else if (trueRow - pointXY.y == (field.IsFlipped ? 1 : -1))

@@ -126,9 +126,10 @@ public class Pages : SingletonMonoBehaviour<Pages> {
     }
 
 	/// <summary>
-	/// Re-enabling needs no wait for a roll.
+	/// Re-enabling needs no wait for a roll; a disable still waiting for its roll is dropped.
 	/// </summary>
 	void EnableHorizontalScroll() {
+		mfScroll.onRolled -= DisableHorScroll;
 		Instance.mfScroll.enabled = true;
 	}
 

@@ -290,7 +290,8 @@ public class QuestElement : MonoBehaviour, IPooledObject {
     }
 
     /// <summary>
-    /// The countdown coroutine ticks once a second until InitAsQuest stops it.
+    /// The countdown coroutine ticks once a second until InitAsQuest stops it. A countdown left
+    /// from an earlier InitEmpty is stopped first, so only one runs.
     /// </summary>
     public void 			InitEmpty(Player.Quest quest) {
         refreshButton.SetActive(false);
@@ -299,6 +300,7 @@ public class QuestElement : MonoBehaviour, IPooledObject {
         state                   = QuestSlotState.Empty;
         emptySlot.SetActive(true);
         backGround.sprite       = emptyBack;
+        StopAllCoroutines();
         StartCoroutine(UpdateSlot());
     }
 

@@ -44,5 +44,6 @@ public class RecievedItem : MonoBehaviour {
 
     void OnDestroy() {
         recievedItemAnimationFinishedEvent = null;
+        Destroy(Icon.material);
     }
 }

@@ -58,7 +58,8 @@ namespace UnityEngine.CrashLog
             return this.m_State;
         }
         /// <summary>
-        /// While paused it returns true without advancing, so it stays alive. Stopped ends it.
+        /// While paused it returns true without advancing, so it stays alive. Stopped ends it, and a
+        /// task that has finished stops it, which unregisters it from the manager.
         /// </summary>
         public virtual bool MoveNext()
         {
@@ -70,7 +71,9 @@ namespace UnityEngine.CrashLog
                     }
                 case CoroutineState.Running:
                     {
-                        return this.m_Task.MoveNext();
+                        if (this.m_Task.MoveNext()) return true;
+                        Stop();
+                        return false;
                     }
                 case CoroutineState.Paused:
                     {

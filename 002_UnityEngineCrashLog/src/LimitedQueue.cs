@@ -13,10 +13,9 @@ namespace UnityEngine.CrashLog
         public uint Limit { get; set; }
         public bool Limited { get { return Limit > 0; } }
         /// <summary>
-        /// With Limit 0 this is true only while the queue is empty, even though the queue is then
-        /// unbounded.
+        /// With Limit 0 the queue is unbounded, so it is never full.
         /// </summary>
-        public bool IsFull { get { return m_Queue.Count == Limit; } }
+        public bool IsFull { get { return Limited && m_Queue.Count == Limit; } }
         public int Count { get { return m_Queue.Count; } }
         public bool Strict { get; set; }
 

@@ -43,12 +43,12 @@ namespace UnityEngine.CrashLog {
 
         public override ICoroutine StartCoroutine(IEnumerator task)
         {
-            // The base class records the coroutine, and Unity drives the same enumerator. Without
-            // a host, the tracked handle is still returned.
+            // The base class records the coroutine, and Unity drives it through the tracked handle,
+            // which unregisters it once the task ends. Without a host, the handle is still returned.
             var t = base.StartCoroutine(task);
             if (m_CoroutineHost != null)
             {
-                m_CoroutineHost.StartCoroutine(task);
+                m_CoroutineHost.StartCoroutine(t);
             }
             return t;
         }

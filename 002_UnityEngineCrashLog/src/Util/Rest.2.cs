@@ -68,18 +68,17 @@ namespace UnityEngine.CrashLog.Util
                 {"Accept", restParams.acceptType}
             };
 
-            // Dictionary.Add throws if a custom header duplicates "Accept" or another key already
-            // added.
+            // A custom header replaces the default of the same name, such as "Accept".
             if (restParams.customHeaders != null)
                 foreach (var kvp in restParams.customHeaders)
                 {
-                    headers.Add(kvp.Key, kvp.Value);
+                    headers[kvp.Key] = kvp.Value;
                 }
 
             // Content-Type is set whenever a body exists, even for Get, yet the body bytes are
-            // sent only for Post.
+            // sent only for Post. A custom Content-Type is kept.
             if (restParams.body != null)
-                headers.Add("Content-Type", "application/json");
+                headers.TryAdd("Content-Type", "application/json");
 
             m_CoroutineManager.StartCoroutine(Do(
                     restParams.url,
