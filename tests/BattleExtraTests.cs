@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.WebSockets;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using Newtonsoft.Json.Linq;
 using Servers;
@@ -49,6 +50,59 @@ namespace Tests
             Assert.Equal(1f, Time.timeScale);
             WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
             BackToMetaGame();
+            GameRun.End();
+        }
+
+        [Fact]
+        public void EachTargetOfAnEpicenterIsHandledOnce_AndTheEnemysBleedNeedsNoCardOfThePlayer()
+        {
+            // A recorded battle gets one more step before its end: hammer, mace, pitfall trap, wild herd and trap magnet
+            // each with the enemy and the player as targets, then the enemy's bleed, a card that the player's deck lacks.
+            var battle = StartBattle(BattleType.Bot);
+            var id = Player.Instance.state.battleServiceInfo.battleId;
+            string me = battle.PlayerToken, enemy = battle.EnemyToken;
+            battle.Suicide();
+            Until(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "no end window");
+            WindowManager.Instance.GetWindow<EndBattleWindow>().Close();
+            BackToMetaGame();
+            var room = BattleServer.Rooms[id];
+            lock (room)
+            {
+                var state = room.Sent.First(m => m.Key == me && (string)m.Value["action_id"] == "get_battle_state").Value;
+                Func<string, JsonNode> at = token => state["players"].AsArray().First(p => (string)p["token"] == token);
+                int ex = (int)at(enemy)["x"], ey = (int)at(enemy)["y"], px = (int)at(me)["x"], py = (int)at(me)["y"];
+                var item = state["cells"].AsArray().First(c => (int)c["item_id"] != 0 && ((int)c["x"] != ex || (int)c["y"] != ey) && ((int)c["x"] != px || (int)c["y"] != py));
+                Func<string, int, JsonObject> target = (token, delta) => new JsonObject { ["token"] = token, ["health_changes"] = new JsonObject { ["delta"] = delta } };
+                Func<int, int, JsonObject> both = (x, y) => new JsonObject { ["coords"] = new JsonArray(x, y), ["targets"] = new JsonArray(target(enemy, -5), target(me, -1)) };
+                Func<int, string, int, JsonObject, JsonNode> step = (stepId, by, itemId, epicenter) => new JsonObject
+                {
+                    ["step_id"] = stepId,
+                    ["players"] = new JsonArray(new JsonObject { ["token"] = by, ["influences"] = new JsonArray(new JsonObject { ["id"] = itemId, ["epicenters"] = new JsonArray(epicenter) }) })
+                };
+                var herd = both(ex, ey);
+                herd["rows"] = ey == py ? new JsonArray(ey) : new JsonArray(ey, py);
+                var steps = new JsonArray(step(23, me, (int)BattleItem.HAMMER, both(ex, ey)), step(22, me, (int)BattleItem.MACE, both(ex, ey)),
+                    step(6, me, (int)BattleItem.PITFALL_TRAP, both(px, py)), step(23, me, (int)BattleItem.WILD_HERD, herd),
+                    step(29, me, (int)BattleItem.TRAP_MAGNET, both((int)item["x"], (int)item["y"])),
+                    step(27, enemy, (int)BattleItem.ARROW_BLEED, new JsonObject { ["coords"] = new JsonArray(ex, ey), ["targets"] = new JsonArray(target(enemy, -5)) }));
+                var before = room.Sent.FindIndex(m => m.Key == me && (string)m.Value["action_id"] == "battle_step");
+                room.Sent.Insert(before, new KeyValuePair<string, JsonObject>(me, new JsonObject { ["action_id"] = "battle_step", ["turn_id"] = 0, ["battle_step_info"] = steps }));
+            }
+            var exceptions = new List<string>();
+            Application.LogCallback log = (condition, stackTrace, type) => { if (type == LogType.Exception) exceptions.Add(condition); };
+            Application.logMessageReceived += log;
+            try
+            {
+                Pages.Instance.GetPage<ClanPage>().chatTab.WatchReplay(id);
+                Until(() => Battle.DoesInstanceExist() && Battle.Instance.PlayerToken != null && WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "the replay did not end");
+            }
+            finally
+            {
+                Application.logMessageReceived -= log;
+            }
+            Assert.Empty(exceptions);
+            Assert.Equal(100 - 5 * 6, Battle.Instance.GetEnemy().Health);
+            Assert.Equal(100 - 5, Battle.Instance.GetPlayer().Health);
             GameRun.End();
         }
 
@@ -170,6 +224,10 @@ namespace Tests
             WindowManager.Instance.GetWindow<NoBattleMasterWindow>().OnOk();
             Until(() => WindowManager.Instance.IsWindowOpened<EndBattleWindow>(), "no last battle's result");
             Assert.Equal(BattleResult.Win, WindowManager.Instance.GetWindow<EndBattleWindow>().Result);
+            // A last battle whose finish info is null shows a draw.
+            BattleServer.LastBattles[Cache.Instance.State.playerId]["finish_battle_info"] = null;
+            GameService.Instance.GetLastBattleInfo(Battle.Instance.HandleLastBattleInfo);
+            Until(() => WindowManager.Instance.GetWindow<EndBattleWindow>().Result == BattleResult.Draw, "no draw without the last battle's result");
             GameRun.End();
         }
 

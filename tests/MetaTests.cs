@@ -101,14 +101,19 @@ namespace Tests
         public void ChangingAQuestUsesTheFreeDailyChangeThenGems()
         {
             GameRun.StartToMetaGame();
-            var slot = QuestSlots()[1];
+            var slot = QuestSlots()[0];
             var id = slot.quest.id;
 
             slot.OnChangeQuest();
             Assert.True(EngineLoop.RunUntil(() => slot.quest.id != id, 5f));
             Assert.Equal(0, Player.Instance.timersInfo.freeDailyChangeQuests);
+            Assert.True(slot.rewardWithGems.activeSelf);
             slot.OnChangeQuest();
             Assert.True(EngineLoop.RunUntil(() => Player.Instance.state.moneys.Single(m => m.currency_id == 2).value == 10 - QuestsService.ChangePriceGems, 5f));
+            // The slot is back at its gold-only quest: the gems of the quest before it are not shown.
+            Assert.True(EngineLoop.RunUntil(() => slot.quest.id == id, 5f));
+            Assert.True(slot.reward.gameObject.activeSelf);
+            Assert.False(slot.rewardWithGems.activeSelf);
             GameRun.End();
         }
 
