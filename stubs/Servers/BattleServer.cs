@@ -272,7 +272,7 @@ namespace Servers
             });
         }
 
-        /// <summary>The balance document of that name from 001_part/data/balance (BALANCE_DIR overrides), or null.</summary>
+        /// <summary>The balance document of that name from Game/data/balance (BALANCE_DIR overrides), or null.</summary>
         public static XmlDocument Balance(string name)
         {
             var dirs = new List<string>();
@@ -280,7 +280,7 @@ namespace Servers
             if (!string.IsNullOrEmpty(env)) dirs.Add(env);
             foreach (var start in new[] { AppContext.BaseDirectory, Directory.GetCurrentDirectory() })
                 for (var dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
-                    dirs.Add(Path.Combine(dir.FullName, "001_part", "data", "balance"));
+                    dirs.Add(Path.Combine(dir.FullName, "Game", "data", "balance"));
             var file = dirs.Select(d => Path.Combine(d, name + ".xml")).FirstOrDefault(File.Exists);
             if (file == null) return null;
             var doc = new XmlDocument();

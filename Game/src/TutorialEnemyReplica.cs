@@ -1,5 +1,5 @@
 /// <summary>
-/// The trainer's tutorial lines. NONE (Battle.2.cs) and None (Battle.10.cs) are both the default 0, "no line".
+/// The trainer's tutorial lines. NONE (Battle.StepsAndTargets.cs) and None (Battle.TutorialReplicas.cs) are both the default 0, "no line".
 /// </summary>
 public enum TutorialEnemyReplica
 {

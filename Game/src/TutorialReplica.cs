@@ -5,7 +5,7 @@
 public class TutorialReplica
 {
     /// <summary>
-    /// Battle.cs names the two kinds OutTimeOrSkipped and Manual; Battle.10.cs names them ShowingForTime and ShowingIfNoCells.
+    /// Battle.cs names the two kinds OutTimeOrSkipped and Manual; Battle.TutorialReplicas.cs names them ShowingForTime and ShowingIfNoCells.
     /// </summary>
     public enum Type
     {

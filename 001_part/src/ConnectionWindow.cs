@@ -1,4 +1,0 @@
-// Imported by Battle.9.cs and holding nothing it uses: an empty declaration in this assembly lets `using ConnectionWindow;` compile.
-namespace ConnectionWindow
-{
-}
