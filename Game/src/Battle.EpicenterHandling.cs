@@ -101,9 +101,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 							}
 							else
 							{
-								Vector3 from2 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-								Vector3 position2 = influenceEpicenter.cell.transform.position;
-								Bullet bullet2 = this.bulletPool.GetBullet("BombBullet", from2, position2, influenceEpicenter, null);
+								Bullet bullet2 = this.bulletPool.GetBullet("BombBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
 								SingletonMonoBehaviour<AudioService>.Instance.Play("ticking_bomb_added");
 								// The handler is added with += so it runs alongside whatever the
 								// pool already attached to the bullet. It reads the epicenter back
@@ -126,9 +124,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.VULNERABILITY)
 		{
-			Vector3 from3 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-			Vector3 position3 = influenceEpicenter.cell.transform.position;
-			Bullet bullet3 = this.bulletPool.GetBullet("Curse", from3, position3, influenceEpicenter, null);
+			Bullet bullet3 = this.bulletPool.GetBullet("Curse", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
 			this.RegisterBullet(bullet3, delegate
 			{
 				SingletonMonoBehaviour<AudioService>.Instance.Play("vulnerability_targeted");
@@ -152,9 +148,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// the item at APPLY_EVIL_EYE_CELL.
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_EVIL_EYE_CELL)
 			{
-				Vector3 from4 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-				Vector3 position4 = influenceEpicenter.cell.transform.position;
-				Bullet bullet4 = this.bulletPool.GetBullet("EvilEyeBullet", from4, position4, influenceEpicenter, null);
+				Bullet bullet4 = this.bulletPool.GetBullet("EvilEyeBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
 				// The looping flight sound started below is stopped here on arrival and replaced
 				// by the hit sound.
 				this.RegisterBullet(bullet4, delegate
@@ -186,13 +180,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 						JObject jTarget = (JObject)enumerator.Current;
 						{
 							string token = jTarget["token"].Value<string>();
-							RapidEffect effect2 = this.battleEffectPool.GetEffect("CurseReactionOnHit", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+							this.battleEffectPool.GetEffect("CurseReactionOnHit", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
 							this.HandleTarget(jTarget, influenceEpicenter);
 							// The board item is destroyed only if the cell still holds one. An
 							// empty cell is only logged.
 							if (influenceEpicenter.cell.AttachedItem != null)
 							{
-								RapidEffect effect3 = this.battleEffectPool.GetEffect("UseItem", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
+								this.battleEffectPool.GetEffect("UseItem", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
 								UnityEngine.Object.Destroy(influenceEpicenter.cell.AttachedItem.gameObject);
 							}
 							else
@@ -266,7 +260,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 								// effect are shown for them.
 								if (!this.mythicItems.Contains(influenceEpicenter.cell.AttachedItem.Id))
 								{
-									RapidEffect effect3 = this.battleEffectPool.GetEffect("UseItem", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
+									this.battleEffectPool.GetEffect("UseItem", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
 									UnityEngine.Object.Destroy(influenceEpicenter.cell.AttachedItem.gameObject);
 								}
 								RapidEffect effect4 = this.battleEffectPool.GetEffect("SpikeCurseReaction", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
@@ -636,7 +630,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			}
 			else if (influenceEpicenter.influence.step == BattleStep.APPLY_POST_WDOTS)
 			{
-				RapidEffect effect = this.battleEffectPool.GetEffect("MagnetBlow", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
+				this.battleEffectPool.GetEffect("MagnetBlow", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
 				// At APPLY_POST_WDOTS the cell is looked up from the epicenter coords, and it is
 				// expected to hold an item, which is removed at once.
 				Cell cell = this.field.GetCell(influenceEpicenter.coords.x, influenceEpicenter.coords.y);
@@ -646,7 +640,6 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 				Bullet bullet = this.bulletPool.GetBullet("TrapBullet", cell.transform.position, influenceEpicenter.influence.person.GetCenterPosition(), influenceEpicenter, this.field.otherObjectsTransform);
 				bullet.onRichTarget = delegate(object bulletData)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
 					RapidEffect effect2 = this.battleEffectPool.GetEffect("Trap", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
 					SingletonMonoBehaviour<AudioService>.Instance.Play("trap");
 					effect2.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object effectData)
@@ -686,7 +679,6 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 					Bullet bullet2 = this.bulletPool.GetBullet("Bumerang", to5, influenceEpicenter.influence.person.GetCenterPosition(), influenceEpicenter, this.field.otherObjectsTransform);
 					bullet2.onRichTarget = delegate(object bulletBackData)
 					{
-						Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletBackData;
 						// On return the entry whose token matches the thrower is handled. On the
 						// way out, below, the other entry is handled.
 						if (influenceEpicenter.influence.person.token == influenceEpicenter.jTargets[0].Value<string>("token"))
@@ -765,7 +757,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 					// still processed.
 					if (cell.AttachedItem != null)
 					{
-						RapidEffect effect2 = this.battleEffectPool.GetEffect("UseItem", cell.transform.position, this.field.otherObjectsTransform);
+						this.battleEffectPool.GetEffect("UseItem", cell.transform.position, this.field.otherObjectsTransform);
 						UnityEngine.Object.Destroy(cell.AttachedItem.gameObject);
 					}
 					else
@@ -823,9 +815,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 					JObject jTarget = (JObject)enumerator.Current;
 					{
 						string targetToken = jTarget["token"].Value<string>();
-						Vector3 from11 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-						Vector3 position14 = this.persons[targetToken].GetCenterPosition();
-						Bullet bullet = this.bulletPool.GetBullet("Curse", from11, position14, influenceEpicenter, null);
+						Bullet bullet = this.bulletPool.GetBullet("Curse", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), this.persons[targetToken].GetCenterPosition(), influenceEpicenter, null);
 						bullet.onRichTarget += delegate(object bulletData)
 						{
 							SingletonMonoBehaviour<AudioService>.Instance.Play("fetters");
