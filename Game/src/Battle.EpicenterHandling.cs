@@ -94,24 +94,24 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 							if (jTarget["health_changes"] != null)
 							{
 								Debug.Log("TimeBomb_Small");
-								RapidEffect effect2 = this.battleEffectPool.GetEffect("TimeBomb_Small", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
-								influenceEpicenter.influence.person.PutEffectOver(effect2);
+								RapidEffect effect = this.battleEffectPool.GetEffect("TimeBomb_Small", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
+								influenceEpicenter.influence.person.PutEffectOver(effect);
 								SingletonMonoBehaviour<AudioService>.Instance.Play("time_bomb_explotion");
 								this.HandleTarget(jTarget, influenceEpicenter);
 							}
 							else
 							{
-								Bullet bullet2 = this.bulletPool.GetBullet("BombBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
+								Bullet bullet = this.bulletPool.GetBullet("BombBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
 								SingletonMonoBehaviour<AudioService>.Instance.Play("ticking_bomb_added");
 								// The handler is added with += so it runs alongside whatever the
 								// pool already attached to the bullet. It reads the epicenter back
 								// from the bullet data.
-								bullet2.onRichTarget += delegate(object bulletData)
+								bullet.onRichTarget += delegate(object bulletData)
 								{
-									Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-									foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+									Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+									foreach (JObject jBombTarget in epicenter.jTargets)
 									{
-										this.HandleTarget(jtarget2, influenceEpicenter2);
+										this.HandleTarget(jBombTarget, epicenter);
 									}
 									SingletonMonoBehaviour<AudioService>.Instance.Play("ticking_bomb_land");
 								};
@@ -124,20 +124,20 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.VULNERABILITY)
 		{
-			Bullet bullet3 = this.bulletPool.GetBullet("Curse", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
-			this.RegisterBullet(bullet3, delegate
+			Bullet bullet = this.bulletPool.GetBullet("Curse", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
+			this.RegisterBullet(bullet, delegate
 			{
 				SingletonMonoBehaviour<AudioService>.Instance.Play("vulnerability_targeted");
 			});
 			// The curse effect is drawn on each target only once the bullet reaches the cell.
-			bullet3.onRichTarget += delegate(object bulletData)
+			bullet.onRichTarget += delegate(object bulletData)
 			{
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-				foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+				foreach (JObject jTarget in epicenter.jTargets)
 				{
-					string token = jtarget2["token"].Value<string>();
-					RapidEffect effect3 = this.battleEffectPool.GetEffect("UseVulnerability", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-					this.persons[token].PutEffectOver(effect3);
+					string token = jTarget["token"].Value<string>();
+					RapidEffect effect = this.battleEffectPool.GetEffect("UseVulnerability", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+					this.persons[token].PutEffectOver(effect);
 				}
 			};
 			return;
@@ -148,22 +148,22 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// the item at APPLY_EVIL_EYE_CELL.
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_EVIL_EYE_CELL)
 			{
-				Bullet bullet4 = this.bulletPool.GetBullet("EvilEyeBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
+				Bullet bullet = this.bulletPool.GetBullet("EvilEyeBullet", this.persons[influenceEpicenter.influence.token].GetCenterPosition(), influenceEpicenter.cell.transform.position, influenceEpicenter, null);
 				// The looping flight sound started below is stopped here on arrival and replaced
 				// by the hit sound.
-				this.RegisterBullet(bullet4, delegate
+				this.RegisterBullet(bullet, delegate
 				{
 					SingletonMonoBehaviour<AudioService>.Instance.Stop("evil_eye_flying");
 					SingletonMonoBehaviour<AudioService>.Instance.Play("evil_eye");
 				});
-				bullet4.onRichTarget += delegate(object bulletData)
+				bullet.onRichTarget += delegate(object bulletData)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-					foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+					foreach (JObject jTarget in epicenter.jTargets)
 					{
-						string token = jtarget2["token"].Value<string>();
-						RapidEffect effect3 = this.battleEffectPool.GetEffect("ApplyEvilEye", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-						this.persons[token].PutEffectOver(effect3);
+						string token = jTarget["token"].Value<string>();
+						RapidEffect effect = this.battleEffectPool.GetEffect("ApplyEvilEye", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+						this.persons[token].PutEffectOver(effect);
 					}
 				};
 				// The flight sound starts after the bullet is set up, and the arrival callback
@@ -205,26 +205,26 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// must hold at least one person at this step.
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_CURSE_CELL)
 			{
-				Vector3 from5 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-				Vector3 position5 = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
-				Bullet bullet5 = this.bulletPool.GetBullet("CurseSkull", from5, position5, influenceEpicenter, null);
+				Vector3 from = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
+				Vector3 to = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
+				Bullet bullet = this.bulletPool.GetBullet("CurseSkull", from, to, influenceEpicenter, null);
 				// The look-at point gets the bullet's own z so that LookAt turns the sprite only
 				// within the screen plane.
-				Vector3 position6 = position5;
-				position6.z = bullet5.transform.position.z;
-				bullet5.transform.LookAt(position6, Vector3.up);
-				this.RegisterBullet(bullet5, delegate
+				Vector3 lookAt = to;
+				lookAt.z = bullet.transform.position.z;
+				bullet.transform.LookAt(lookAt, Vector3.up);
+				this.RegisterBullet(bullet, delegate
 				{
 					SingletonMonoBehaviour<AudioService>.Instance.Play("curse_of_thorns_targeted");
 				});
-				bullet5.onRichTarget += delegate(object bulletData)
+				bullet.onRichTarget += delegate(object bulletData)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-					foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+					foreach (JObject jTarget in epicenter.jTargets)
 					{
-						string token = jtarget2["token"].Value<string>();
-						RapidEffect effect3 = this.battleEffectPool.GetEffect("SpikeCurse", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-						this.persons[token].PutEffectOver(effect3);
+						string token = jTarget["token"].Value<string>();
+						RapidEffect effect = this.battleEffectPool.GetEffect("SpikeCurse", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+						this.persons[token].PutEffectOver(effect);
 					}
 				};
 				SingletonMonoBehaviour<AudioService>.Instance.Play("curse_of_thorns");
@@ -244,11 +244,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 							// fighter being hit.
 							if (influenceEpicenter.cell.AttachedItem == null)
 							{
-								RapidEffect effect2 = this.battleEffectPool.GetEffect("SpikeCurseReaction", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
+								RapidEffect effect = this.battleEffectPool.GetEffect("SpikeCurseReaction", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
 								// Damage is applied at the effect's DamageMoment event, which
 								// lines it up with the spike animation. The target JSON travels as
 								// the event data.
-								effect2.FollowSpecEvent("DamageMoment", jTarget, delegate(RapidEffect re, object data)
+								effect.FollowSpecEvent("DamageMoment", jTarget, delegate(RapidEffect re, object data)
 								{
 									this.HandleTarget((JObject)data, influenceEpicenter);
 								});
@@ -263,8 +263,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 									this.battleEffectPool.GetEffect("UseItem", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
 									UnityEngine.Object.Destroy(influenceEpicenter.cell.AttachedItem.gameObject);
 								}
-								RapidEffect effect4 = this.battleEffectPool.GetEffect("SpikeCurseReaction", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
-								effect4.FollowSpecEvent("DamageMoment", jTarget, delegate(RapidEffect re, object data)
+								RapidEffect effect = this.battleEffectPool.GetEffect("SpikeCurseReaction", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
+								effect.FollowSpecEvent("DamageMoment", jTarget, delegate(RapidEffect re, object data)
 								{
 									this.HandleTarget((JObject)data, influenceEpicenter);
 								});
@@ -286,13 +286,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// and it later flies back to heal its owner.
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_AND_APPLY_WEAPON_CELL)
 			{
-				Vector3 from6 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-				Vector3 position7 = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
-				Bullet bullet6 = this.bulletPool.GetBullet("BatFlying", from6, position7, influenceEpicenter, null);
-				Vector3 position8 = position7;
-				position8.z = bullet6.transform.position.z;
-				bullet6.transform.LookAt(position8, Vector3.up);
-				this.RegisterBullet(bullet6, delegate
+				Vector3 from = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
+				Vector3 to = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
+				Bullet bullet = this.bulletPool.GetBullet("BatFlying", from, to, influenceEpicenter, null);
+				Vector3 lookAt = to;
+				lookAt.z = bullet.transform.position.z;
+				bullet.transform.LookAt(lookAt, Vector3.up);
+				this.RegisterBullet(bullet, delegate
 				{
 					SingletonMonoBehaviour<AudioService>.Instance.Play("bat_bite");
 				});
@@ -303,21 +303,21 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			{
 				// For WEAPON_HEAL the bat starts at the opponent of the influence owner and flies
 				// back to the owner.
-				Vector3 from7 = Vector3.zero;
+				Vector3 from = Vector3.zero;
 				if (influenceEpicenter.influence.token == this.PlayerToken)
 				{
-					from7 = this.persons[this.EnemyToken].GetCenterPosition();
+					from = this.persons[this.EnemyToken].GetCenterPosition();
 				}
 				else
 				{
-					from7 = this.persons[this.PlayerToken].GetCenterPosition();
+					from = this.persons[this.PlayerToken].GetCenterPosition();
 				}
-				Vector3 position9 = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
-				Bullet bullet7 = this.bulletPool.GetBullet("BatFlying", from7, position9, influenceEpicenter, null);
-				Vector3 position10 = position9;
-				position10.z = bullet7.transform.position.z;
-				bullet7.transform.LookAt(position10, Vector3.up);
-				this.RegisterBullet(bullet7, delegate
+				Vector3 to = this.persons[influenceEpicenter.influence.token].GetCenterPosition();
+				Bullet bullet = this.bulletPool.GetBullet("BatFlying", from, to, influenceEpicenter, null);
+				Vector3 lookAt = to;
+				lookAt.z = bullet.transform.position.z;
+				bullet.transform.LookAt(lookAt, Vector3.up);
+				this.RegisterBullet(bullet, delegate
 				{
 					SingletonMonoBehaviour<AudioService>.Instance.Play("bat_heal");
 				});
@@ -344,11 +344,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.REFLECTION)
 		{
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("UseReflection", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("UseReflection", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -370,11 +370,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.SHIELD)
 		{
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("UseShieldWithRunes", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("UseShieldWithRunes", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -382,11 +382,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		else if (influenceEpicenter.influence.id == BattleItem.PHEONIX)
 		{
 			SingletonMonoBehaviour<AudioService>.Instance.Play("phoenix");
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("Phoenix_ontake", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("Phoenix_ontake", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -405,14 +405,14 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.HEAL)
 		{
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("Healing", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("Healing", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 				// The heal is applied at the BecomeHealed event of the heal animation, not when
 				// the effect spawns.
-				effect3.FollowSpecEvent("BecomeHealed", jtarget2, delegate(RapidEffect re, object data)
+				effect.FollowSpecEvent("BecomeHealed", jTarget, delegate(RapidEffect re, object data)
 				{
 					this.HandleTarget((JObject)data, influenceEpicenter);
 				});
@@ -421,12 +421,12 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.PANACEA)
 		{
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("PanaceaHeal", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
-				effect3.FollowSpecEvent("BecomeHealed", jtarget2, delegate(RapidEffect re, object data)
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("PanaceaHeal", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
+				effect.FollowSpecEvent("BecomeHealed", jTarget, delegate(RapidEffect re, object data)
 				{
 					this.HandleTarget((JObject)data, influenceEpicenter);
 				});
@@ -457,17 +457,17 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			influenceEpicenter.influence.person.PutEffectOver(effect);
 			// The start and end points are captured now, when the shot is set up. The projectile
 			// is spawned only at the ShotMoment event, from those points.
-			Vector3 position11 = effect.transform.position;
-			Vector3 position12 = influenceEpicenter.cell.transform.position;
-			Vector3 position13 = position12;
-			position13.z = effect.transform.position.z;
-			effect.transform.LookAt(position13, Vector3.up);
+			Vector3 from = effect.transform.position;
+			Vector3 to = influenceEpicenter.cell.transform.position;
+			Vector3 lookAt = to;
+			lookAt.z = effect.transform.position.z;
+			effect.transform.LookAt(lookAt, Vector3.up);
 			// The slingshot projectile carries no hit callback, so any handling of its targets is
 			// left to the bullet itself.
 			effect.FollowSpecEvent("ShotMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 			{
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-				Bullet bullet = this.bulletPool.GetBullet("Slingshot", position11, position12, influenceEpicenter2, this.field.columnsTransform);
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+				Bullet bullet = this.bulletPool.GetBullet("Slingshot", from, to, epicenter, this.field.columnsTransform);
 				this.RegisterBullet(bullet, null);
 			});
 			return;
@@ -497,7 +497,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			{
 				RapidEffect effect = this.battleEffectPool.GetEffect("Bow", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
 				influenceEpicenter.influence.person.PutEffectOver(effect);
-				Vector3 from8 = effect.transform.position;
+				Vector3 from = effect.transform.position;
 				Vector3 to = influenceEpicenter.cell.transform.position;
 				Vector3 lookAt = to;
 				lookAt.z = effect.transform.position.z;
@@ -506,8 +506,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 				// the same fixed-z trick used for the bow.
 				effect.FollowSpecEvent("ShotMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-					Bullet bullet = this.bulletPool.GetBullet("Arrow", from8, to, influenceEpicenter2, this.field.columnsTransform);
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+					Bullet bullet = this.bulletPool.GetBullet("Arrow", from, to, epicenter, this.field.columnsTransform);
 					lookAt.z = bullet.transform.position.z;
 					bullet.transform.LookAt(lookAt, Vector3.up);
 					this.RegisterBullet(bullet, null);
@@ -532,28 +532,28 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			}
 			if (influenceEpicenter.influence.step == BattleStep.APPLY_BUFF_EFFECTS_AGAINST_ENEMIES)
 			{
-				foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+				foreach (JObject jTarget in influenceEpicenter.jTargets)
 				{
-					string token = jtarget2["token"].Value<string>();
+					string token = jTarget["token"].Value<string>();
 					RapidEffect effect = this.battleEffectPool.GetEffect("Crossbow", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
 					influenceEpicenter.influence.person.PutEffectOver(effect);
-					Vector3 from9 = effect.transform.position;
+					Vector3 from = effect.transform.position;
 					// Both end points are flattened to z = 0, so the bolt flies in the board plane
 					// whatever z the effect and the person have.
-					from9 = new Vector3(from9.x, from9.y);
-					Vector3 to2 = this.persons[token].GetCenterPosition();
-					to2 = new Vector3(to2.x, to2.y);
-					Vector3 lookAt2 = to2;
-					lookAt2.z = effect.transform.position.z;
-					effect.transform.LookAt(lookAt2, Vector3.up);
+					from = new Vector3(from.x, from.y);
+					Vector3 to = this.persons[token].GetCenterPosition();
+					to = new Vector3(to.x, to.y);
+					Vector3 lookAt = to;
+					lookAt.z = effect.transform.position.z;
+					effect.transform.LookAt(lookAt, Vector3.up);
 					// A separate crossbow effect and bolt are made for every target. Each bolt is
 					// aimed at its own target.
 					effect.FollowSpecEvent("ShotMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 					{
-						Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-						Bullet bullet = this.bulletPool.GetBullet("Bolt", from9, to2, influenceEpicenter2, this.field.columnsTransform);
-						lookAt2.z = bullet.transform.position.z;
-						bullet.transform.LookAt(lookAt2, Vector3.up);
+						Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+						Bullet bullet = this.bulletPool.GetBullet("Bolt", from, to, epicenter, this.field.columnsTransform);
+						lookAt.z = bullet.transform.position.z;
+						bullet.transform.LookAt(lookAt, Vector3.up);
 						this.RegisterBullet(bullet, null);
 					});
 					SingletonMonoBehaviour<AudioService>.Instance.Play("jagged_arrow");
@@ -566,40 +566,40 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_AND_APPLY_WEAPON_CELL)
 			{
 				Battle.InfluenceEpicenter throwingKnivesEpicenter = influenceEpicenter;
-				Vector3 from10 = influenceEpicenter.influence.person.GetCenterPosition();
-				Vector3 to3;
+				Vector3 from = influenceEpicenter.influence.person.GetCenterPosition();
+				Vector3 to;
 				// With no targets the knife is still thrown, but as a miss toward the opponent.
 				if (influenceEpicenter.jTargets.Count > 0)
 				{
-					to3 = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
+					to = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
 				}
 				else
 				{
 					if (influenceEpicenter.influence.person.IsPlayer)
 					{
-						to3 = this.GetEnemy().GetCenterPosition();
+						to = this.GetEnemy().GetCenterPosition();
 					}
 					else
 					{
-						to3 = this.GetPlayer().GetCenterPosition();
+						to = this.GetPlayer().GetCenterPosition();
 					}
-					Vector3 dir = to3 - from10;
+					Vector3 dir = to - from;
 					// Dividing by the larger of |x| and |y| makes that component 1, so the miss
 					// point lies 3 units along the dominant axis. A direction of (6, 2) becomes
 					// (1, 0.33), and the knife ends at from plus (3, 1).
 					dir /= Mathf.Abs(Mathf.Max(Mathf.Abs(dir.x), Mathf.Abs(dir.y)));
-					to3 = from10 + dir * 3f;
+					to = from + dir * 3f;
 				}
-				Bullet bullet = this.bulletPool.GetBullet("Knife", from10, to3, throwingKnivesEpicenter, this.field.otherObjectsTransform);
-				Vector3 lookAt3 = to3;
-				lookAt3.z = bullet.transform.position.z;
-				bullet.transform.LookAt(lookAt3, Vector3.up);
+				Bullet bullet = this.bulletPool.GetBullet("Knife", from, to, throwingKnivesEpicenter, this.field.otherObjectsTransform);
+				Vector3 lookAt = to;
+				lookAt.z = bullet.transform.position.z;
+				bullet.transform.LookAt(lookAt, Vector3.up);
 				// Plain assignment replaces any handler already on the bullet. The targets are
 				// handled when the knife arrives, and an empty target list only ends the throw.
 				bullet.onRichTarget = delegate(object bulletData)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-					this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter2);
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+					this.HandleTargets(epicenter.jTargets, epicenter);
 				};
 				return;
 			}
@@ -608,23 +608,23 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		{
 			if (influenceEpicenter.influence.step == BattleStep.ACTIVATE_AND_INITIALLY_APPLY_WDOTS)
 			{
-				Battle.InfluenceEpicenter trapars = influenceEpicenter;
-				Vector3 to4;
+				Battle.InfluenceEpicenter trapMagnetEpicenter = influenceEpicenter;
+				Vector3 to;
 				// The magnet flies to the first person on the cell if there is one, and to the
 				// cell itself otherwise.
 				if (influenceEpicenter.cell.GetAttachedPersonsCount() > 0)
 				{
-					to4 = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
+					to = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
 				}
 				else
 				{
-					to4 = influenceEpicenter.cell.transform.position;
+					to = influenceEpicenter.cell.transform.position;
 				}
-				Bullet bullet = this.bulletPool.GetBullet("Magnet", influenceEpicenter.influence.person.GetCenterPosition(), to4, trapars, this.field.otherObjectsTransform);
+				Bullet bullet = this.bulletPool.GetBullet("Magnet", influenceEpicenter.influence.person.GetCenterPosition(), to, trapMagnetEpicenter, this.field.otherObjectsTransform);
 				bullet.onRichTarget = delegate(object bulletData)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-					this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter2);
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+					this.HandleTargets(epicenter.jTargets, epicenter);
 				};
 				return;
 			}
@@ -640,18 +640,18 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 				Bullet bullet = this.bulletPool.GetBullet("TrapBullet", cell.transform.position, influenceEpicenter.influence.person.GetCenterPosition(), influenceEpicenter, this.field.otherObjectsTransform);
 				bullet.onRichTarget = delegate(object bulletData)
 				{
-					RapidEffect effect2 = this.battleEffectPool.GetEffect("Trap", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
+					RapidEffect effect = this.battleEffectPool.GetEffect("Trap", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
 					SingletonMonoBehaviour<AudioService>.Instance.Play("trap");
-					effect2.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object effectData)
+					effect.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object effectData)
 					{
-						Battle.InfluenceEpicenter influenceEpicenter3 = (Battle.InfluenceEpicenter)effectData;
-						foreach (JObject jtarget2 in influenceEpicenter3.jTargets)
+						Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)effectData;
+						foreach (JObject jTarget in epicenter.jTargets)
 						{
-							string token = jtarget2["token"].Value<string>();
+							string token = jTarget["token"].Value<string>();
 							// The trap effect is placed under each target person before that
 							// target is handled.
 							this.persons[token].PutEffectUnderneath(re);
-							this.HandleTarget(jtarget2, influenceEpicenter3);
+							this.HandleTarget(jTarget, epicenter);
 						}
 					});
 				};
@@ -664,20 +664,20 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// thrower on the way back. It expects at least two entries in jTargets.
 			if (influenceEpicenter.jTargets.Count > 1)
 			{
-				Vector3 to5;
+				Vector3 opponentPosition;
 				if (influenceEpicenter.influence.person.token == this.playerToken)
 				{
-					to5 = this.persons[this.enemyToken].GetCenterPosition();
+					opponentPosition = this.persons[this.enemyToken].GetCenterPosition();
 				}
 				else
 				{
-					to5 = this.persons[this.playerToken].GetCenterPosition();
+					opponentPosition = this.persons[this.playerToken].GetCenterPosition();
 				}
-				Bullet bullet = this.bulletPool.GetBullet("Bumerang", influenceEpicenter.influence.person.GetCenterPosition(), to5, influenceEpicenter, this.field.otherObjectsTransform);
+				Bullet bullet = this.bulletPool.GetBullet("Bumerang", influenceEpicenter.influence.person.GetCenterPosition(), opponentPosition, influenceEpicenter, this.field.otherObjectsTransform);
 				bullet.onRichTarget = delegate(object bulletData)
 				{
-					Bullet bullet2 = this.bulletPool.GetBullet("Bumerang", to5, influenceEpicenter.influence.person.GetCenterPosition(), influenceEpicenter, this.field.otherObjectsTransform);
-					bullet2.onRichTarget = delegate(object bulletBackData)
+					Bullet bulletBack = this.bulletPool.GetBullet("Bumerang", opponentPosition, influenceEpicenter.influence.person.GetCenterPosition(), influenceEpicenter, this.field.otherObjectsTransform);
+					bulletBack.onRichTarget = delegate(object bulletBackData)
 					{
 						// On return the entry whose token matches the thrower is handled. On the
 						// way out, below, the other entry is handled.
@@ -709,20 +709,20 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			}
 			// With one target or none, the boomerang makes a single trip to the person on the
 			// cell, or to the cell itself when nobody is attached.
-			Vector3 to6;
+			Vector3 to;
 			if (influenceEpicenter.cell.GetAttachedPersonsCount() > 0)
 			{
-				to6 = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
+				to = influenceEpicenter.cell.GetAttachedPerson(0).GetCenterPosition();
 			}
 			else
 			{
-				to6 = influenceEpicenter.cell.transform.position;
+				to = influenceEpicenter.cell.transform.position;
 			}
-			Bullet bullet3 = this.bulletPool.GetBullet("Bumerang", influenceEpicenter.influence.person.GetCenterPosition(), to6, influenceEpicenter, this.field.otherObjectsTransform);
-			bullet3.onRichTarget = delegate(object bulletData)
+			Bullet singleTripBullet = this.bulletPool.GetBullet("Bumerang", influenceEpicenter.influence.person.GetCenterPosition(), to, influenceEpicenter, this.field.otherObjectsTransform);
+			singleTripBullet.onRichTarget = delegate(object bulletData)
 			{
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)bulletData;
-				this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter2);
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)bulletData;
+				this.HandleTargets(epicenter.jTargets, epicenter);
 				SingletonMonoBehaviour<AudioService>.Instance.Stop("boomerang");
 			};
 			SingletonMonoBehaviour<AudioService>.Instance.Play("boomerang");
@@ -765,18 +765,18 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 						Debug.LogError(string.Format("Destroyed empty cell = {0}, {1}", destroyedX, destroyedY));
 					}
 				}
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-				this.HandleTargets(influenceEpicenter2.jTargets, influenceEpicenter2);
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+				this.HandleTargets(epicenter.jTargets, epicenter);
 			});
 			return;
 		}
 		else if (influenceEpicenter.influence.id == BattleItem.MIGHT)
 		{
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("Blessing", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("Blessing", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -784,11 +784,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		else if (influenceEpicenter.influence.id == BattleItem.HORSESHOE_LUCK)
 		{
 			SingletonMonoBehaviour<AudioService>.Instance.Play("horseshoe_luck");
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("LuckCard", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("LuckCard", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -796,11 +796,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		else if (influenceEpicenter.influence.id == BattleItem.ARMOR)
 		{
 			SingletonMonoBehaviour<AudioService>.Instance.Play("armor");
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("Armor", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("Armor", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -819,8 +819,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 						bullet.onRichTarget += delegate(object bulletData)
 						{
 							SingletonMonoBehaviour<AudioService>.Instance.Play("fetters");
-							RapidEffect effect2 = this.battleEffectPool.GetEffect("Fetters", this.persons[targetToken].GetCenterPosition(), this.field.otherObjectsTransform);
-							this.persons[targetToken].PutEffectOver(effect2);
+							RapidEffect effect = this.battleEffectPool.GetEffect("Fetters", this.persons[targetToken].GetCenterPosition(), this.field.otherObjectsTransform);
+							this.persons[targetToken].PutEffectOver(effect);
 							this.HandleTarget(jTarget, influenceEpicenter);
 						};
 					}
@@ -831,11 +831,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		else if (influenceEpicenter.influence.id == BattleItem.HASTE)
 		{
 			SingletonMonoBehaviour<AudioService>.Instance.Play("haste");
-			foreach (JObject jtarget2 in influenceEpicenter.jTargets)
+			foreach (JObject jTarget in influenceEpicenter.jTargets)
 			{
-				string token = jtarget2["token"].Value<string>();
-				RapidEffect effect3 = this.battleEffectPool.GetEffect("Haste", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
-				this.persons[token].PutEffectOver(effect3);
+				string token = jTarget["token"].Value<string>();
+				RapidEffect effect = this.battleEffectPool.GetEffect("Haste", this.persons[token].GetCenterPosition(), this.field.otherObjectsTransform);
+				this.persons[token].PutEffectOver(effect);
 			}
 			this.HandleTargets(influenceEpicenter.jTargets, influenceEpicenter);
 			return;
@@ -845,12 +845,12 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			RapidEffect effect = this.battleEffectPool.GetEffect("Trap", influenceEpicenter.cell.transform.position, this.field.otherObjectsTransform);
 			effect.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 			{
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-				foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+				foreach (JObject jTarget in epicenter.jTargets)
 				{
-					string token = jtarget2["token"].Value<string>();
+					string token = jTarget["token"].Value<string>();
 					this.persons[token].PutEffectUnderneath(re);
-					this.HandleTarget(jtarget2, influenceEpicenter2);
+					this.HandleTarget(jTarget, epicenter);
 				}
 			});
 			return;
@@ -880,18 +880,18 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			{
 				// The mace swing is shown at the caster, and damage is applied at the swing's
 				// DamageMoment event.
-				RapidEffect effect2 = this.battleEffectPool.GetEffect("Club", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
-				influenceEpicenter.influence.person.PutEffectOver(effect2);
+				RapidEffect effect = this.battleEffectPool.GetEffect("Club", influenceEpicenter.influence.person.GetCenterPosition(), this.field.otherObjectsTransform);
+				influenceEpicenter.influence.person.PutEffectOver(effect);
 				SingletonMonoBehaviour<AudioService>.Instance.Play("mace");
-				effect2.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object data)
+				effect.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 				{
-					Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-					foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+					Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+					foreach (JObject jTarget in epicenter.jTargets)
 					{
-						string token = jtarget2["token"].Value<string>();
+						string token = jTarget["token"].Value<string>();
 						// The outer epicenter is passed along with each target taken from the
 						// event data.
-						this.HandleTarget(jtarget2, influenceEpicenter);
+						this.HandleTarget(jTarget, influenceEpicenter);
 					}
 				});
 				return;
@@ -905,11 +905,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 			// Hammer damage waits for the hammer animation's DamageMoment event.
 			effect.FollowSpecEvent("DamageMoment", influenceEpicenter, delegate(RapidEffect re, object data)
 			{
-				Battle.InfluenceEpicenter influenceEpicenter2 = (Battle.InfluenceEpicenter)data;
-				foreach (JObject jtarget2 in influenceEpicenter2.jTargets)
+				Battle.InfluenceEpicenter epicenter = (Battle.InfluenceEpicenter)data;
+				foreach (JObject jTarget in epicenter.jTargets)
 				{
-					string token = jtarget2["token"].Value<string>();
-					this.HandleTarget(jtarget2, influenceEpicenter);
+					string token = jTarget["token"].Value<string>();
+					this.HandleTarget(jTarget, influenceEpicenter);
 				}
 			});
 		}
