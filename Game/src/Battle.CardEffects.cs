@@ -132,14 +132,14 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 // token is handled.
                 if (curCell.GetAttachedPersonsCount() > 0)
                 {
-                    Person param = curCell.GetAttachedPerson(0);
-                    param.PutEffectOver(firewall);
+                    Person person = curCell.GetAttachedPerson(0);
+                    person.PutEffectOver(firewall);
 
                     bool found = false;
                     foreach (JObject target in influenceEpicenter.jTargets)
                     {
                         string token = target["token"].Value<string>();
-                        if (token == param.token)
+                        if (token == person.token)
                         {
                             HandleTarget(target, influenceEpicenter);
                             found = true;
@@ -275,13 +275,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 RapidEffect explosionEffect = battleEffectPool.GetEffect(effectName, currentCell.transform.position, field.otherObjectsTransform);
                 if (currentCell.GetAttachedPersonsCount() > 0)
                 {
-                    Person param = currentCell.GetAttachedPerson(0);
-                    param.PutEffectOver(explosionEffect);
+                    Person person = currentCell.GetAttachedPerson(0);
+                    person.PutEffectOver(explosionEffect);
                     bool found = false;
                     foreach (JObject target in influenceEpicenter.jTargets)
                     {
                         string token = target["token"].Value<string>();
-                        if (token == param.token)
+                        if (token == person.token)
                         {
                             HandleTarget(target, influenceEpicenter);
                             found = true;
@@ -324,10 +324,10 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         RapidEffect lightningCloud = battleEffectPool.GetEffect("LightningCloud", new Vector3(0, cloudY, 0), field.otherObjectsTransform);
         LightningCloud lcloud = lightningCloud.GetComponent<LightningCloud>();
         lcloud.data = influenceEpicenter;
-        lcloud.onFlashInClouds = (data, lcloud2) => 
+        lcloud.onFlashInClouds = (data, cloud) => 
         {
             var curInfluenceEpicenter = (InfluenceEpicenter)data;
-            Vector3 cloudPosition = lcloud2.transform.position;
+            Vector3 cloudPosition = cloud.transform.position;
             cloudPosition.x = curInfluenceEpicenter.cell.transform.position.x;
             RapidEffect flash = battleEffectPool.GetEffect("LightningCloudFlash", cloudPosition, field.otherObjectsTransform);
         };
@@ -336,12 +336,12 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         {
             var curInfluenceEpicenter = (InfluenceEpicenter)data;
 
-            RapidEffect raypy = battleEffectPool.GetEffect("LightningRay", curInfluenceEpicenter.cell.transform.position, field.otherObjectsTransform);
+            RapidEffect ray = battleEffectPool.GetEffect("LightningRay", curInfluenceEpicenter.cell.transform.position, field.otherObjectsTransform);
             // The ray is drawn over the first attached person when the cell holds anyone.
             if (curInfluenceEpicenter.cell.GetAttachedPersonsCount() > 0)
             {
                 Person attachedPerson = curInfluenceEpicenter.cell.GetAttachedPerson(0);
-                attachedPerson.PutEffectOver(raypy);
+                attachedPerson.PutEffectOver(ray);
             }
 
             HandleTargets(curInfluenceEpicenter.jTargets, curInfluenceEpicenter);
@@ -651,11 +651,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             }
             AudioService.Instance.Play("phoenix_resurrect");
 
-            RapidEffect rageAuraEffect = battleEffectPool.GetEffect(
+            RapidEffect phoenixEffect = battleEffectPool.GetEffect(
                                                 "Phoenix",
                                                  person.GetCellUnderBody().transform.position,
                                                  field.otherObjectsTransform);
-            person.PutEffectOver(rageAuraEffect);
+            person.PutEffectOver(phoenixEffect);
             int health = jPerson["health"].Value<int>();
             // Health is set before Revive plays, so the revived person shows the server's health
             // during the animation.
