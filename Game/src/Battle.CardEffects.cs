@@ -193,7 +193,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         AudioService.Instance.Play("dispell");
         int scope = influenceEpicenter.jEpicenter["scope"].Value<int>();
 
-        RapidEffect explosionEffect = battleEffectPool.GetEffect("Dispell", influenceEpicenter.influence.person.GetCenterPosition(), field.otherObjectsTransform);
+        battleEffectPool.GetEffect("Dispell", influenceEpicenter.influence.person.GetCenterPosition(), field.otherObjectsTransform);
 
         Dictionary<int, List<JObject>> distanceTargets = new Dictionary<int, List<JObject>>();
 
@@ -329,7 +329,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             var curInfluenceEpicenter = (InfluenceEpicenter)data;
             Vector3 cloudPosition = cloud.transform.position;
             cloudPosition.x = curInfluenceEpicenter.cell.transform.position.x;
-            RapidEffect flash = battleEffectPool.GetEffect("LightningCloudFlash", cloudPosition, field.otherObjectsTransform);
+            battleEffectPool.GetEffect("LightningCloudFlash", cloudPosition, field.otherObjectsTransform);
         };
 
         lcloud.onRay = (data) =>
@@ -526,7 +526,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             }
         }
 
-        var effect = battleEffectPool.GetEffect("UseItem", cell.transform.position, field.otherObjectsTransform);
+        battleEffectPool.GetEffect("UseItem", cell.transform.position, field.otherObjectsTransform);
         if (attachedItem != null) Destroy(attachedItem.gameObject);
     }
 
