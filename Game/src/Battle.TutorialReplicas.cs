@@ -396,7 +396,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     {
                         ShowTutorialBaloon(
                             TutorialEnemyReplica.PlayerMythicCard, baloonPosition, true,
-                            (enemyReplica1) =>
+                            (enemyReplica) =>
                             {
                                 Cell cell = persons[playerToken].GetCellUnderBody();
                                 PointXY cellCoords = field.GetXY(cell);
@@ -410,7 +410,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     {
                         ShowTutorialBaloon(
                             TutorialEnemyReplica.EnemyMythicCard, baloonPosition, true,
-                            (enemyReplica1) =>
+                            (enemyReplica) =>
                             {
                                 Cell cell = persons[playerToken].GetCellUnderBody();
                                 PointXY cellCoords = field.GetXY(cell);
@@ -460,7 +460,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                                 trapHighlightingController.Play("TrapHighlighting", 1, 0);
                                 ShowEnemyTutorialReplica(
                                     TutorialEnemyReplica.Traps, true,
-                                    enemyReplica1 =>
+                                    enemyReplica =>
                                     {
                                         // The callback undoes the highlight: it turns off the
                                         // animator and sets the trap material colour back to
@@ -481,7 +481,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             // counts as the turn's replica, so no improvisation replaces it.
                             if (!explosionMiss && !playerDamagedEnemy)
                             {
-                                ShowEnemyTutorialReplica(TutorialEnemyReplica.ExplosionMiss, true, enemyReplica2 => { });
+                                ShowEnemyTutorialReplica(TutorialEnemyReplica.ExplosionMiss, true, enemyReplica => { });
                                 explosionMiss = true;
                                 replica = TutorialEnemyReplica.ExplosionMiss;
                             }
@@ -513,7 +513,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.RedCards, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     ShowMoveRange();
                                     HandClicking.Instance.Hide();
@@ -528,7 +528,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.CardDestroyed, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.CardDestroyed);
                                     ShowMoveRange();
@@ -551,7 +551,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.RageUsed, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.RageUsed);
                                     HandClicking.Instance.Hide();
@@ -565,7 +565,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.RageBarFilled, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.RageBarFilled);
                                     ShowMoveRange();
@@ -578,7 +578,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.CardDestroyed, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.CardDestroyed);
                                     ShowMoveRange();
@@ -606,7 +606,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             GiveInputAndRound(false);
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.DontLetMeUseCard, true,
-                                (enemyRaplica1) =>
+                                (enemyReplica) =>
                                 {
                                     tutorialCell = null;
                                     HandClicking.Instance.Hide();
@@ -620,7 +620,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.MaceBuff, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     ShowMoveRange();
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.MaceBuff);
@@ -650,7 +650,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.DragonDestroyed, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.DragonDestroyed);
                                     ShowMoveRange();
@@ -670,7 +670,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.EnemyUseMace, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.EnemyUseMace);
                                     ShowMoveRange();
@@ -684,7 +684,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                             field.HideMoveRange();
                             ShowEnemyTutorialReplica(
                                 TutorialEnemyReplica.CardDestroyed, true,
-                                (enemyReplica1) =>
+                                (enemyReplica) =>
                                 {
                                     Player.Instance.showedEnemyReplicas.Add(TutorialEnemyReplica.CardDestroyed);
                                     ShowMoveRange();
@@ -740,7 +740,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
                 ShowEnemyTutorialReplica(
                     TutorialEnemyReplica.FirstUseDragonBreath, true,
-                    (enemyReplica1) =>
+                    (enemyReplica) =>
                     {
                         // The one-time mark is added only when the replica finishes or is cut
                         // short, not when it starts.
@@ -753,7 +753,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
                 ShowEnemyTutorialReplica(
                     TutorialEnemyReplica.FirstUseFirewall, true,
-                    (enemyReplica1) =>
+                    (enemyReplica) =>
                     {
                         replicas.Add(TutorialEnemyReplica.FirstUseFirewall);
                     }
@@ -764,7 +764,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
                 ShowEnemyTutorialReplica(
                     TutorialEnemyReplica.FirstUseIceSpikes, true,
-                    (enemyReplica1) =>
+                    (enemyReplica) =>
                     {
                         replicas.Add(TutorialEnemyReplica.FirstUseIceSpikes);
                     }
@@ -775,7 +775,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
                 ShowEnemyTutorialReplica(
                     TutorialEnemyReplica.FirstUsePrism, true,
-                    (enemyReplica1) =>
+                    (enemyReplica) =>
                     {
                         replicas.Add(TutorialEnemyReplica.FirstUsePrism);
                     }
@@ -786,7 +786,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
                 ShowEnemyTutorialReplica(
                     TutorialEnemyReplica.FirstUseFireball, true,
-                    (enemyReplica1) =>
+                    (enemyReplica) =>
                     {
                         replicas.Add(TutorialEnemyReplica.FirstUseFireball);
                     }
