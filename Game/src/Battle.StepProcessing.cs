@@ -150,8 +150,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle> {
         this.OnEndBattleStep();
 
         bool someOneKilled = false;
-        foreach (KeyValuePair<string, Person> pair1 in this.persons) {
-            Person pers = pair1.Value;
+        foreach (KeyValuePair<string, Person> pair in this.persons) {
+            Person pers = pair.Value;
             if (pers.Killed) {
                 someOneKilled = true;
                 break;
@@ -474,8 +474,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle> {
     }
 
     private void AttachDetachedPersons() {
-        foreach (KeyValuePair<string, Person> pair1 in this.persons) {
-            Person pers = pair1.Value;
+        foreach (KeyValuePair<string, Person> pair in this.persons) {
+            Person pers = pair.Value;
 
             // Attaches a fighter again only when it stands over a cell and is not already attached
             // there, so repeated calls do not create duplicates.
@@ -491,8 +491,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle> {
     /// destroyed reference.
     /// </summary>
     private void RemovePersons() {
-        foreach (KeyValuePair<string, Person> pair1 in this.persons) {
-            Person pers = pair1.Value;
+        foreach (KeyValuePair<string, Person> pair in this.persons) {
+            Person pers = pair.Value;
             GameObject.Destroy(pers.gameObject);
         }
         this.persons.Clear();
