@@ -262,7 +262,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             int value = jCorrect["value"].Value<int>();
             // Only corrects with a nonzero value produce a reaction; zero-value entries still
             // reach the OnCorrect callback.
-            if (correctId == 6 && value != 0)
+            if (correctId == (int)BattleItem.SHIELD && value != 0)
             {
                 SingletonMonoBehaviour<AudioService>.Instance.Play("shield_blocked");
                 RapidEffect effectReactionOnHitShield = battleEffectPool.GetEffect("ShieldReactionOnHit", targetPerson.GetCenterPosition(), targetPerson.transform);
@@ -272,7 +272,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 UIMessage message = MessagePool.Instance.GetMessage("ShieldBlocks", localizedString, "Show", false, targetPerson.MessagesCentered.transform);
                 messagesToHideBeforeNextRound.Add(message);
             }
-            else if (correctId == 30 && value != 0)
+            else if (correctId == (int)BattleItem.ARMOR && value != 0)
             {
                 SingletonMonoBehaviour<AudioService>.Instance.Play("shield_blocked");
                 RapidEffect effectReactionOnHitShield = battleEffectPool.GetEffect("ArmorReactionOnHit", targetPerson.GetCenterPosition(), field.otherObjectsTransform);
@@ -282,7 +282,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 UIMessage message = MessagePool.Instance.GetMessage("ShieldBlocks", localizedString, "Show", false, targetPerson.MessagesCentered.transform);
                 messagesToHideBeforeNextRound.Add(message);
             }
-            else if (correctId == 20 && value != 0)
+            else if (correctId == (int)BattleItem.REFLECTION && value != 0)
             {
                 SingletonMonoBehaviour<AudioService>.Instance.Play("reflection_worked");
                 RapidEffect effectReflectionOnHit = battleEffectPool.GetEffect("ReflectionReactionOnHit", targetPerson.GetCenterPosition(), targetPerson.transform);
@@ -292,13 +292,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 UIMessage message = MessagePool.Instance.GetMessage("ShieldBlocks", localizedString, "Show", false, targetPerson.MessagesCentered.transform);
                 messagesToHideBeforeNextRound.Add(message);
             }
-            else if (correctId == 7 && value != 0)
+            else if (correctId == (int)BattleItem.VULNERABILITY && value != 0)
             {
                 string localizedString = SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString("vulnerability_increased");
                 UIMessage message = MessagePool.Instance.GetMessage("ShieldBlocks", localizedString, "Show", false, targetPerson.MessagesCentered.transform);
                 messagesToHideBeforeNextRound.Add(message);
             }
-            else if (correctId == 10 && value != 0)
+            else if (correctId == (int)BattleItem.MIGHT && value != 0)
             {
                 string localizedString = SingletonMonoBehaviour<LocalizedStrings>.Instance.GetLocalizedString("might_added");
                 UIMessage message = MessagePool.Instance.GetMessage("ShieldBlocks", localizedString, "Show", false, targetPerson.MessagesCentered.transform);

@@ -595,11 +595,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     int id = jc["id"].Value<int>();
                     // Correction id 20 goes to reflection handling and 23 to bat healing; other
                     // ids add no extra hit.
-                    if (id == 20)
+                    if (id == (int)BattleItem.REFLECTION)
                     {
                         CheckReflectionsShort(jc, ie);
                     }
-                    else if (id == 23)
+                    else if (id == (int)BattleItem.BAT)
                     {
                         CheckBatHealShort(jt, jc, ie);
                     }
@@ -618,11 +618,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 ApplyHealthChanges(jTarget, influenceEpicenter, true, (jt, jc, ie) =>
                                    {
                     int id = jc["id"].Value<int>();
-                    if (id == 20)
+                    if (id == (int)BattleItem.REFLECTION)
                     {
                         CheckReflectionsShort(jc, ie);
                     }
-                    else if (id == 23)
+                    else if (id == (int)BattleItem.BAT)
                     {
                         CheckBatHealShort(jt, jc, ie);
                     }
@@ -674,7 +674,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         if (jCorrect.TryGetValue("token", out jTemp))
         {
             token = jCorrect["token"].Value<string>();
-            if (id == 23)
+            if (id == (int)BattleItem.BAT)
             {
                 string casterToken = jTarget["token"].Value<string>();
                 Vector3 firePoint = persons[casterToken].GetCenterPosition();
