@@ -137,7 +137,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
                 if (delta < 0)
                 {
-                    RapidEffect bloodStrokeEffect = battleEffectPool.GetEffect("BloodStroke", person.GetCenterPosition(), field.otherObjectsTransform);
+                    battleEffectPool.GetEffect("BloodStroke", person.GetCenterPosition(), field.otherObjectsTransform);
 
                     SingletonMonoBehaviour<AudioService>.Instance.Play(person.skinId == 2 ? "female_person_hit" : "person_hit");
 

@@ -363,7 +363,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         cellChoosedForJump = cell;
         cellChoosedForJump.choosedForJump.SetActive(true);
 
-        RapidEffect effect = battleEffectPool.GetEffect("ChooseCell", cell.transform.position, field.otherObjectsTransform);
+        battleEffectPool.GetEffect("ChooseCell", cell.transform.position, field.otherObjectsTransform);
         // Blocks quit and finish handling in Update until the next battle step clears this flag.
         waitingForHandleBattleStepResponse = true;
         field.HideMoveRange();
@@ -485,7 +485,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 enemyItemDestroyedId = (int)item.Id;
             }
 
-            RapidEffect effect = battleEffectPool.GetEffect("UseItem", cell.transform.position, field.otherObjectsTransform);
+            battleEffectPool.GetEffect("UseItem", cell.transform.position, field.otherObjectsTransform);
             // Unity defers Destroy to the end of the frame, so item.Id is still readable a few
             // lines below; keep any later use of item inside this loop iteration.
             GameObject.Destroy(item.gameObject);
