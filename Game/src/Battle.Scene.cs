@@ -30,8 +30,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         person.last_used_card_id = ((int?)jPerson["last_used_card_id"]);
 
         //split face & skin
-        if (jPersonalization[(object)"skin_id"] != null)
-            person.skinId = ((int?)jPersonalization[(object)"skin_id"]);
+        if (jPersonalization["skin_id"] != null)
+            person.skinId = ((int?)jPersonalization["skin_id"]);
         else
             person.skinId = 1;
 

@@ -78,7 +78,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
 			// для тренировочного боя может придти площадка из другого окружения
 			string xPath = string.Format ("row[@id={0}]", battleEnvironmentId);
-			XmlNode xn = (XmlNode)SingletonMonoBehaviour<Balance>.Instance.Docs["BattleEnvironments"].SelectSingleNode(xPath);
+			XmlNode xn = SingletonMonoBehaviour<Balance>.Instance.Docs["BattleEnvironments"].SelectSingleNode(xPath);
 
 			entourage = xn.GetInt ("back_type");
 
