@@ -275,8 +275,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         cellChoosedForJump = null;
         foreach (var pair in persons)
         {
-            var psn = pair.Value;
-            psn.DecreaseBuffsDurations();
+            pair.Value.DecreaseBuffsDurations();
         }
         // Once the finish response has arrived, no new round, input or timer is started.
         if (!finishBattleResponseHasCome)
@@ -649,8 +648,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         // Ids below 7 are text emojis with localization key "emoji_N"; higher ids are icons.
         if (emojiId < 7)
         {
-            var s = string.Format("emoji_{0}", emojiId);
-            baloon.SetMessageKeyAndLocalize(s);
+            baloon.SetMessageKeyAndLocalize(string.Format("emoji_{0}", emojiId));
         }
         else
         {
@@ -662,7 +660,6 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         baloon.Show(-1f);
         XmlNode xmlEmotionDuration = SingletonMonoBehaviour<Balance>.Instance.Docs["GameSettings"].SelectSingleNode("row[@key='emotion_lifetime']");
         float time = xmlEmotionDuration.GetFloat("value");
-        float hideTime = time;
         baloon.Hide(time);
     }
 

@@ -463,8 +463,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		bool hasChoosenCell = beginPlayerMoved && cellChoosedForJump != null;
 		if (hasChoosenCell) {
 			foreach (var p in persons) {
-				var prs = p.Value;
-				prs.Baloon.Hide();			
+				p.Value.Baloon.Hide();			
 			}
 		}
 	}

@@ -380,8 +380,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             fakeServerLatency = Random.Range(replayFakeServerLatencyMin, replayFakeServerLatencyMax);
             yield return new WaitForSeconds(fakeServerLatency);
 
-            JObject jBattleStep = actions[i];
-            OnServiceMessage(webSocketPipe, jBattleStep);
+            OnServiceMessage(webSocketPipe, actions[i]);
 
             // Setting finishBattleResponseHasCome before the last step plays lets end-of-battle
             // handling run as it would live. It also hides the exit buttons so the replay cannot
@@ -401,10 +400,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             }
         }
 
-        // This local hides the jFinishBattle field; only OnServiceMessage sees the finish payload
-        // here.
-        JObject jFinishBattle = actions[cnt - 1];
-        OnServiceMessage(webSocketPipe, jFinishBattle);
+        OnServiceMessage(webSocketPipe, actions[cnt - 1]);
     }
 
     void ReplayFakeMove(JObject jBattleStep, string token, string effectName)
@@ -418,8 +414,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             if (step == BattleStep.MOVE_PLAYERS)
             {
                 JArray jPlayers = (JArray)jBattleStepInfoItem["players"];
-                var jToken = string.Format("[?(@.token == '{0}')]", token);
-                JObject jPerson = (JObject)jPlayers.SelectToken(jToken);
+                JObject jPerson = (JObject)jPlayers.SelectToken(string.Format("[?(@.token == '{0}')]", token));
 
                 if (jPerson == null)
                 {
@@ -455,7 +450,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
         if (cell != null)
         {
-            var effect = battleEffectPool.GetEffect(effectName, cell.transform.position, field.otherObjectsTransform);
+            battleEffectPool.GetEffect(effectName, cell.transform.position, field.otherObjectsTransform);
             field.HideMoveRange();
         }
     }
