@@ -561,11 +561,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             }
             else if (stage == Field.AddItemStage.OnAddHidden && !environmentItems.Contains(item.Id))
             {
-                string playerToken = (string)data;
+                string ownerToken = (string)data;
                 var spriteCollection = SingletonMonoBehaviour<Loader>.Instance.GetObject<SpriteCollection>("BattleItem_SpriteCollection");
                 // A hidden item keeps a different placeholder sprite depending on whether the
                 // local battle token added it.
-                bool invisibleWhiteFlag = playerToken == SingletonMonoBehaviour<Player>.Instance.state.battleServiceInfo.battleToken;
+                bool invisibleWhiteFlag = ownerToken == SingletonMonoBehaviour<Player>.Instance.state.battleServiceInfo.battleToken;
                 if (invisibleWhiteFlag)
                 {
                     item.spriteRenderer.sprite = spriteCollection.GetSprite("0");

@@ -23,13 +23,13 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     Tutorial_PointAtCell(TutorialEnemyReplica.TakeExplosion, new List<BattleItem> { BattleItem.EXPLOSION, BattleItem.SHURIKEN }, true));
                 break;
             case 1:
-                ShowEnemyTutorialReplica(TutorialEnemyReplica.CardsOnField, true, r1 =>
+                ShowEnemyTutorialReplica(TutorialEnemyReplica.CardsOnField, true, cardsOnFieldReplica =>
                 {
                     HandClicking.Instance.Show(menu.playerCardsRoot.position);
-                    ShowEnemyTutorialReplica(TutorialEnemyReplica.PlayerDeck, true, r2 =>
+                    ShowEnemyTutorialReplica(TutorialEnemyReplica.PlayerDeck, true, playerDeckReplica =>
                     {
                         HandClicking.Instance.Show(menu.enemyCardsRoot.position);
-                        ShowEnemyTutorialReplica(TutorialEnemyReplica.EnemyDeck, true, r3 =>
+                        ShowEnemyTutorialReplica(TutorialEnemyReplica.EnemyDeck, true, enemyDeckReplica =>
                         {
                             HandClicking.Instance.Hide();
                             Tutorial_PointAtCell(TutorialEnemyReplica.TakeSureken, new List<BattleItem> { BattleItem.SHURIKEN }, false);
