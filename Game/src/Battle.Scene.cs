@@ -30,8 +30,8 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         person.last_used_card_id = ((int?)jPerson["last_used_card_id"]);
 
         //split face & skin
-        if (jPersonalization[(object)"skin_id"] != null)
-            person.skinId = ((int?)jPersonalization[(object)"skin_id"]);
+        if (jPersonalization["skin_id"] != null)
+            person.skinId = ((int?)jPersonalization["skin_id"]);
         else
             person.skinId = 1;
 
@@ -275,8 +275,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         cellChoosedForJump = null;
         foreach (var pair in persons)
         {
-            var psn = pair.Value;
-            psn.DecreaseBuffsDurations();
+            pair.Value.DecreaseBuffsDurations();
         }
         // Once the finish response has arrived, no new round, input or timer is started.
         if (!finishBattleResponseHasCome)
@@ -562,11 +561,11 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             }
             else if (stage == Field.AddItemStage.OnAddHidden && !environmentItems.Contains(item.Id))
             {
-                string playerToken = (string)data;
+                string ownerToken = (string)data;
                 var spriteCollection = SingletonMonoBehaviour<Loader>.Instance.GetObject<SpriteCollection>("BattleItem_SpriteCollection");
                 // A hidden item keeps a different placeholder sprite depending on whether the
                 // local battle token added it.
-                bool invisibleWhiteFlag = playerToken == SingletonMonoBehaviour<Player>.Instance.state.battleServiceInfo.battleToken;
+                bool invisibleWhiteFlag = ownerToken == SingletonMonoBehaviour<Player>.Instance.state.battleServiceInfo.battleToken;
                 if (invisibleWhiteFlag)
                 {
                     item.spriteRenderer.sprite = spriteCollection.GetSprite("0");
@@ -649,8 +648,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         // Ids below 7 are text emojis with localization key "emoji_N"; higher ids are icons.
         if (emojiId < 7)
         {
-            var s = string.Format("emoji_{0}", emojiId);
-            baloon.SetMessageKeyAndLocalize(s);
+            baloon.SetMessageKeyAndLocalize(string.Format("emoji_{0}", emojiId));
         }
         else
         {
@@ -662,7 +660,6 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
         baloon.Show(-1f);
         XmlNode xmlEmotionDuration = SingletonMonoBehaviour<Balance>.Instance.Docs["GameSettings"].SelectSingleNode("row[@key='emotion_lifetime']");
         float time = xmlEmotionDuration.GetFloat("value");
-        float hideTime = time;
         baloon.Hide(time);
     }
 

@@ -78,7 +78,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 
 			// для тренировочного боя может придти площадка из другого окружения
 			string xPath = string.Format ("row[@id={0}]", battleEnvironmentId);
-			XmlNode xn = (XmlNode)SingletonMonoBehaviour<Balance>.Instance.Docs["BattleEnvironments"].SelectSingleNode(xPath);
+			XmlNode xn = SingletonMonoBehaviour<Balance>.Instance.Docs["BattleEnvironments"].SelectSingleNode(xPath);
 
 			entourage = xn.GetInt ("back_type");
 
@@ -463,8 +463,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
 		bool hasChoosenCell = beginPlayerMoved && cellChoosedForJump != null;
 		if (hasChoosenCell) {
 			foreach (var p in persons) {
-				var prs = p.Value;
-				prs.Baloon.Hide();			
+				p.Value.Baloon.Hide();			
 			}
 		}
 	}
