@@ -94,9 +94,9 @@ public class SpecialOfferWindow : Window
         {
             for (int i = specialOffers.Count; i < sls[0].sales_group.Count; i++)
             {
-                GameObject beastGO = Instantiate(specialOfferPrefab);
-                beastGO.transform.SetParent(offersGrid.transform, false);
-                SpecialOffer specOffer = beastGO.GetComponent<SpecialOffer>();
+                GameObject offerObject = Instantiate(specialOfferPrefab);
+                offerObject.transform.SetParent(offersGrid.transform, false);
+                SpecialOffer specOffer = offerObject.GetComponent<SpecialOffer>();
                 specialOffers.Add(specOffer);
             }
             offersGrid.Build();
@@ -115,13 +115,13 @@ public class SpecialOfferWindow : Window
         
         // Days left are rounded to the nearest whole day; for example 2.6 days shows 3 and 2.4
         // shows 2.
-        TimeSpan sr = sls[0].active_until.Subtract(SingletonMonoBehaviour<ServerTimer>.Instance.CurrentTime);
-        double sr_days = sr.TotalDays;
+        TimeSpan timeLeft = sls[0].active_until.Subtract(SingletonMonoBehaviour<ServerTimer>.Instance.CurrentTime);
+        double daysLeft = timeLeft.TotalDays;
 
-        int rounded_sr_days = (int)Math.Round(sr_days);
+        int roundedDaysLeft = (int)Math.Round(daysLeft);
         
-        Debug.Log("Days = " + sr_days + " days = " + rounded_sr_days);
-        salesDuration.Localize(new object[] { rounded_sr_days });
+        Debug.Log("Days = " + daysLeft + " days = " + roundedDaysLeft);
+        salesDuration.Localize(new object[] { roundedDaysLeft });
 
         // The timer then replaces this day count with a full time string every second.
         StartCoroutine(SalesTimer());
