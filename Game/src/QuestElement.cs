@@ -89,9 +89,9 @@ public class QuestElement : MonoBehaviour, IPooledObject {
     /// One icon per slot, created once and reused by every InitAsQuest.
     /// </summary>
     void                    Awake() {
-        GameObject geom             = Instantiate(questPrefab);
-        geom.transform.SetParent(container, false);
-        questIcon                   = geom.GetComponent<QuestIcon>();
+        GameObject iconObject       = Instantiate(questPrefab);
+        iconObject.transform.SetParent(container, false);
+        questIcon                   = iconObject.GetComponent<QuestIcon>();
     }
 
     void                    ResetComponents() {
@@ -317,11 +317,11 @@ public class QuestElement : MonoBehaviour, IPooledObject {
                 // value changes.
                 float value             = Mathf.Lerp(oldProgressValue, newProgressValue, Utils.GetAcceleratedValue(deltaTime, progressTime));
                 progress.fillAmount     = value / quest.neededValue;
-                int progressCeil        = Mathf.FloorToInt(value);
-                questIcon.questProgress.text = progressCeil + "/" + quest.neededValue;
-                if (currentProgressValue != progressCeil) {
+                int flooredValue        = Mathf.FloorToInt(value);
+                questIcon.questProgress.text = flooredValue + "/" + quest.neededValue;
+                if (currentProgressValue != flooredValue) {
                     Audio.AudioService.Instance.Play ("counter");
-                    currentProgressValue = progressCeil;
+                    currentProgressValue = flooredValue;
                 }
             } else {
                 refreshButton.GetComponent<TouchButton>().Interactable = true;
