@@ -69,10 +69,10 @@ namespace UnityEngine.CrashLog
                     if (string.IsNullOrEmpty(www.error))
                     {
                         var response = Json.Deserialize(www.text) as Dictionary<string, object>;
-                        foreach (var value in response)
+                        foreach (var entry in response)
                         {
                             // Values that aren't strings are stored as null.
-                            m_Config[value.Key] = value.Value as string;
+                            m_Config[entry.Key] = entry.Value as string;
                         }
                         // The map is filled first so replayed UrlFor calls take the lookup branch
                         // instead of queueing again.

@@ -52,9 +52,9 @@ namespace UnityEngine.CrashLog.Util
             s.AppendLine("Headers:");
             if (responseHeaders != null)
             {
-                foreach (var key in responseHeaders)
+                foreach (var header in responseHeaders)
                 {
-                    s.AppendLine("  key:" + key.Key + " value:" + key.Value);
+                    s.AppendLine("  key:" + header.Key + " value:" + header.Value);
                 }
             }
             if (bytes != null)
