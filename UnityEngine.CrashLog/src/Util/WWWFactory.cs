@@ -9,11 +9,7 @@ namespace UnityEngine.CrashLog.Util
     {
         public IWWW newWWW(string url, byte[] body, Dictionary<string, string> headers)
         {
-            var www = new WWW(url, body, headers);
-
-            IWWW result = new UnityWWW(www);
-
-            return result;
+            return new UnityWWW(new WWW(url, body, headers));
         }
     }
 }
