@@ -115,7 +115,7 @@ public static class VerificationService
             var conf = Config.Create(request.text);
             Debug.Log("DATA_" + conf.GetParameterAsConfig("data").ToJson());
             
-            VerifyResponseData responseData = new VerifyResponseData().Deserialize(conf.GetParameterAsConfig("data"));
+            VerifyResponseData data1 = new VerifyResponseData().Deserialize(conf.GetParameterAsConfig("data"));
             
             VerifyErrorData errorData = null;
             var errors = conf.GetParameterAsList<VerificationError>("errors");
@@ -125,7 +125,7 @@ public static class VerificationService
                 errors.ForEach(i => Debug.Log("ERROR_" + i.message));
             }
             
-            response.Invoke(responseData, errorData, conf.GetParameterAsString("status"));
+            response.Invoke(data1, errorData, conf.GetParameterAsString("status"));
         }
         
         VerifyResponse(request.responseHeaders, request.text, headers["FENLEREN-Signature"]);
@@ -188,9 +188,9 @@ public static class VerificationService
 
         string summary = group + sid + dataU + data;
         
-        var summaryBytes = Encoding.ASCII.GetBytes(summary);
+        var aD = Encoding.ASCII.GetBytes(summary);
 
-        var hash = H_MAC.ComputeHash(summaryBytes);
+        var hash = H_MAC.ComputeHash(aD);
 
         var signature = BitConverter.ToString(hash).Replace("-", string.Empty).ToLower();
         
@@ -214,26 +214,26 @@ public static class VerificationService
         
         string group = headers["FENLEREN-COMMUNICATION-GROUP"];
         
-        string sid;
-        headers.TryGetValue("FENLEREN-SID", out sid);
+        string sD;
+        headers.TryGetValue("FENLEREN-SID", out sD);
 
-        string summary = group + sid + requestSignature + body;
+        string data2 = group + sD + requestSignature + body;
 
-        Debug.Log("SUMMURY_" + summary);
+        Debug.Log("SUMMURY_" + data2);
         
-        var summaryBytes = Encoding.ASCII.GetBytes(summary);
+        var sc = Encoding.ASCII.GetBytes(data2);
         
-        var hash = H_MAC.ComputeHash(summaryBytes);
+        var hash = H_MAC.ComputeHash(sc);
 
-        var calculatedSignature = BitConverter.ToString(hash).Replace("-", string.Empty).ToLower();
+        var ds = BitConverter.ToString(hash).Replace("-", string.Empty).ToLower();
 
         string value;
         headers.TryGetValue("FENLEREN-SIGNATURE", out value);
         
-        Debug.Log("CALCULATED_SIGN_" + calculatedSignature);
+        Debug.Log("CALCULATED_SIGN_" + ds);
         Debug.Log("RESPONSE_SIGN_" + value);
         
-        if (string.Equals(value, calculatedSignature))
+        if (string.Equals(value, ds))
         {
             Debug.Log("RESPONSE_SIGNATURE_VALID");
         }
