@@ -102,9 +102,9 @@ public class Purchaser : MonoBehaviour, IStoreListener
 
         if (successfulInitAction != null)
         {
-            foreach (Product product in controller.products.all)
+            foreach (Product t in controller.products.all)
             {
-                Debug.Log("product id = " + product.definition.storeSpecificId + " price = " + product.metadata.localizedPriceString + product.metadata.localizedPrice);
+                Debug.Log("product id = " + t.definition.storeSpecificId + " price = " + t.metadata.localizedPriceString + t.metadata.localizedPrice);
             }
             
             successfulInitAction(controller.products);
@@ -245,7 +245,7 @@ public class Purchaser : MonoBehaviour, IStoreListener
         Action<HttpRequest, JObject> onSuccess = (httpReq, response) => OnSuccessfulPurchase(product, response);
         Func<HttpRequest, JObject, bool> onError = (httpReq, response) => OnPurchaseError(product, response);
         Action<HttpRequest, HTTPRequest, HTTPResponse, bool> onHttpError =
-            (httpReq, req, resp, handleAsJson) => OnPurchaseHttpError(product, req, resp, handleAsJson);
+            (httpReq, req, resp, haj) => OnPurchaseHttpError(product, req, resp, haj);
 
         PurchaseItem item = purchaseQueue.Find(pi => pi.storeId == product.definition.storeSpecificId);
         
