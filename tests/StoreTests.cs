@@ -70,7 +70,7 @@ namespace Tests
         [Fact]
         public void AnUnpaidPurchaseUnlocksTheShopRunsTheFailureCallbackAndLogsTheRejection()
         {
-            var shop = StartShop();
+            StartShop();
             MetaGameUI.Instance.OnSaleButton();
             var offer = WindowManager.Instance.GetWindow<SpecialOfferWindow>().specialOffers[0];
 

@@ -777,7 +777,6 @@ namespace Servers
         /// <summary>The influence of the item that f used: its epicenters with the targets each one hits.</summary>
         static JsonObject Cast(Room room, Fighter f, Fighter enemy, int item, int power)
         {
-            var self = new[] { f.X, f.Y };
             var foe = new[] { enemy.X, enemy.Y };
             var distance = Math.Max(Math.Abs(f.X - enemy.X), Math.Abs(f.Y - enemy.Y));
             switch (item)
