@@ -81,10 +81,10 @@ namespace Tests
                 };
                 var herd = both(ex, ey);
                 herd["rows"] = ey == py ? new JsonArray(ey) : new JsonArray(ey, py);
-                var steps = new JsonArray(step(23, me, (int)BattleItem.HAMMER, both(ex, ey)), step(22, me, (int)BattleItem.MACE, both(ex, ey)),
-                    step(6, me, (int)BattleItem.PITFALL_TRAP, both(px, py)), step(23, me, (int)BattleItem.WILD_HERD, herd),
-                    step(29, me, (int)BattleItem.TRAP_MAGNET, both((int)item["x"], (int)item["y"])),
-                    step(27, enemy, (int)BattleItem.ARROW_BLEED, new JsonObject { ["coords"] = new JsonArray(ex, ey), ["targets"] = new JsonArray(target(enemy, -5)) }));
+                var steps = new JsonArray(step((int)BattleStep.ACTIVATE_AND_APPLY_WEAPON_CELL, me, (int)BattleItem.HAMMER, both(ex, ey)), step((int)BattleStep.APPLY_BUFF_EFFECTS_AGAINST_ENEMIES, me, (int)BattleItem.MACE, both(ex, ey)),
+                    step((int)BattleStep.ACTIVATE_PITFALL_CELL_AFTER_MOVE, me, (int)BattleItem.PITFALL_TRAP, both(px, py)), step((int)BattleStep.ACTIVATE_AND_APPLY_WEAPON_CELL, me, (int)BattleItem.WILD_HERD, herd),
+                    step((int)BattleStep.APPLY_POST_WDOTS, me, (int)BattleItem.TRAP_MAGNET, both((int)item["x"], (int)item["y"])),
+                    step((int)BattleStep.APPLY_PRE_WDOTS, enemy, (int)BattleItem.ARROW_BLEED, new JsonObject { ["coords"] = new JsonArray(ex, ey), ["targets"] = new JsonArray(target(enemy, -5)) }));
                 var before = room.Sent.FindIndex(m => m.Key == me && (string)m.Value["action_id"] == "battle_step");
                 room.Sent.Insert(before, new KeyValuePair<string, JsonObject>(me, new JsonObject { ["action_id"] = "battle_step", ["turn_id"] = 0, ["battle_step_info"] = steps }));
             }
@@ -101,8 +101,8 @@ namespace Tests
                 Application.logMessageReceived -= log;
             }
             Assert.Empty(exceptions);
-            Assert.Equal(100 - 5 * 6, Battle.Instance.GetEnemy().Health);
-            Assert.Equal(100 - 5, Battle.Instance.GetPlayer().Health);
+            Assert.Equal(BattleServer.MaxHealth - 5 * 6, Battle.Instance.GetEnemy().Health);
+            Assert.Equal(BattleServer.MaxHealth - 5, Battle.Instance.GetPlayer().Health);
             GameRun.End();
         }
 
@@ -312,7 +312,7 @@ namespace Tests
             public static RawSide Join()
             {
                 var player = Post("/api/register", new JObject { ["access_type"] = "test", ["access_id"] = Guid.NewGuid().ToString("N") })["result"];
-                var join = Post("/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = 1 });
+                var join = Post("/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = BattleServer.PlayerBattle });
                 var side = new RawSide { Token = (string)join["battle_token"] };
                 side.socket.ConnectAsync(new Uri(join["battle_server_url"] + "?battle_id=" + join["battle_id"] + "&token=" + side.Token), CancellationToken.None).Wait();
                 side.Send("ready_to_start");

@@ -98,7 +98,7 @@ namespace Tests
                     // The bot's own landing may change its health in the same step too.
                     var targets = step.SelectTokens("$.battle_step_info[*].players[*].influences[*].epicenters[*].targets[*]").ToList();
                     var delta = targets.Where(t => (string)t["token"] == enemy).Sum(t => (int?)t.SelectToken("health_changes.delta") ?? 0)
-                        + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == 23 ? (int)c["value"] : -(int)c["value"]);
+                        + targets.SelectMany(t => t.SelectTokens("health_changes.corrects[?(@.token == '" + enemy + "')]")).Sum(c => (int)c["id"] == (int)BattleItem.BAT ? (int)c["value"] : -(int)c["value"]);
                     Assert.Equal(Math.Max(0, before + delta), battle.GetEnemy().Health);
                 }
             }
@@ -190,14 +190,14 @@ namespace Tests
             battle.Turn(new[] { 2, 2 }, new[] { 4, 2 });
 
             var tie = battle.Turn(new[] { 3, 2 }, new[] { 3, 2 });
-            Assert.Equal(new[] { "2,2", "4,2" }, Positions(tie, 4, a.Token, b.Token));
+            Assert.Equal(new[] { "2,2", "4,2" }, Positions(tie, (int)BattleStep.COLLISIONS_AFTER_MOVE, a.Token, b.Token));
 
             var stayer = battle.Turn(new[] { 2, 2 }, new[] { 2, 2 });
-            Assert.Equal(new[] { "2,2", "4,2" }, Positions(stayer, 4, a.Token, b.Token));
+            Assert.Equal(new[] { "2,2", "4,2" }, Positions(stayer, (int)BattleStep.COLLISIONS_AFTER_MOVE, a.Token, b.Token));
 
             lock (battle.Room) battle.Room.Fighters[1].RageProgress = 2;
             var rage = battle.Turn(new[] { 3, 2 }, new[] { 3, 2 });
-            Assert.Equal(new[] { "2,2", "3,2" }, Positions(rage, 4, a.Token, b.Token));
+            Assert.Equal(new[] { "2,2", "3,2" }, Positions(rage, (int)BattleStep.COLLISIONS_AFTER_MOVE, a.Token, b.Token));
             battle.End();
         }
 
@@ -208,14 +208,14 @@ namespace Tests
             battle.ClearField();
             lock (battle.Room)
             {
-                battle.Room.Cells[1, 2] = 8;
-                battle.Room.Cells[5, 2] = 8;
+                battle.Room.Cells[1, 2] = (int)BattleItem.PITFALL_TRAP;
+                battle.Room.Cells[5, 2] = (int)BattleItem.PITFALL_TRAP;
                 foreach (var f in battle.Room.Fighters) f.Health = 10;
             }
 
             var step = battle.Turn(new[] { 1, 2 }, new[] { 5, 2 });
 
-            var death = Step(step, 31);
+            var death = Step(step, (int)BattleStep.DEATH_AFTER_CELL_ACTIONS);
             Assert.Equal(new[] { "killed", "killed" }, death["players"].Select(p => (string)p["status"]));
             var finish = battle.A.Next("finish_battle");
             Assert.Equal("draw", (string)finish["result"]);
@@ -230,19 +230,19 @@ namespace Tests
         {
             var battle = RawBattle.Start(5);
             battle.ClearField();
-            lock (battle.Room) battle.Room.Cells[2, 4] = 4;
+            lock (battle.Room) battle.Room.Cells[2, 4] = (int)BattleItem.HEAL;
             battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
             var second = battle.Turn(new[] { 0, 2 }, new[] { 2, 2 });
-            Assert.Null(Step(second, 38));
+            Assert.Null(Step(second, (int)BattleStep.SHIFT_FIELD));
 
             var third = battle.Turn(new[] { 0, 2 }, new[] { 1, 2 });
 
-            Assert.Equal(5, Step(third, 38)["new_battle_column"].Count());
-            Assert.Equal(new[] { "0,1" }, Positions(third, 40, battle.A.Token));
+            Assert.Equal(5, Step(third, (int)BattleStep.SHIFT_FIELD)["new_battle_column"].Count());
+            Assert.Equal(new[] { "0,1" }, Positions(third, (int)BattleStep.COLLISIONS_AFTER_SHIFT, battle.A.Token));
             lock (battle.Room)
             {
                 Assert.Equal(new[] { 0, 2 }, new[] { battle.Room.Fighters[1].X, battle.Room.Fighters[1].Y });
-                Assert.Equal(4, battle.Room.Cells[1, 4]);
+                Assert.Equal((int)BattleItem.HEAL, battle.Room.Cells[1, 4]);
             }
             battle.End();
         }
@@ -257,9 +257,9 @@ namespace Tests
 
             var third = battle.Turn(new[] { 0, 2 }, new[] { 4, 2 });
 
-            Assert.Null(Step(third, 38));
-            var generated = Step(third, 37)["generated_cells"];
-            Assert.True(JToken.DeepEquals(generated, Step(third, 2)["opened_cells"]));
+            Assert.Null(Step(third, (int)BattleStep.SHIFT_FIELD));
+            var generated = Step(third, (int)BattleStep.GENERATE_CELLS)["generated_cells"];
+            Assert.True(JToken.DeepEquals(generated, Step(third, (int)BattleStep.SHOW_HIDDEN_CELLS)["opened_cells"]));
             Assert.DoesNotContain(generated, c => (int)c["y"] == 2 && ((int)c["x"] == 0 || (int)c["x"] == 4));
             lock (battle.Room) Assert.All(generated, c => Assert.Equal((int)c["item_id"], battle.Room.Cells[(int)c["x"], (int)c["y"]]));
             battle.End();
@@ -336,7 +336,7 @@ namespace Tests
                 using (var http = new HttpClient())
                 {
                     var player = Post(http, url + "/api/register", new JObject { ["access_type"] = "test", ["access_id"] = Guid.NewGuid().ToString("N") })["result"];
-                    var join = Post(http, url + "/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = 1, ["battle_env_id"] = envId });
+                    var join = Post(http, url + "/api/battle/join", new JObject { ["player_id"] = player["player_id"], ["battle_type"] = BattleServer.PlayerBattle, ["battle_env_id"] = envId });
                     var side = new RawSide { BattleId = (string)join["battle_id"], Token = (string)join["battle_token"] };
                     side.socket.ConnectAsync(new Uri(join["battle_server_url"] + "?battle_id=" + side.BattleId + "&token=" + side.Token), CancellationToken.None).Wait();
                     Task.Run(() => BattleServer.ReceiveTexts(side.socket, text => side.inbox.Add(JObject.Parse(text))));

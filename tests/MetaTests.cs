@@ -109,7 +109,7 @@ namespace Tests
             Assert.Equal(0, Player.Instance.timersInfo.freeDailyChangeQuests);
             Assert.True(slot.rewardWithGems.activeSelf);
             slot.OnChangeQuest();
-            Assert.True(EngineLoop.RunUntil(() => Player.Instance.state.moneys.Single(m => m.currency_id == 2).value == 10 - QuestsService.ChangePriceGems, 5f));
+            Assert.True(EngineLoop.RunUntil(() => Player.Instance.state.moneys.Single(m => m.currency_id == ShopService.GemsCurrency).value == 10 - QuestsService.ChangePriceGems, 5f));
             // The slot is back at its gold-only quest: the gems of the quest before it are not shown.
             Assert.True(EngineLoop.RunUntil(() => slot.quest.id == id, 5f));
             Assert.True(slot.reward.gameObject.activeSelf);

@@ -81,7 +81,7 @@ namespace Servers
                 ["access_id"] = accessId,
                 ["nickname"] = "Player" + id,
                 ["level"] = 1,
-                ["player_money"] = new JsonArray(Money(1, 100), Money(2, 10)),
+                ["player_money"] = new JsonArray(Money(1, 100), Money(ShopService.GemsCurrency, 10)),
                 ["player_cards"] = new JsonArray(Card(1), Card(2), Card(3), Card(4)),
                 ["player_decks"] = new JsonArray(),
                 ["player_quests"] = new JsonArray(),

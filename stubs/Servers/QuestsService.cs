@@ -39,7 +39,7 @@ namespace Servers
         static readonly int[][][] Rewards =
         {
             new[] { new[] { 1, 50 } },
-            new[] { new[] { 1, 100 }, new[] { 2, 2 } },
+            new[] { new[] { 1, 100 }, new[] { ShopService.GemsCurrency, 2 } },
             new[] { new[] { 1, 150 } }
         };
 
@@ -66,7 +66,7 @@ namespace Servers
                 if (slot["id"] == null) return GameServer.Error(NoQuestInSlot, "NO_QUEST_IN_SLOT");
                 var timers = (JsonObject)player["timers_info"];
                 if ((int)timers["freeDailyChangeQuests"] > 0) timers["freeDailyChangeQuests"] = (int)timers["freeDailyChangeQuests"] - 1;
-                else if (!AddMoney(player, 2, -ChangePriceGems)) return GameServer.Error(NotEnoughGems, "NOT_ENOUGH_GEMS");
+                else if (!AddMoney(player, ShopService.GemsCurrency, -ChangePriceGems)) return GameServer.Error(NotEnoughGems, "NOT_ENOUGH_GEMS");
                 Replace(player, slot, Quest((int)slot["slotId"], Next(player, (int)slot["id"])));
                 return null;
             }));
