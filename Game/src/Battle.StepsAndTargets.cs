@@ -444,7 +444,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             {
 
                 // The finish window is held back while a tutorial enemy replica is still active.
-                if (currentTutorialEnemyReplica == TutorialEnemyReplica.NONE)
+                if (currentTutorialEnemyReplica == TutorialEnemyReplica.None)
                 {
                     HandleFinishBattleResponse();
                 }

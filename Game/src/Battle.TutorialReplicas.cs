@@ -55,7 +55,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                 KillPerson(token, bothKilled);
             }
         }
-        // The coroutine does not finish while any replica is active. A ShowingIfNoCells replica
+        // The coroutine does not finish while any replica is active. A Manual replica
         // keeps it waiting until that replica is stopped.
         while (currentTutorialEnemyReplica != TutorialEnemyReplica.None)
         {
@@ -165,7 +165,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             replicaTime = 0;
             float timeToWait = tutorialReplica.timeToWait;
 
-            if (tutorialReplica.type == TutorialReplica.Type.ShowingForTime)
+            if (tutorialReplica.type == TutorialReplica.Type.OutTimeOrSkipped)
             {
                 // The first timeToWait seconds cannot be skipped, and this loop also ends if
                 // replicaTime goes negative. After that the balloon waits for a click with no
@@ -184,9 +184,9 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     yield return null;
                 }
             }
-            else // ShowingIfNoCells
+            else // Manual
             {
-                // This loop never ends by itself. A ShowingIfNoCells balloon stays up until the
+                // This loop never ends by itself. A Manual balloon stays up until the
                 // coroutine is stopped, which ShowEnemyTutorialReplica and ShowTutorialBaloon do
                 // before CompleteCurrentEnemyTutorialReplica hides it and runs the stored
                 // callback.
@@ -243,7 +243,7 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
             replicaTime = 0;
             float timeToWait = tutorialReplica.timeToWait;
 
-            if (tutorialReplica.type == TutorialReplica.Type.ShowingForTime)
+            if (tutorialReplica.type == TutorialReplica.Type.OutTimeOrSkipped)
             {
                 // Here a click can cut the wait short, and once timeToWait has passed the replica
                 // ends on its own. The map balloon instead waits for a click after its timer.
@@ -257,10 +257,10 @@ public partial class Battle : SingletonMonoBehaviour<Battle>
                     yield return null;
                 }
             }
-            else // ShowingIfNoCells
+            else // Manual
             {
                 // As on the map balloon, this loop ends only when the coroutine is stopped from
-                // outside, so the tail below is never reached for ShowingIfNoCells.
+                // outside, so the tail below is never reached for Manual.
                 while (true)
                 {
                     replicaTime += Time.deltaTime;

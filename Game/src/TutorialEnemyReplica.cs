@@ -1,10 +1,9 @@
 /// <summary>
-/// The trainer's tutorial lines. NONE (Battle.StepsAndTargets.cs) and None (Battle.TutorialReplicas.cs) are both the default 0, "no line".
+/// The trainer's tutorial lines. None (0) is the default, "no line".
 /// </summary>
 public enum TutorialEnemyReplica
 {
-    NONE = 0,
-    None = NONE,
+    None = 0,
     Welcome,
     CardsOnField,
     PlayerDeck,

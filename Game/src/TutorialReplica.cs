@@ -4,15 +4,10 @@
 /// </summary>
 public class TutorialReplica
 {
-    /// <summary>
-    /// Battle.cs names the two kinds OutTimeOrSkipped and Manual; Battle.TutorialReplicas.cs names them ShowingForTime and ShowingIfNoCells.
-    /// </summary>
     public enum Type
     {
-        ShowingForTime = 0,
-        OutTimeOrSkipped = ShowingForTime,
-        ShowingIfNoCells = 1,
-        Manual = ShowingIfNoCells
+        OutTimeOrSkipped = 0,
+        Manual = 1
     }
 
     public Type type;
